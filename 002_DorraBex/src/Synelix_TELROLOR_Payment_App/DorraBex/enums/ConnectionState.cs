@@ -1,0 +1,8 @@
+namespace DorraBex.enums
+{
+    enum ConnectionState {
+        NOT_CONNECTED,
+        MOBILE,
+        WIFI
+    }
+}

@@ -1,0 +1,10 @@
+namespace DorraBex.enums
+{
+    enum HandOffAuto
+    {
+        HAND,
+        OFF,
+        AUTO,
+        UNKNOWN
+    }
+}

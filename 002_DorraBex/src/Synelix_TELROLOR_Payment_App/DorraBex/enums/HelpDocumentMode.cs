@@ -1,0 +1,9 @@
+namespace DorraBex.enums
+{
+    enum HelpDocumentMode
+    {
+        PDF,
+        IMAGE,
+        NONE
+    }
+}

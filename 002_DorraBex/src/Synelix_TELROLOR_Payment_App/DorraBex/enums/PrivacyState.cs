@@ -1,0 +1,9 @@
+namespace DorraBex.enums
+{
+    enum PrivacyState
+    {
+        Approved,
+        Updated,
+        NotApproved
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorraBex.enums
+{
+    enum RelayType
+    {
+        NO = 0, NC = 1
+    }
+}

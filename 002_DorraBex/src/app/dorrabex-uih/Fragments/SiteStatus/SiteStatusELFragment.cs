@@ -1,0 +1,125 @@
+using Android.Content;
+using Android.Views;
+using Android.OS;
+using Android.Widget;
+
+using com.synelix.dorrabex.core;
+using com.synelix.dorrabex.uihandler;
+
+using DorraBex.objects;
+
+namespace com.synelix.dorrabex.fragments.sitestatus
+{
+    public class SiteStatusELFragment : ServtoothFragment, ViewPagerAdapter.IViewPagerFragmnent
+    {
+
+        // variables
+        bool _asSiteStatus;
+        InciventListAdapter _inciventListAdapter;
+
+        internal bool AsSiteStatus {
+            get {
+                return _asSiteStatus;
+            }
+            set {
+                _asSiteStatus = value;
+            }
+        }
+
+        // constructor
+
+        public SiteStatusELFragment ()
+                    : base ()
+        {
+            _asSiteStatus = true;
+        }
+
+        // create callbacks
+
+        public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            View view = inflater.Inflate (Resource.Layout.Fab_Site_Status_EL, container, false);
+
+            Init (view);
+
+            return view;
+        }
+
+        // overriden callbacks
+
+        public override void OnPause ()
+        {
+            base.OnPause ();
+
+            _inciventListAdapter = null;
+        }
+
+        // init callbacks
+
+        void Init (View view)
+        {
+
+            SiteData initialData;
+            if (_asSiteStatus) {
+                initialData = Core.CurrentSiteData;
+            } else {
+                initialData = Core.CurrentHistoricData;
+            }
+
+            if (initialData != null) {
+
+                var incidentList = initialData.RealTimeData.EventList;
+
+                if ((incidentList == null) || (incidentList.Count == 0)) {
+                    HideElement (view, Resource.Id.fab_siteStatus_el_eventList);
+                    ShowElement (view, Resource.Id.fab_siteStatus_el_eventListEmpty);
+                    return;
+                }
+
+                ShowElement (view, Resource.Id.fab_siteStatus_el_eventList);
+                HideElement (view, Resource.Id.fab_siteStatus_el_eventListEmpty);
+
+                ListView eventList = (ListView)view.FindViewById (Resource.Id.fab_siteStatus_el_eventList);
+                if (_inciventListAdapter == null) {
+                    _inciventListAdapter = new InciventListAdapter (view.Context, Resource.Layout.Fab_Site_Status_EL_Row, incidentList);
+                    eventList.Adapter = _inciventListAdapter;
+                } else {
+                    _inciventListAdapter.Clear ();
+                    _inciventListAdapter.AddAll (incidentList);
+                    _inciventListAdapter.NotifyDataSetChanged ();
+                }
+
+            }
+
+        }
+
+        internal override void RefreshView ()
+        {
+            if (IsVisible) {
+                Init (View);
+            }
+        }
+
+        internal override string GetTitleForPage (Context c)
+        {
+            return c.GetString (Resource.String.siteStatus_title_ereignisse);
+        }
+
+        internal override int GetNavRuleOfPage ()
+        {
+            if (AsSiteStatus) {
+                return 2;
+            } else {
+                return 100;
+            }
+        }
+
+        #region IViewPagerFragmnent implementation
+        public virtual ServtoothFragment GetNewInstance ()
+        {
+            return new SiteStatusELFragment ();
+        }
+        #endregion
+
+    }
+}
