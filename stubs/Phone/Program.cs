@@ -1,2 +1,47 @@
-// Stand-in for the phone (written in its own issue).
-System.Console.WriteLine("DorraBex phone stand-in");
+// Stand-in for the phone: starts the app's launcher activity on the Android stand-in, shows the screen after each
+// step and reads one command a line. An argument hands in a file to open (as another app would, with ACTION_VIEW).
+using System;
+using System.IO;
+using Android.Content;
+using Android.StandIn;
+
+namespace Phone
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            Intent intent = null;
+            if (args.Length > 0)
+            {
+                intent = new Intent(Intent.ActionView) { Data = Android.Net.Uri.Parse(new Uri(Path.GetFullPath(args[0])).AbsoluteUri) };
+            }
+            Console.WriteLine("commands: tap <id> [n] | hold <id> <n> | type <id> <text> | menu <id> | drawer [n] | back | wait <s> | quit");
+            var screen = new Screen();
+            Host.Start(intent);
+            while (true)
+            {
+                Host.RunUntilIdle();
+                Console.Write(screen.Print());
+                if (Host.CurrentActivity == null)
+                {
+                    return;
+                }
+                Console.Write("> ");
+                string line = Console.ReadLine();
+                if (line == null || line.Trim() == "quit")
+                {
+                    return;
+                }
+                try
+                {
+                    screen.Do(line);
+                }
+                catch (Exception e) when (e is ArgumentException || e is InvalidCastException || e is FormatException || e is IndexOutOfRangeException || e is ArgumentOutOfRangeException)
+                {
+                    Console.WriteLine("?? " + e.Message);
+                }
+            }
+        }
+    }
+}

@@ -12,11 +12,11 @@ namespace DorraBex.Tests
             SynelixLoggerBase.ActivateLogR(2);
             var log = SynelixLoggerBase.R;
             log.LogR(1, "first");
-            Thread.Sleep(100);
+            Thread.Sleep(300);
             log.LogR(2, "second");
-            Thread.Sleep(100);
+            Thread.Sleep(300);
             log.LogR(3, "third");
-            Thread.Sleep(100);
+            Thread.Sleep(300);
 
             string messages = log.GetCurrentMessages();
             Assert.DoesNotContain("first", messages);

@@ -4,7 +4,7 @@ namespace com.synelix.dorrabex.core.helper
 {
 	using System.Collections.Generic;
 
-	using R = DorraBex.Resource;
+	using R = com.synelix.dorrabex.Resource;
 
 	using Context			= Android.Content.Context;
 	using NumberHelper		= DorraBex.helper.NumberHelper;

@@ -91,7 +91,7 @@ namespace com.synelix.dorrabex.helper.AsyncTask
         {
             var settings = _core.DataHandler.GetSettings();
             var connectionState = _core.CheckConnectionState(_context);
-            if (connectionState == ConnectionState.NONE)
+            if (connectionState == ConnectionState.NOT_CONNECTED)
             {
                 Failure = ServtoothFailure.DOWNLOAD_NO_CONNECTION;
                 return false;

@@ -3,7 +3,7 @@ using com.synelix.dorrabex.core.bluetooth;
 using com.synelix.dorrabex.fragments;
 using com.synelix.dorrabex.fragments.dialogs;
 using DorraBex.bluetooth.commandwrapper;
-using DorraBex.data;
+using static com.synelix.dorrabex.core.bluetooth.DorraBexBluetoothService;
 using DorraBex.enums;
 using DorraBex.objects;
 using System;
@@ -36,16 +36,16 @@ namespace com.synelix.dorrabex.core
             base.OnCreate(savedInstanceState);
 
             IntentFilter intentFilter = new IntentFilter();
-            intentFilter.AddAction(BROADCAST_BUSY);
-            intentFilter.AddAction(BROADCAST_SEARCH_STARTED);
-            intentFilter.AddAction(BROADCAST_SEARCH_FOUND_DEVICE);
-            intentFilter.AddAction(BROADCAST_SEARCH_NO_RESULTS_UUID);
-            intentFilter.AddAction(BROADCAST_SEARCH_SUCCESSFUL);
-            intentFilter.AddAction(BROADCAST_SEARCH_NO_RESULT_FINAL);
-            intentFilter.AddAction(BROADCAST_CONNECT_FINISHED);
-            intentFilter.AddAction(BROADCAST_DISCONNECT_FINISHED);
-            intentFilter.AddAction(BROADCAST_CONNECTION_LOST);
-            intentFilter.AddAction(BROADCAST_COMMUNICATION_FINISHED);
+            intentFilter.AddAction(ACTION_BLUETOOTH_BUSY);
+            intentFilter.AddAction(ACTION_SEARCH_STARTED);
+            intentFilter.AddAction(ACTION_SEARCH_FOUND_DEVICE);
+            intentFilter.AddAction(ACTION_SEARCH_NO_RESULTS_UUID);
+            intentFilter.AddAction(ACTION_SEARCH_SUCCESSFUL);
+            intentFilter.AddAction(ACTION_SEARCH_NO_RESULT_FINAL);
+            intentFilter.AddAction(ACTION_CONNECT_HAS_FINISHED);
+            intentFilter.AddAction(ACTION_DISCONNECT_HAS_FINISHED);
+            intentFilter.AddAction(ACTION_CONNECTION_LOST);
+            intentFilter.AddAction(ACTION_COMMUNICATION_FINISHED);
 
             _btBroadcastReceiver = new BtBroadcastReceiver(this);
             _btServiceConnection = new DorraBexBluetoothService.ServiceFragmentConnection(this);
@@ -141,7 +141,7 @@ namespace com.synelix.dorrabex.core
         internal void ConnectToDeviceTaskHasFinished(ServtoothFailure? failure) {
             
             // Only dismiss on CONNECT if no progress action was started by Connect
-            if (failure != null || Core.IsEqualToConnectToSendDataFlag(HelpDataConnectToSendData.CONNECT_ONLY))
+            if (failure != null || Core.IsEqualToConnectToSendDataFlag(ServtoothCore.NAV_CONNECT))
             {
                 DismissProgressDialog();
             }
@@ -261,11 +261,11 @@ namespace com.synelix.dorrabex.core
                 ServtoothFailure? failure = GetFailureExtra(intent);
                 BluetoothCommand? decodedCommand = GetBluetoothCommandExtra(intent);
 
-                if (BROADCAST_CONNECT_FINISHED.Equals(intentAction))
+                if (ACTION_CONNECT_HAS_FINISHED.Equals(intentAction))
                 {
                     _btEnabledFragment.ConnectToDeviceTaskHasFinished(failure);
                 }
-                else if (BROADCAST_CONNECTION_LOST.Equals(intentAction))
+                else if (ACTION_CONNECTION_LOST.Equals(intentAction))
                 {
                     if (_btEnabledFragment is ConnectFragment)
                     {
@@ -276,7 +276,7 @@ namespace com.synelix.dorrabex.core
                         _btEnabledFragment.ShowConnectionLostDialog();
                     }
                 }
-                else if (BROADCAST_COMMUNICATION_FINISHED.Equals(intentAction))
+                else if (ACTION_COMMUNICATION_FINISHED.Equals(intentAction))
                 {
                     if (failure == null && decodedCommand == null)
                     {
@@ -295,19 +295,19 @@ namespace com.synelix.dorrabex.core
                 else if (_btEnabledFragment is ConnectFragment)
                 {
                     var connectFragment = _btEnabledFragment as ConnectFragment;
-                    if (BROADCAST_SEARCH_STARTED.Equals(intentAction) || BROADCAST_SEARCH_FOUND_DEVICE.Equals(intentAction))
+                    if (ACTION_SEARCH_STARTED.Equals(intentAction) || ACTION_SEARCH_FOUND_DEVICE.Equals(intentAction))
                     {
                         connectFragment.UpdateView();
                     }
-                    else if (BROADCAST_SEARCH_NO_RESULTS_UUID.Equals(intentAction))
+                    else if (ACTION_SEARCH_NO_RESULTS_UUID.Equals(intentAction))
                     {
                         connectFragment.FoundNothingWithUUID();
                     }
-                    else if (BROADCAST_SEARCH_SUCCESSFUL.Equals(intentAction))
+                    else if (ACTION_SEARCH_SUCCESSFUL.Equals(intentAction))
                     {
                         connectFragment.SearchDevicesFinished(true);
                     }
-                    else if (BROADCAST_SEARCH_NO_RESULT_FINAL.Equals(intentAction))
+                    else if (ACTION_SEARCH_NO_RESULT_FINAL.Equals(intentAction))
                     {
                         connectFragment.SearchDevicesFinished(false);
                     }
@@ -315,7 +315,7 @@ namespace com.synelix.dorrabex.core
             }
 
             private ServtoothFailure? GetFailureExtra(Intent intent) {
-                string failure = intent.GetStringExtra(BROADCAST_EXTRA_FAILURE);
+                string failure = intent.GetStringExtra(INTENT_EXTRA_FAILURE);
                 ServtoothFailure? failureExtra = null;
 
                 if (!string.IsNullOrWhiteSpace(failure))
@@ -332,7 +332,7 @@ namespace com.synelix.dorrabex.core
 
             private BluetoothCommand? GetBluetoothCommandExtra(Intent intent)
             {
-                string command = intent.GetStringExtra(BROADCAST_EXTRA_COMMAND);
+                string command = intent.GetStringExtra(INTENT_EXTRA_COMMAND);
                 BluetoothCommand? commandExtra = null;
 
                 if (!string.IsNullOrWhiteSpace(command))

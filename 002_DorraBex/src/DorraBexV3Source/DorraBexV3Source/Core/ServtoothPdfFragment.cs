@@ -9,7 +9,6 @@ using AndroidX.Core.Content;
 using QualeVel;
 using com.synelix.dorrabex.fragments.dialogs;
 using com.synelix.dorrabex.helper;
-using DorraBex.data;
 using DorraBex.enums;
 using Java.Nio;
 using System;
@@ -165,7 +164,7 @@ namespace com.synelix.dorrabex.core
 
         internal override int GetNavRuleOfPage()
         {
-            return (int)RulesForNavigation.PDFS;
+            return ServtoothCore.NAV_DOCUMENTS_SUB;
         }
 
         internal override string GetTitleForPage(Context c)

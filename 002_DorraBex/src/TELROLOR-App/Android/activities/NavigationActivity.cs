@@ -153,7 +153,7 @@ namespace com.synelix.dorrabex
 
             HandleStartedNormally();
 
-            if (_activityState == ActivityState.FIRST_START)
+            if (_activityState == ActivityState.NEW)
             {
                 if (!_xmlStart && !_shouldShowIntro)
                 {
@@ -163,7 +163,7 @@ namespace com.synelix.dorrabex
                 _core.CheckIfAppWasUpdated(this);
             }
 
-            _activityState = ActivityState.STARTED;
+            _activityState = ActivityState.CREATED;
             LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnCreate));
         }
 
@@ -193,7 +193,7 @@ namespace com.synelix.dorrabex
         {
             base.OnResume();
 
-            _activityState = ActivityState.RESUMED;
+            _activityState = ActivityState.RUNNING;
 
             LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnResume));
         }
@@ -238,12 +238,12 @@ namespace com.synelix.dorrabex
                 {
                 }
 
-                _activityState = ActivityState.DESTROYED;
+                _activityState = ActivityState.FINISHED;
                 LOGGER.Log("NavigationActivity destroyed");
             }
             else if (IsChangingConfigurations)
             {
-                _activityState = ActivityState.CONFIGURATION_CHANGED;
+                _activityState = ActivityState.RECONFIGURATION;
                 LOGGER.Log("NavigationActivity is changing configurations");
             }
 
@@ -297,7 +297,7 @@ namespace com.synelix.dorrabex
         {
             int pageToShow;
 
-            if (_activityState != ActivityState.FIRST_START && _core.ActiveFragment != null)
+            if (_activityState != ActivityState.NEW && _core.ActiveFragment != null)
             {
                 pageToShow = _core.ActiveFragment.GetNavRuleOfPage();
             }

@@ -75,7 +75,7 @@ namespace com.synelix.dorrabex.fragments.help
 
             if (settings.UseInternalPdfViewer || ACTIVE_DOCUMENT_MODE == HelpDocumentMode.IMAGE)
             {
-                serveCore.NavigateTo(PageNavigation.SHOW_PDF_RULE);
+                serveCore.NavigateTo(ServtoothCore.NAV_DOCUMENTS_SUB);
             }
             else
             {
@@ -106,7 +106,7 @@ namespace com.synelix.dorrabex.fragments.help
         /// <returns>flag</returns>
         internal override int GetNavRuleOfPage()
         {
-            return PageNavigation.MANUALS_RULE;
+            return ServtoothCore.NAV_DOCUMENTS;
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace com.synelix.dorrabex.fragments.history
         /// <returns xml:lang="en">flag</returns>
         internal override int GetNavRuleOfPage()
         {
-            return PageNavigation.HISTORIC_LIST_RULE;
+            return ServtoothCore.NAV_HISTORY;
         }
 
         #endregion overridden methods
@@ -178,7 +178,7 @@ namespace com.synelix.dorrabex.fragments.history
                     HistoricData historicData = core.DataHandler.GetHistoricData(_historicDataList[position].Id);
 
                     core.CurrentHistoricData = historicData;
-                    core.NavigateTo(PageNavigation.HISTORIC_DETAIL_RULE);
+                    core.NavigateTo(ServtoothCore.NAV_HISTORY_DETAIL);
                 }
             }
         }

@@ -15,7 +15,6 @@ using com.synelix.dorrabex.core.bluetooth.internals;
 using com.synelix.dorrabex.core.objects;
 using Activity = Android.App.Activity;
 
-using static DorraBex.core.BluetoothConstants;
 
 
 namespace com.synelix.dorrabex.core.bluetooth {
@@ -255,7 +254,7 @@ namespace com.synelix.dorrabex.core.bluetooth {
                         BluetoothGatt bluetoothGatt = ( (ServtoothLEDevice) _connectedDevice).BluetoothGatt;
                         
                         //Find service: Available in both versions
-                        if (bluetoothGatt.GetService(BluetoothLEHelper.UUIDDefs[(int) BluetoothLEHelper.UUID_INDICES.SERVICE]) != null){
+                        if (bluetoothGatt.GetService(BluetoothLEHelper.UUIDDefs[0].SERVICE) != null){
                             FinalizeConnect(ACTION_CONNECT_HAS_FINISHED);
                             ((ServtoothLEDevice) _connectedDevice).ChipVersion = ServtoothLEDevice.BtChipVersion.V_2016_Original;
                             return;

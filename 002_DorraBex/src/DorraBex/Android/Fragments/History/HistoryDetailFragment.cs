@@ -73,7 +73,7 @@ namespace com.synelix.dorrabex.fragments.history
 
         internal override int GetNavRuleOfPage()
         {
-            return PageNavigation.HISTORIC_DETAIL_RULE;
+            return ServtoothCore.NAV_HISTORY_DETAIL;
         }
 
         #endregion overridden methods
@@ -95,7 +95,7 @@ namespace com.synelix.dorrabex.fragments.history
             {
                 if(IsAdded)
                 {
-                    DeleteFragment.Show(ParentFragmentManager, this._historicData, PageNavigation.HISTORIC_LIST_RULE);
+                    DeleteFragment.Show(ParentFragmentManager, this._historicData, ServtoothCore.NAV_HISTORY);
                 }
 
                 return true;
@@ -143,7 +143,7 @@ namespace com.synelix.dorrabex.fragments.history
                             shareIntent.PutExtra(Intent.ExtraEmail, new String[] { "datasets@pump-service.example" });
                             shareIntent.PutExtra(Intent.ExtraSubject, "DorraBex data set request");
                         }
-                        else if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_TO_ME)
+                        else if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_FREE)
                         {
                             shareIntent.SetType("text/plain");
                         }

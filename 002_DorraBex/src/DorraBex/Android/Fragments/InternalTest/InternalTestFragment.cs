@@ -220,7 +220,7 @@ namespace com.synelix.dorrabex.fragments.internalTest
 
         internal override int GetNavRuleOfPage()
         {
-            return PageNavigation.INTRO_RULE;
+            return ServtoothCore.NAV_INTERNAL_TEST_PAGE;
         }
 
         internal override CommandBarAction[] RequiredActions()
@@ -303,7 +303,7 @@ namespace com.synelix.dorrabex.fragments.internalTest
             {
                 BtService.DoDisconnect();
 
-                Activity?.RunOnUiThread(() => { Core.NavigateTo(PageNavigation.CONNECT_RULE); });
+                Activity?.RunOnUiThread(() => { Core.NavigateTo(ServtoothCore.NAV_CONNECT); });
             }
             else
             {
@@ -344,7 +344,7 @@ namespace com.synelix.dorrabex.fragments.internalTest
             {
                 BtService.DoDisconnect();
 
-                Activity?.RunOnUiThread(() => { Core.NavigateTo(PageNavigation.INTRO_RULE); });
+                Activity?.RunOnUiThread(() => { Core.NavigateTo(ServtoothCore.NAV_START); });
             }
             else if (this._doOnRACompletion == DoOnRACompletion.OPEN_CONFIG)
             {

@@ -171,7 +171,7 @@ namespace com.synelix.dorrabex.fragments.dataset
 
 		internal override int GetNavRuleOfPage()
 		{
-			return NavigationRules.DATA_SET_DETAIL_PAGE;
+			return ServtoothCore.NAV_DATA_SET_DETAIL;
 		}
 
 		internal override CommandBarAction[] RequiredActions()
@@ -194,12 +194,12 @@ namespace com.synelix.dorrabex.fragments.dataset
                     else
 					{
 						if (IsAdded)
-							DeleteFragment.Show(ParentFragmentManager, _activeDataSet, ServtoothFragment.TypeAfterDeletion.DataSetDetail);
+							DeleteFragment.Show(ParentFragmentManager, _activeDataSet, ServtoothCore.NAV_DATA_SET);
 					}
 					return true;
 				case Resource.Id.action_edit:
 					Core.ConfigurationActiveId = Core.DataSetViewActiveId;
-					Core.NavigateTo(NavigationRules.EDIT_DATA_SET);
+					Core.NavigateTo(ServtoothCore.NAV_DATA_SET_EDIT_CONFIGURATION);
 					return true;
 				case Resource.Id.action_share:
 					if (IsAdded)
@@ -229,7 +229,7 @@ namespace com.synelix.dorrabex.fragments.dataset
                         shareIntent.PutExtra(Intent.ExtraEmail, new[] { "datasets@vendor.example" });
 						shareIntent.PutExtra(Intent.ExtraSubject, "DorraBex data set request");
 					}
-                    else if (choice == ChooseShareOrSaveAndHowFragment.Choice.OTHER)
+                    else if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_FREE)
 					{
 						shareIntent.SetType("text/plain");
 					}

@@ -52,8 +52,8 @@ namespace com.synelix.dorrabex.core.objects.orm
 			SettingsMapper settingsMapper = new SettingsMapper();
 			DataSetMapper dataSetMapper = new DataSetMapper();
 			HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-			InciventMapper eventMapper = new InciventMapper(isEvent: true);
-			InciventMapper incidentMapper = new InciventMapper(isEvent: false);
+			InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
+			InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
 			db.ExecSQL(settingsMapper.GetCreateTable());
 			db.ExecSQL(dataSetMapper.GetCreateTable());
 			db.ExecSQL(historicDataMapper.GetCreateTable());
@@ -66,8 +66,8 @@ namespace com.synelix.dorrabex.core.objects.orm
 			SettingsMapper settingsMapper = new SettingsMapper();
 			DataSetMapper dataSetMapper = new DataSetMapper();
 			HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-			InciventMapper eventMapper = new InciventMapper(isEvent: true);
-			InciventMapper incidentMapper = new InciventMapper(isEvent: false);
+			InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
+			InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
 			OnCreate(db);
 			settingsMapper.UpgradeTable(db, oldVersion, newVersion);
 			dataSetMapper.UpgradeTable(db, oldVersion, newVersion);
@@ -82,8 +82,8 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase writableDatabase = base.WritableDatabase;
 				HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-				InciventMapper incidentMapper = new InciventMapper(isEvent: false);
-				InciventMapper eventMapper = new InciventMapper(isEvent: true);
+				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
+				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
 				long nextId = GetNextId(writableDatabase, "HISTORIC_DATA");
 				long nextId2 = GetNextId(writableDatabase, "EVENTS");
 				long nextId3 = GetNextId(writableDatabase, "INCIDENTS");
@@ -134,8 +134,8 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase readableDatabase = base.ReadableDatabase;
 				HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-				InciventMapper incidentMapper = new InciventMapper(isEvent: false);
-				InciventMapper eventMapper = new InciventMapper(isEvent: true);
+				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
+				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
 				result = GetHistoricDataInner(readableDatabase, id, historicDataMapper, incidentMapper, eventMapper);
 				readableDatabase.Close();
 			}
@@ -154,8 +154,8 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase readableDatabase = base.ReadableDatabase;
 				HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-				InciventMapper incidentMapper = new InciventMapper(isEvent: false);
-				InciventMapper eventMapper = new InciventMapper(isEvent: true);
+				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
+				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
 				foreach (HistoricData overviewHistoricData in overviewHistoricDataList)
 				{
 					HistoricData historicDataInner = GetHistoricDataInner(readableDatabase, overviewHistoricData.Id, historicDataMapper, incidentMapper, eventMapper);
@@ -217,7 +217,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 				if (val != null)
 				{
 					val.MoveToFirst();
-					result = historicDataMapper.MapToObjectList(val, overviewOnly: true);
+					result = historicDataMapper.MapToObjectList(val, forOverview: true);
 					val.Close();
 				}
 				else

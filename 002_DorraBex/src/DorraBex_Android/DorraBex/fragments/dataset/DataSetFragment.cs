@@ -123,7 +123,7 @@ namespace com.synelix.dorrabex.fragments.dataset
 		private void GoToDataSetDetail(int position)
 		{
 			Core.DataSetViewActiveId = _dataSetList[position].Id;
-			Core.NavigateTo(NavigationRules.DATA_SET_DETAIL_PAGE);
+			Core.NavigateTo(ServtoothCore.NAV_DATA_SET_DETAIL);
 		}
 
 		#region Overrides: ServtoothFragment
@@ -146,7 +146,7 @@ namespace com.synelix.dorrabex.fragments.dataset
 
 		internal override int GetNavRuleOfPage()
 		{
-			return NavigationRules.DATA_SET_OVERVIEW_PAGE;
+			return ServtoothCore.NAV_DATA_SET;
 		}
 
 		internal override CommandBarAction[] RequiredActions()
@@ -254,7 +254,7 @@ namespace com.synelix.dorrabex.fragments.dataset
 						shareIntent.PutExtra(Intent.ExtraEmail, new[] {"datasets@vendor.example"});
 						shareIntent.PutExtra(Intent.ExtraSubject, "DorraBex data set request");
 					}
-                    else if (choice == ChooseShareOrSaveAndHowFragment.Choice.OTHER)
+                    else if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_FREE)
 					{
 						shareIntent.SetType("text/plain");
                     }

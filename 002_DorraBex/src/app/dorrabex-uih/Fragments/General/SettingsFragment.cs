@@ -11,7 +11,6 @@ using com.synelix.dorrabex.uihandler;
 
 using QualeVel.Internals;
 using DorraBex.enums;
-using DorraBex.exceptions;
 using DorraBex.objects;
 using Android.Content;
 

@@ -255,7 +255,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
         /// </summary>
         private bool ReceivedStopSignal(byte[] newData, int newDataLength)
         {
-            if (_connectedLeDevice.ChipVersion == ServtoothLEDevice.BtChipVersion.V_2019_08)
+            if (_connectedLeDevice.ChipVersion == ServtoothLEDevice.BtChipVersion.V_2016_Original)
                 return false;
 
             if (newDataLength >= 8 && newData.Any(b => b == (byte)35))

@@ -2,7 +2,6 @@ using DorraBex.bluetooth;
 using DorraBex.core;
 using DorraBex.enums;
 using DorraBex.helper;
-using DorraBex.infotypes;
 using DorraBex.objects;
 
 namespace com.synelix.dorrabex.core.bluetooth.internals {

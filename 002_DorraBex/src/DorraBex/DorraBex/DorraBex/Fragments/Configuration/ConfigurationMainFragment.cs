@@ -44,13 +44,13 @@ namespace com.synelix.dorrabex.fragments.configuration
             _tabLayout = view.FindViewById<TabLayout>(Resource.Id.tabs);
             new TabLayoutMediator(_tabLayout, _viewPager, new TabConfigurationStrategy(viewPagerAdapter))
                 .Attach();
-            if (ACTIVE_TAB_NAV_CASE == NavTarget.CONFIG_PARAM
-                || ACTIVE_TAB_NAV_CASE == NavTarget.MAN_WRITE_ADDITINAL_PARAM)
+            if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_PCM_CONFIGURATION
+                || ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_DATA_SET_EDIT_CONFIGURATION)
                 _tabLayout.GetTabAt(0).Select();
-            else if (ACTIVE_TAB_NAV_CASE == NavTarget.MAN_WRITE_CONFIG
-                     || ACTIVE_TAB_NAV_CASE == NavTarget.MAN_WRITE_SITE_PARAM)
+            else if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_PCM_SITE_PARAMETER
+                     || ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_DATA_SET_EDIT_SITE_PARAMETER)
                 _tabLayout.GetTabAt(1).Select();
-            if (Core.IsEqualToConnectToSendDataFlag(NavTarget.MAN_WRITE_CONFIG))
+            if (Core.IsEqualToConnectToSendDataFlag(ServtoothCore.NAV_PCM_SITE_PARAMETER))
                 ConnectOrUpload();
             Core.ConnectToSendDataFlag = null;
             _writeFinished = false;
@@ -179,20 +179,20 @@ namespace com.synelix.dorrabex.fragments.configuration
 
                     core.ConnectToSendDataFlag = null;
                     if (IsAdded)
-                        StartUploadFragment.Show(ParentFragmentManager, this);
+                        StartUploadFragment.Show(ParentFragmentManager, this, BluetoothCommand.WRITE_DATA_SET_COMMAND);
                 }
                 else
                 {
                     var tbu = InfoTBUHolder.GetInstance();
                     tbu.Info = (toUpload, configuration.ActiveBluetoothName);
-                    core.ConnectToSendDataFlag = NavTarget.MAN_WRITE_CONFIG;
-                    core.NavigateTo(NavTarget.MAN_WRITE_CONFIG);
+                    core.ConnectToSendDataFlag = ServtoothCore.NAV_PCM_SITE_PARAMETER;
+                    core.NavigateTo(ServtoothCore.NAV_PCM_SITE_PARAMETER);
                 }
             }
             else
             {
 
-                if (!core.IsEqualToConnectToSendDataFlag(NavTarget.MAN_WRITE_CONFIG))
+                if (!core.IsEqualToConnectToSendDataFlag(ServtoothCore.NAV_PCM_SITE_PARAMETER))
                 {
                     var tbu = InfoTBUHolder.GetInstance();
                     tbu.Info = (toUpload, configuration.ActiveBluetoothName);

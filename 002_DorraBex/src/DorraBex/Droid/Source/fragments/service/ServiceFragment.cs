@@ -171,7 +171,7 @@ namespace com.synelix.dorrabex.fragments.service {
 
         public void HandleChooseUploadOrSaveCallback(Choice choice)
         {
-            if (choice == Choice.Upload && IsAdded)
+            if (choice == Choice.UPLOAD && IsAdded)
             {
                 StartUploadFragment.Show(ParentFragmentManager, this, BluetoothCommand.WRITE_FROM_SERVICE_COMMAND);
             }
@@ -256,7 +256,7 @@ namespace com.synelix.dorrabex.fragments.service {
                 ((Activity)Activity).RunOnUiThread (() => {
                     InitView (View);
                 });
-            } else if(command == BluetoothCommand.WRITE_FROM_SERVICE_COMMAND || command == BluetoothCommand.VALUES_PROCESSED) {
+            } else if(command == BluetoothCommand.WRITE_FROM_SERVICE_COMMAND || command == BluetoothCommand.EXECUTE_RESET_MAINTENANCE_DAYS) {
                 if (IsAdded)
                 {
                     BluetoothWriteSuccessDialog.Show(ParentFragmentManager, this);

@@ -5,7 +5,6 @@ using Android.Widget;
 
 using AndroidX.Fragment.App;
 
-using com.synelix.dorrabex.constant;
 using com.synelix.dorrabex.core;
 using com.synelix.dorrabex.core.helper;
 using com.synelix.dorrabex.fragments.dialogs;

@@ -58,7 +58,7 @@ namespace com.synelix.dorrabex.fragments.help
             }
             else if (ACTIVE_TAB_NAV_CASE == 11)
             {
-                if (Core.CheckPrivacyApproved() == PrivacyApprovedValue.PRIVACY_APPROVED)
+                if (Core.CheckPrivacyApproved() == PrivacyState.Approved)
                 {
                     _tabLayout.GetTabAt(TAB_POSITION_PRIVACY).Select();
                 }
@@ -108,7 +108,7 @@ namespace com.synelix.dorrabex.fragments.help
         private ViewPagerAdapter SetupViewPager(ViewPager2 viewPager)
         {
             ViewPagerAdapter adapter = new ViewPagerAdapter(Activity.SupportFragmentManager, this);
-            if (Core.CheckPrivacyApproved() == PrivacyApprovedValue.PRIVACY_APPROVED)
+            if (Core.CheckPrivacyApproved() == PrivacyState.Approved)
             {
                 adapter.AddFragment(new HelpFragment(), GetString(Resource.String.nav_help));
                 adapter.AddFragment(new DocumentsFragment(), GetString(Resource.String.nav_documents));
@@ -161,7 +161,7 @@ namespace com.synelix.dorrabex.fragments.help
                 var core = ServtoothCore.GetInstance();
                 base.OnPageSelected(newPosition);
                 
-                if (newPosition == TAB_POSITION_HELP && core.CheckPrivacyApproved() != PrivacyApprovedValue.PRIVACY_APPROVED)
+                if (newPosition == TAB_POSITION_HELP && core.CheckPrivacyApproved() != PrivacyState.Approved)
                 {
                     HelpMainFragment.ACTIVE_TAB_NAV_CASE = 11;
                 }

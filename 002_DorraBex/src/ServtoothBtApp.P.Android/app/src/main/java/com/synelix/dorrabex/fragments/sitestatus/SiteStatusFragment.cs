@@ -228,7 +228,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
 
         if (itemId == Resource.Id.bar_action_edit_ds)
         {
-            Core.NavigateTo(NavigationStep.TO_DATASET_EDIT_FROM_SITE_STATUS);
+            Core.NavigateTo(ServtoothCore.NAV_PCM_CONFIGURATION);
             return true;
         }
 
@@ -251,7 +251,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
                 }
             }
 
-            if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_TO_CLOUD)
+            if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_FREE)
             {
                 var nameDs = dataCopy.BluetoothName + "_" + GetString(Resource.String.title_data_set)!.Replace(" ", "_");
                 if (IsAdded)
@@ -286,7 +286,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
                         shareIntent.PutExtra(Intent.ExtraSubject, "DorraBex data set request");
                     }
 
-                    if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_IN_APP)
+                    if (choice == ChooseShareOrSaveAndHowFragment.Choice.DS_FREE)
                     {
                         shareIntent.SetType("text/dorrabex");
                     }

@@ -1,0 +1,35 @@
+// Stand-in for the Android host: Android.Util display metrics (a 1080x1920 phone), attribute sets and SparseBooleanArray.
+using System.Collections.Generic;
+
+namespace Android.Util
+{
+    public partial class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; set; } = 1080;
+        public int HeightPixels { get; set; } = 1920;
+        public float Density { get; set; } = 3f;
+    }
+
+    public partial interface IAttributeSet : Android.Runtime.IJavaObject
+    {
+    }
+
+    public partial class SparseBooleanArray : Java.Lang.Object
+    {
+        private readonly SortedList<int, bool> _map = new SortedList<int, bool>();
+
+        internal SparseBooleanArray(IEnumerable<int> trueKeys)
+        {
+            foreach (int key in trueKeys)
+            {
+                _map[key] = true;
+            }
+        }
+
+        public int Size() => _map.Count;
+
+        public int KeyAt(int index) => _map.Keys[index];
+
+        public bool ValueAt(int index) => _map.Values[index];
+    }
+}
