@@ -22,7 +22,7 @@ namespace Phone
 
         public static Activity Activity => Host.CurrentActivity;
 
-        public static string Title => (Activity as AppCompatActivity)?.SupportActionBar?.Title ?? Activity?.Title;
+        public string Title => (Activity as AppCompatActivity)?.SupportActionBar?.Title ?? Activity?.Title;
 
         // the page and the open dialogs, the shown menu items and what went to other apps since the last print
         public string Print()

@@ -137,7 +137,14 @@ namespace Android.StandIn
                         completed = nowCompleted;
                         if (quiet.ElapsedMilliseconds >= 50)
                         {
-                            return true;
+                            // a message due within a moment (a short PostDelayed) is not waited for: its time is let pass
+                            var soon = _queue.Where(q => (q.Due - now).TotalMilliseconds <= ShortDelayMillis).Select(q => q.Due).DefaultIfEmpty().Max();
+                            if (soon == default)
+                            {
+                                return true;
+                            }
+                            AdvanceTime((long)Math.Ceiling((soon - now).TotalMilliseconds));
+                            continue;
                         }
                         Monitor.Wait(_lock, 10);
                     }
@@ -150,6 +157,8 @@ namespace Android.StandIn
             }
             return false;
         }
+
+        private const int ShortDelayMillis = 500;
 
         public static void AdvanceTime(long millis) => Interlocked.Add(ref _offsetMillis, millis);
 
