@@ -16,7 +16,7 @@ namespace Phone
             {
                 intent = new Intent(Intent.ActionView) { Data = Android.Net.Uri.Parse(new Uri(Path.GetFullPath(args[0])).AbsoluteUri) };
             }
-            Console.WriteLine("commands: tap <id> [n] | hold <id> <n> | type <id> <text> | menu <id> | drawer [n] | back | wait <s> | quit");
+            Console.WriteLine("commands: tap <id> [n] | hold <id> <n> | type <id> <text> | menu <id> | drawer [n] | back | wait <s> | pinch <id> <factor> | quit");
             var screen = new Screen();
             Host.Start(intent);
             while (true)
@@ -31,6 +31,9 @@ namespace Phone
                 string line = Console.ReadLine();
                 if (line == null || line.Trim() == "quit")
                 {
+                    // the user leaves the app: the activity is finished (paused, stopped, destroyed), as on a phone
+                    Host.CurrentActivity.Finish();
+                    Host.RunUntilIdle();
                     return;
                 }
                 try

@@ -50,10 +50,6 @@ namespace Phone
             foreach (Dialog dialog in Host.OpenDialogs)
             {
                 text.AppendLine($"-- dialog: {dialog.Title} --");
-                if (dialog is AlertDialog alert && !string.IsNullOrEmpty(alert.Message))
-                {
-                    text.AppendLine("  " + alert.Message.Replace("\n", "\n  "));
-                }
                 PrintTree(dialog.Decor, text, "  ");
             }
             for (; _shownIntents < Host.ExternalIntents.Count; _shownIntents++)
@@ -63,7 +59,7 @@ namespace Phone
             return text.ToString();
         }
 
-        // one command: tap <id> [n], hold <id> <n>, type <id> <text>, menu <id>, drawer [n], back, wait <seconds>
+        // one command: tap <id> [n], hold <id> <n>, type <id> <text>, menu <id>, drawer [n], back, wait <seconds>, pinch <id> <factor>
         public void Do(string command)
         {
             string[] words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -108,6 +104,9 @@ namespace Phone
                 case "back":
                     Host.Back();
                     break;
+                case "pinch":
+                    Host.Pinch(Find(words[1]), float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
+                    break;
                 case "wait":
                     Host.AdvanceTime((long)(double.Parse(words[1]) * 1000));
                     break;
@@ -133,7 +132,12 @@ namespace Phone
 
         public static int IdOf(string idName)
         {
+            if (idName.StartsWith("0x"))
+            {
+                return Convert.ToInt32(idName, 16);
+            }
             int id = Activity.Resources.GetIdentifier(idName, "id", Activity.PackageName);
+            id = id != 0 ? id : Activity.Resources.GetIdentifier(idName, "id", "android");
             return id != 0 ? id : throw new ArgumentException("no such id: " + idName);
         }
 
@@ -251,7 +255,7 @@ namespace Phone
             string line = Describe(view);
             if (line != null && (name != null || view is TextView { Text.Length: > 0 }))
             {
-                text.AppendLine($"{indent}{name ?? "-"} {view.Kind}{line}");
+                text.AppendLine($"{indent}{name ?? "-"} {view.Kind}{line}".Replace("\n", "\n" + indent + "    "));
             }
             if (view is AdapterView list && !(view is Spinner))
             {
@@ -262,7 +266,7 @@ namespace Phone
                     text.AppendLine($"{indent}  {i}. {check}{string.Join(" | ", Texts(items[i]))}");
                 }
             }
-            else if (view is ViewGroup group && !(view is TabLayout))
+            else if (view is ViewGroup group && !(view is TabLayout || view is Spinner))
             {
                 for (int i = 0; i < group.ChildCount; i++)
                 {
@@ -288,9 +292,13 @@ namespace Phone
                         .Select((t, i) => $"{i}{(t.IsSelected ? "*" : "")} {t.Text}");
                     return ": " + string.Join(", ", tabTexts);
                 case Toolbar toolbar:
-                    return ": " + string.Join(" ", ShownItems(toolbar.Menu));
+                    return ShownItems(toolbar.Menu).Any() ? ": " + string.Join(" ", ShownItems(toolbar.Menu)) : "";
                 case WebView webView:
                     return ": " + webView.Url;
+                case ImageView { Bitmap: Android.Graphics.Bitmap bm } image:
+                    var m = new float[9];
+                    image.ImageMatrix.GetValues(m);
+                    return $": bitmap {bm.Width}x{bm.Height} shown {bm.Width * m[0]:0}x{bm.Height * m[4]:0}";
                 case ImageView image:
                     return image.Drawable is Android.Graphics.Drawables.Drawable d && d.ResourceId != 0 ? ": " + NameOfResource(d.ResourceId) : "";
                 case AdapterView:

@@ -70,10 +70,10 @@ namespace DorraBex.Tests
         public void Run() => Assert.True(Host.RunUntilIdle(), "the app did not come to rest");
 
         // leaves the app as its user does (open dialogs closed, then the activity finished) and starts it again
-        public void Restart()
+        public void Restart(Intent intent = null)
         {
             Quit();
-            Start();
+            Start(intent);
         }
 
         private void Quit()

@@ -93,6 +93,17 @@ namespace Android.StandIn
             }
         }
 
+        // two fingers on the view move apart (factor > 1) or together (factor < 1): a pinch on the touch screen
+        public static void Pinch(View view, float factor)
+        {
+            const float x = 540, y = 960, d = 100;
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x - d, y));
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Pointer1Down, x - d, y, x + d, y));
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, x - d * factor, y, x + d * factor, y));
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Pointer1Up, x - d * factor, y, x + d * factor, y));
+            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x - d * factor, y));
+        }
+
         // chooses a shown, enabled item of the current activity's options menu, or HomeId when the action bar shows its home button;
         // false when there is no such item to choose
         public static bool ChooseMenuItem(int itemId)

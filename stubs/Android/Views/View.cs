@@ -113,6 +113,14 @@ namespace Android.Views
             Clickable = true;
         }
 
+        // a touch goes to the view's Touch handlers first, as on Android
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            var args = new TouchEventArgs(true, e);
+            _touch?.Invoke(this, args);
+            return _touch != null && args.Handled;
+        }
+
         public virtual bool PerformClick()
         {
             if (_clickListener != null)
@@ -412,6 +420,8 @@ namespace Android.Views
     {
         private readonly float _x;
         private readonly float _y;
+        private readonly float _x2 = float.NaN;
+        private readonly float _y2;
 
         internal MotionEvent(MotionEventActions action, float x, float y)
         {
@@ -420,25 +430,67 @@ namespace Android.Views
             _y = y;
         }
 
+        // stand-in: a second finger on the screen
+        internal MotionEvent(MotionEventActions action, float x, float y, float x2, float y2) : this(action, x, y)
+        {
+            _x2 = x2;
+            _y2 = y2;
+        }
+
         public MotionEventActions Action { get; }
+
+        public int PointerCount => float.IsNaN(_x2) ? 1 : 2;
 
         public float GetX() => _x;
 
         public float GetY() => _y;
+
+        public float GetX(int pointerIndex) => pointerIndex == 0 ? _x : _x2;
+
+        public float GetY(int pointerIndex) => pointerIndex == 0 ? _y : _y2;
     }
 
-    // this phone has no multi-touch: a gesture never scales
+    // two fingers that move apart or together scale by the change of their distance, around their middle
     public partial class ScaleGestureDetector : Java.Lang.Object
     {
+        private readonly IOnScaleGestureListener _listener;
+        private float _span;
+
         public ScaleGestureDetector(Context context, IOnScaleGestureListener listener)
         {
+            _listener = listener;
         }
 
-        public float ScaleFactor => 1f;
-        public float FocusX => 0f;
-        public float FocusY => 0f;
+        public float ScaleFactor { get; private set; } = 1f;
+        public float FocusX { get; private set; }
+        public float FocusY { get; private set; }
 
-        public bool OnTouchEvent(MotionEvent e) => false;
+        public bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.PointerCount < 2)
+            {
+                return false;
+            }
+            float span = MathF.Sqrt(MathF.Pow(e.GetX(1) - e.GetX(0), 2) + MathF.Pow(e.GetY(1) - e.GetY(0), 2));
+            FocusX = (e.GetX(0) + e.GetX(1)) / 2;
+            FocusY = (e.GetY(0) + e.GetY(1)) / 2;
+            switch (e.Action)
+            {
+                case MotionEventActions.Pointer1Down:
+                    _span = span;
+                    _listener.OnScaleBegin(this);
+                    break;
+                case MotionEventActions.Move:
+                    ScaleFactor = span / _span;
+                    _span = span;
+                    _listener.OnScale(this);
+                    break;
+                case MotionEventActions.Pointer1Up:
+                    _listener.OnScaleEnd(this);
+                    break;
+            }
+            return true;
+        }
 
         public partial interface IOnScaleGestureListener : IJavaObject
         {

@@ -17,6 +17,7 @@ namespace Android.Content.Res
         {
             ["id/home"] = 0x0102002c, ["id/list"] = 0x0102000a, ["id/text1"] = 0x01020014, ["id/text2"] = 0x01020015,
             ["id/empty"] = 0x01020004, ["id/content"] = 0x01020002, ["id/title"] = 0x01020016, ["id/icon"] = 0x01020006,
+            ["id/message"] = 0x0102000b, ["id/button1"] = 0x01020019, ["id/button2"] = 0x0102001a, ["id/button3"] = 0x0102001b,
         };
         private static readonly object _lock = new object();
         private static string _loadedFrom;

@@ -20,14 +20,15 @@ namespace Android.Database.Sqlite
             _path = path;
         }
 
-        // closed by the app, it opens again on the next call (Android's helper hands out the same object to every thread)
+        // closed by the app, it opens again on the next call (Android's helper hands out the same object to every thread);
+        // foreign keys off, as Android opens a database
         private SqliteConnection Connection
         {
             get
             {
                 if (_connection == null)
                 {
-                    _connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = _path, Pooling = false }.ToString());
+                    _connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = _path, Pooling = false, ForeignKeys = false }.ToString());
                     _connection.Open();
                 }
                 return _connection;

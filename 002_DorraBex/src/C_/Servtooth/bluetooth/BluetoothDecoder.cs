@@ -195,6 +195,82 @@ namespace DorraBex.bluetooth
             return currentSiteData;
         }
 
+        /// <summary>
+        /// Decodes the data of a write command, as BluetoothEncoder lays it out, into the data of the unit that gets it.
+        /// </summary>
+        internal static void DecodeWrite(List<byte> byteData, BluetoothCommand command, SiteData unitData)
+        {
+            BluetoothDecoder d = new BluetoothDecoder();
+            d.DecodeWriteInner(byteData, command, unitData);
+        }
+
+        private void DecodeWriteInner(List<byte> bytes, BluetoothCommand command, SiteData unitData)
+        {
+            bool isProt2Capable = unitData.IsProt2Capable;
+            DataSet ds = unitData.DataSet.Clone();
+            RealTimeData rtd = unitData.RealTimeData.Clone();
+            String name = unitData.BluetoothName, password = unitData.Password;
+            DateTime pumpcontrol = unitData.CurrentTimeOfPumpControl;
+            Pointer pos = new Pointer();
+
+            if (IncludesChecksum(command) && CalculateChecksum(bytes.GetRange(0, bytes.Count - 5)) != bytes[bytes.Count - 5])
+            {
+                throw ServtoothException.CreateAndLogR(ServtoothFailure.RECEIVED_INVALID_OR_EMPTY_DATA, bytes);
+            }
+
+            if (IncludesBluetoothName(command))
+            {
+                name = DecodeString(bytes.GetRange(pos.Next(), LengthOf(PartIdent.BLUETOOTH_NAME, isProt2Capable)), LengthOf(PartIdent.BLUETOOTH_NAME, isProt2Capable)).Trim();
+                pos.Skip(LengthOf(PartIdent.BLUETOOTH_NAME, isProt2Capable) - 1);
+            }
+
+            if (IncludesDataSet(command))
+            {
+                // written without the maintenance values, which the unit keeps
+                int length = LengthOf(PartIdent.DATA_SET, isProt2Capable) - 3;
+                List<byte> dataSetBytes = bytes.GetRange(pos.Next(), length);
+                pos.Skip(length - 1);
+                dataSetBytes.AddRange(new byte[3]);
+                DataSet written = DecodeDataSet(dataSetBytes, isProt2Capable);
+                written.MaintenanceInterval = ds.MaintenanceInterval;
+                written.MaintenanceSignal = ds.MaintenanceSignal;
+                ds = written;
+            }
+
+            if (IncludesServiceValues(command))
+            {
+                ds.MaintenanceInterval = DecodeUnsignedTwoByteInt(bytes[pos.Next()], bytes[pos.Next()]);
+                ds.MaintenanceSignal = bytes[pos.Next()] == 0xFF;
+                rtd.Maintenance = DecodeUnsignedTwoByteInt(bytes[pos.Next()], bytes[pos.Next()]);
+                password = DecodeString(bytes.GetRange(pos.Next(), LengthOf(PartIdent.PASSWORD, isProt2Capable)), LengthOf(PartIdent.PASSWORD, isProt2Capable));
+                pos.Skip(LengthOf(PartIdent.PASSWORD, isProt2Capable) - 1);
+            }
+
+            if (IncludesExecuteCommand(command))
+            {
+                byte commandByte = bytes[pos.Next()];
+                if (bytes[pos.Next()] != (byte)(0xFF - commandByte))
+                {
+                    throw ServtoothException.CreateAndLogR(ServtoothFailure.NO_EXECUTE_COMMAND_PRESENT, bytes);
+                }
+                if (commandByte == (byte)BluetoothCommand.EXECUTE_RESET_MAINTENANCE_DAYS)
+                {
+                    rtd.Maintenance = 0;
+                }
+            }
+
+            if (IncludesTimeOfPumpControl(command))
+            {
+                pumpcontrol = DecodeDateTime(bytes.GetRange(pos.Next(), LengthOf(PartIdent.TIME_OF_PUMP_CONTROL, isProt2Capable)), false);
+            }
+
+            unitData.BluetoothName = name;
+            unitData.Password = password;
+            unitData.DataSet = ds;
+            unitData.RealTimeData = rtd;
+            unitData.CurrentTimeOfPumpControl = pumpcontrol;
+        }
+
         private DataSet DecodeDataSet(List<byte> bytes, bool isProt2Capable)
         {
             Pointer pos = new Pointer();
@@ -362,7 +438,7 @@ namespace DorraBex.bluetooth
             {
                 DateTime date = DecodeDateTime(bytes.GetRange(position, 6), true);
                 Incivent inc = new Incivent(asIncidents);
-                inc.Code = bytes[position + 6] & 0xFF;
+                inc.Code = bytes[position + 6] & 0x7F;
                 inc.Date = date;
                 inc.Acknowledged = ((bytes[position + 6] & 0x80) == 0x80);
                 if (inc.Code != 0 && (!asIncidents || inc.Code != 1)) // code 1 for incidents is always invalid/filler.

@@ -476,7 +476,7 @@ namespace DorraBex.helper
             {
                 Acknowledged = signed,
                 Date = dateTime,
-                Code = 0
+                Code = incident ? 12 : 21
             };
         }
     }

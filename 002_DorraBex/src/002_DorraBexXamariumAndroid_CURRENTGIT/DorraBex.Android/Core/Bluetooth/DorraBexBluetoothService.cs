@@ -395,7 +395,9 @@ namespace com.synelix.dorrabex.core.bluetooth {
             lock (_syncLock) {
                 if (_dorrabexBluetoothHandler == null) {
                     // Is not created until required to have a clean start!
-                    IHOMAppLECommunicationHandler communicationHandler = new BluetoothLECommunicationHandler(_connectedDevice, GattCallback);
+                    IHOMAppLECommunicationHandler communicationHandler = _connectedDevice?.IsFakeDevice == true
+                        ? new TestDataCommunicationHandler(_connectedDevice, GattCallback)
+                        : new BluetoothLECommunicationHandler(_connectedDevice, GattCallback);
                     _dorrabexBluetoothHandler = new DorraBexBluetoothHandler(this, communicationHandler);
                 }
 

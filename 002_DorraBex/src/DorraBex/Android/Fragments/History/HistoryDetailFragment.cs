@@ -91,7 +91,7 @@ namespace com.synelix.dorrabex.fragments.history
 
         public override bool OnOptionsItemSelected(int itemId)
         {
-            if (itemId == Resource.Id.delete)
+            if (itemId == Resource.Id.action_delete)
             {
                 if(IsAdded)
                 {
@@ -100,7 +100,7 @@ namespace com.synelix.dorrabex.fragments.history
 
                 return true;
             }
-            else if (itemId == Resource.Id.share)
+            else if (itemId == Resource.Id.action_share)
             {
                 if(IsAdded)
                 {
@@ -115,7 +115,7 @@ namespace com.synelix.dorrabex.fragments.history
 
         internal override async void ChooseShareOrSaveAndHowFragmentCallBack(int actionId, ChooseShareOrSaveAndHowFragment.Choice choice)
         {
-            if (actionId == Resource.Id.share)
+            if (actionId == Resource.Id.action_share)
             {
                 if (choice == ChooseShareOrSaveAndHowFragment.Choice.SITE_STATUS)
                 {

@@ -252,7 +252,7 @@ namespace com.synelix.dorrabex.fragments.internalTest
 
         public override bool OnOptionsItemSelected(int itemId)
         {
-            if (itemId == Resource.Id.pause)
+            if (itemId == Resource.Id.action_pause)
             {
                 ShowResumeAction();
                 HidePauseAction();
@@ -264,7 +264,7 @@ namespace com.synelix.dorrabex.fragments.internalTest
                 return true;
             }
 
-            if (itemId == Resource.Id.resume)
+            if (itemId == Resource.Id.action_resume)
             {
                 HideResumeAction();
                 ShowPauseAction();
@@ -276,7 +276,7 @@ namespace com.synelix.dorrabex.fragments.internalTest
                 return true;
             }
 
-            if (itemId == Resource.Id.disconnect)
+            if (itemId == Resource.Id.action_disconnect)
             {
                 _doOnRACompletion = DoOnRACompletion.LEAVE_PAGE;
                 _pageActive = false;

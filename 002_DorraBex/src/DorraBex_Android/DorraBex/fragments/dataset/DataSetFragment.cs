@@ -130,7 +130,7 @@ namespace com.synelix.dorrabex.fragments.dataset
 
 		public override bool OnOptionsItemSelected(int itemId)
 		{
-			if (itemId == Resource.Id.action_search)
+			if (itemId == Resource.Id.action_download_data_sets)
 			{
 				new DownloadAndParseDataSetsTask(this, "https://datasets.vendor.example/app2.0/appData.xml", Context, CreateProgressDialog(Resource.String.dataset_saving_progress)).Execute();
 				return true;

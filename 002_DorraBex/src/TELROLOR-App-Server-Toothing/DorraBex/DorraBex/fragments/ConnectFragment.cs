@@ -583,7 +583,7 @@ namespace com.synelix.dorrabex.fragments
 
         public override bool OnOptionsItemSelected(int itemId)
         {
-            if (itemId == Resource.Id.connect_search_devices)
+            if (itemId == Resource.Id.action_refresh)
             {
                 RefreshDevicesList(View);
                 return true;

@@ -103,7 +103,7 @@ namespace com.synelix.dorrabex.fragments.configuration
 
         public override bool OnOptionsItemSelected(int itemId)
         {
-            if (itemId == Resource.Id.action_settings)
+            if (itemId == Resource.Id.action_save)
             {
                 ResetFocus();
                 if (IsAdded) ChooseUploadOrSaveFragment.Show(ParentFragmentManager, this, true);

@@ -68,7 +68,7 @@ namespace com.synelix.dorrabex.fragments.service {
 
             history.Click += (sender, e) => {
                 ResetFocus();
-                Core.NavigateTo (104);
+                Core.NavigateTo (102);
             };
 
             incidents.Click += (sender, e) => {
@@ -78,7 +78,7 @@ namespace com.synelix.dorrabex.fragments.service {
 
             events.Click += (sender, e) => {
                 ResetFocus();
-                Core.NavigateTo (102);
+                Core.NavigateTo (104);
             };
 
             maintenance.Click += (sender, e) => {
@@ -161,7 +161,7 @@ namespace com.synelix.dorrabex.fragments.service {
                 }
                 return true;
             }
-            if (itemId == Resource.Id.action_reload)
+            if (itemId == Resource.Id.action_refresh)
             {
                 StartCommunication(new SingleCommandWrapper(BluetoothCommand.READ_ALL_COMMAND));
                 return true;
@@ -257,6 +257,7 @@ namespace com.synelix.dorrabex.fragments.service {
                     InitView (View);
                 });
             } else if(command == BluetoothCommand.WRITE_FROM_SERVICE_COMMAND || command == BluetoothCommand.EXECUTE_RESET_MAINTENANCE_DAYS) {
+                _oldPasswordTemp = null;
                 if (IsAdded)
                 {
                     BluetoothWriteSuccessDialog.Show(ParentFragmentManager, this);

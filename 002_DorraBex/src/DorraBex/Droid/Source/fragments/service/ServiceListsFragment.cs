@@ -79,6 +79,8 @@ namespace com.synelix.dorrabex.fragments.service {
             if (_inciventListAdapter == null) {
                 _inciventListAdapter = new InciventListAdapter (view.Context, Resource.Layout.list_row_incivent_item, _inciventList);
                 list.Adapter = _inciventListAdapter;
+                list.ChoiceMode = ChoiceMode.MultipleModal;
+                list.SetMultiChoiceModeListener(new InciventMultiChoiceListener(this));
             }
             else
             {
@@ -115,6 +117,10 @@ namespace com.synelix.dorrabex.fragments.service {
                         if (_autoRefreshActive)
                         {
                             DoRefresh();
+                        }
+                        else
+                        {
+                            BtService.StopCommunication();
                         }
                         _failureCount = 0;
                         e.Handled = true;
@@ -161,7 +167,7 @@ namespace com.synelix.dorrabex.fragments.service {
             }
             if (BtService.IsConnected)
             {
-                StartCommunication(new RepeatedCommandWrapper(command, false), true);
+                StartCommunication(_autoRefreshActive ? new RepeatedCommandWrapper(command, false) : new SingleCommandWrapper(command), true);
             }
         }
 

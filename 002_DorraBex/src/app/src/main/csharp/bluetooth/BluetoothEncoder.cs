@@ -155,6 +155,115 @@ namespace DorraBex.bluetooth
             return listByteBuffer.ToArray();
         }
 
+        // Prepares the answer of a unit to given command from the unit's own SiteData, in the byte order
+        // BluetoothDecoder reads (as the demo units answer)
+        // @param listByteBuffer the base info of the answer (command echo), the parts are added to it
+        // @return the answer including checksum and end sentinel
+        internal static List<byte> EncodeAnswer(List<byte> listByteBuffer, BluetoothCommand bluetoothCommand,
+                SiteData siteData)
+        {
+            BluetoothEncoder encoder = new BluetoothEncoder();
+            return encoder.EncodeAnswerInner(listByteBuffer, bluetoothCommand, siteData);
+        }
+
+        private List<byte> EncodeAnswerInner(List<byte> listByteBuffer, BluetoothCommand bluetoothCommand,
+                SiteData siteData)
+        {
+            bool isProt2Capable = siteData.IsProt2Capable;
+            DataSet dataSet = siteData.DataSet;
+            RealTimeData realTimeData = siteData.RealTimeData;
+
+            if (IncludesBluetoothName(bluetoothCommand))
+            {
+                listByteBuffer = EncodeString(listByteBuffer, siteData.BluetoothName,
+                        LengthOf(PartIdent.BLUETOOTH_NAME, isProt2Capable));
+            }
+            if (IncludesDataSet(bluetoothCommand))
+            {
+                listByteBuffer = EncodeDataSet(listByteBuffer, dataSet);
+                listByteBuffer = EncodeTwobyteInt(listByteBuffer, dataSet.MaintenanceInterval);
+                listByteBuffer.Add(EncodeYesNoBoolean(dataSet.MaintenanceSignal));
+            }
+            if (IncludesPassword(bluetoothCommand))
+            {
+                listByteBuffer = EncodeString(listByteBuffer, siteData.Password,
+                        LengthOf(PartIdent.PASSWORD, isProt2Capable));
+            }
+            if (IncludesRealTime(bluetoothCommand))
+            {
+                listByteBuffer = EncodeRealTimeData(listByteBuffer, realTimeData, dataSet.MeasuringSystem,
+                        isProt2Capable);
+            }
+            if (IncludesEvents(bluetoothCommand))
+            {
+                listByteBuffer = EncodeIncivents(listByteBuffer, realTimeData.EventList);
+            }
+            if (IncludesIncidents(bluetoothCommand))
+            {
+                listByteBuffer = EncodeIncivents(listByteBuffer, realTimeData.IncidentList);
+            }
+            if (IncludesTimeOfPumpControl(bluetoothCommand))
+            {
+                listByteBuffer = EncodeDateTime(listByteBuffer, siteData.CurrentTimeOfPumpControl);
+            }
+            if (IncludesInternalTestData(bluetoothCommand))
+            {
+                // the unit's data holds no internal test data to answer with
+                throw ServtoothException.CreateAndLogR(ServtoothFailure.UNKNOWN_DATA_PART, "Encoding internal test data");
+            }
+            if (IncludesPCMVersion(bluetoothCommand))
+            {
+                listByteBuffer = EncodeTwobyteInt(listByteBuffer, siteData.VersionPCMSoftware);
+                listByteBuffer = EncodeTwobyteInt(listByteBuffer, siteData.VersionPCMHardware);
+            }
+            if (IncludesChecksum(bluetoothCommand))
+            {
+                listByteBuffer.Add(CalculateChecksum(listByteBuffer));
+            }
+
+            return EncodeString(listByteBuffer, "*ET#", 4);
+        }
+
+        // encodes real time data as a unit sends it
+        private List<byte> EncodeRealTimeData(List<byte> bytes, RealTimeData rt, MeasuringSystem measuringSystem,
+                bool isProt2Capable)
+        {
+            bytes.Add((byte)rt.CurrentValueOne);
+            bytes.Add((byte)rt.CurrentValueTwo);
+            bytes.Add((byte)rt.TemperatureOne);
+            bytes.Add((byte)rt.TemperatureTwo);
+            if (MeasuringSystem.FLOAT == measuringSystem)
+            {
+                bytes.Add((byte)((rt.FloatOneActive ? MASK_FLOAT_ONE_ACTIVE : 0) | (rt.FloatTwoActive ? MASK_FLOAT_TWO_ACTIVE : 0)
+                        | (rt.FloatThreeActive ? MASK_FLOAT_THREE_ACTIVE : 0)));
+                bytes.Add(0x00);
+            }
+            else
+            {
+                bytes = EncodeTwobyteInt(bytes, rt.Level);
+            }
+            bytes.Add(EncodeHandOffAuto(rt.HandOffAutoOne));
+            bytes.Add(EncodeHandOffAuto(rt.HandOffAutoTwo));
+            bytes.Add((byte)rt.BatteryVoltage);
+            bytes = EncodeFourbyteLong(bytes, rt.StartCountOne);
+            bytes = EncodeFourbyteLong(bytes, rt.StartCountTwo);
+            bytes = EncodeTwobyteInt(bytes, rt.OnTimeOne);
+            bytes = EncodeTwobyteInt(bytes, rt.OnTimeTwo);
+            bytes = EncodeTwobyteInt(bytes, rt.Maintenance);
+            bytes.Add(EncodeYesNoBoolean(rt.FloatAlarmActive));
+            bytes.Add((byte)((rt.LedOperational ? MASK_OPERATIONAL_LED : 0) | (rt.LedAlarm ? MASK_ALARM_LED : 0)
+                    | (rt.LedMalfunctioningOne ? MASK_MALFUNCTIONING_ONE_LED : 0) | (rt.LedHandOffOne ? MASK_HAND_OFF_AUTO_ONE_LED : 0)));
+            bytes.Add((byte)((rt.LedRunningOne ? MASK_RUNNING_ONE_LED : 0) | (rt.LedMalfunctioningTwo ? MASK_MALFUNCTIONING_TWO_LED : 0)
+                    | (rt.LedHandOffTwo ? MASK_HAND_OFF_AUTO_TWO_LED : 0) | (rt.LedRunningTwo ? MASK_RUNNING_TWO_LED : 0)));
+            if (isProt2Capable)
+            {
+                bytes.Add((byte)((rt.LedDryRunningProtection ? MASK_DRY_RUNNING_PROTECTION_LED : 0) | (rt.LedRemoteLock ? MASK_REMOTE_LOCK_LED : 0)
+                        | (rt.LedLeackageMonitoringOne ? MASK_LEAKAGE_MONITORING_LED_ONE : 0) | (rt.LedLeackageMonitoringTwo ? MASK_LEAKAGE_MONITORING_LED_TWO : 0)));
+            }
+
+            return bytes;
+        }
+
         // encodes dataset for communication (not including dataset name)
         // @param bytes
         // @param ds
@@ -284,6 +393,26 @@ namespace DorraBex.bluetooth
         {
             // not needed as pump will never send incidents or events
             return null;
+        }
+
+        // encodes incidents or events as a unit sends them: 50 entries of date and code, unused ones empty
+        private List<byte> EncodeIncivents(List<byte> bytes, List<Incivent> incivents)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                Incivent inc = i < (incivents?.Count ?? 0) ? incivents[i] : null;
+                if (inc == null || inc.Date == default)
+                {
+                    bytes.AddRange(new byte[6]);
+                }
+                else
+                {
+                    bytes = EncodeDateTime(bytes, inc.Date);
+                }
+                bytes.Add((byte)((inc?.Code ?? 0) | (inc?.Acknowledged == true ? MASK_INCIVENT_SIGNED : 0)));
+            }
+
+            return bytes;
         }
 
         // encodes given string to byte array, if it is of correct length

@@ -73,7 +73,7 @@ namespace com.synelix.dorrabex.fragments.help
 
         public override bool OnOptionsItemSelected(int itemId)
         {
-            if (itemId == Resource.Id.open_pdf_externally)
+            if (itemId == Resource.Id.action_open_in_external_viewer)
             {
                 PrivacyFragment privacyFragment = null;
                 

@@ -117,6 +117,12 @@ namespace com.synelix.dorrabex.fragments.help
 
         private void UpdateAcceptButtonState()
         {
+            if (View == null)
+            {
+                // rendered while the view is still being created: OnResume shows the state
+                return;
+            }
+
             var active = _settings.AcceptedVersionOfPrivacy;
             if (active != null && active.Equals(PRIVACY_VIEWED_PROOF_STUB) && !active.Equals("4"))
             {

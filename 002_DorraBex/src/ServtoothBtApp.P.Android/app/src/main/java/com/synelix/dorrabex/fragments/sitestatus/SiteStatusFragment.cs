@@ -206,7 +206,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
 
     public override bool OnOptionsItemSelected(int itemId)
     {
-        if (itemId == Resource.Id.bar_action_save)
+        if (itemId == Resource.Id.action_save)
         {
             if (IsAdded)
             {
@@ -216,7 +216,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
             return true;
         }
 
-        if (itemId == Resource.Id.bar_action_share)
+        if (itemId == Resource.Id.action_share)
         {
             if (IsAdded)
             {
@@ -226,7 +226,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
             return true;
         }
 
-        if (itemId == Resource.Id.bar_action_edit_ds)
+        if (itemId == Resource.Id.action_edit)
         {
             Core.NavigateTo(ServtoothCore.NAV_PCM_CONFIGURATION);
             return true;
@@ -241,7 +241,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
         var dataCopy = Core.CurrentSiteData!.Clone();
         _blockIncomingData = false;
 
-        if (actionId == Resource.Id.bar_action_save)
+        if (actionId == Resource.Id.action_save)
         {
             if (choice == ChooseShareOrSaveAndHowFragment.Choice.SITE_STATUS)
             {
@@ -261,7 +261,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
             }
         }
 
-        if (actionId == Resource.Id.bar_action_share)
+        if (actionId == Resource.Id.action_share)
         {
             if (choice == ChooseShareOrSaveAndHowFragment.Choice.SITE_STATUS)
             {
@@ -371,6 +371,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
     protected override bool ShouldDismissProgressDialog(ServtoothFailure? failure,
         BluetoothCommand? decodedCommand)
     {
+        System.Console.Error.WriteLine($"DBG10 dismiss? {failure} {decodedCommand} {_initialReadEventsDone} {_initialReadIncidentsDone}");
         return failure is not null || (_initialReadEventsDone && _initialReadIncidentsDone);
     }
 
