@@ -102,7 +102,9 @@ namespace DorraBex.Tests
         }
 
         [Fact]
-        public void EachObjectKindComesBackWithEveryField()
+        public void EachObjectKindComesBackWithEveryField() => AssertRoundTrips();
+
+        private static void AssertRoundTrips()
         {
             for (int round = 0; round < 6; round++)
             {
@@ -201,14 +203,7 @@ namespace DorraBex.Tests
             Assert.Equal(Readout(3).BluetoothName, handler.GetHistoricData(1).BluetoothName);
 
             // the added columns sit where the mappers read them
-            settings = Fill(new ServtoothSettings(), 4, "Id");
-            handler.UpdateSettings(settings);
-            AssertSame(settings, Open().GetSettings(), "Id");
-            dataSet = handler.AddDataSet(Fill(new DataSet(), 4, NOT_STORED));
-            AssertSame(dataSet, handler.GetDataSet(dataSet.Id), NOT_STORED);
-            HistoricData historic = handler.AddHistoricData(Readout(4));
-            AssertSame(historic, handler.GetHistoricData(historic.Id), NOT_STORED);
-            AssertSame(historic.RealTimeData, handler.GetHistoricData(historic.Id).RealTimeData, "Id");
+            AssertRoundTrips();
         }
     }
 }

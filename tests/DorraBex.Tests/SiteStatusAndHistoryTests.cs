@@ -1,6 +1,9 @@
 using System;
+using System.IO;
+using System.Text;
 using System.Threading;
-using com.synelix.dorrabex.core;
+using Android.Content;
+using Android.StandIn;
 using DorraBex.helper;
 using Xunit;
 
@@ -28,6 +31,46 @@ namespace DorraBex.Tests
             Assert.True(condition());
         }
 
+        private static void Save(AppSession app, string name) =>
+            app.Do("menu action_save", "tap list 1", "type title_input " + name, "tap button1");
+
+        // the shared data-set file (the app writes it base64-encoded)
+        private static string SharedFile() => Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(
+            Host.FilePathOf((Android.Net.Uri)((Intent)Host.ExternalIntents[^1].Extras.Get(Intent.ExtraIntent)).Extras.Get(Intent.ExtraStream)))));
+
+        [Fact]
+        public void TheFourTabsShowTheConnectedUnitsValuesAndEditOpensItsDataSet()
+        {
+            using var app = new AppSession();
+            Connect(app, 2);
+            string screen = app.Screen.Print();
+            Assert.Contains("text_modeltype_rt TextView: \"TV2Float\"", screen);
+            Assert.Contains("start_count_one_rt TextView: \"22\"", screen);
+            Assert.DoesNotContain("current_value_two_rt", screen);
+            Assert.DoesNotContain("action_edit", screen);
+            screen = app.Do("tap sliding_tabs 1");
+            Assert.Contains("fab_siteStatus_ds_datasetName TextView: \"V2Float\"", screen);
+            Assert.Contains("fab_siteStatus_ds_floatType TextView: \"2\"", screen);
+            Assert.DoesNotContain("fab_siteStatus_ds_alarmLevel", screen);
+            Assert.Contains("menu: action_save action_share action_edit", screen);
+            Assert.Contains("0. No flow (12) | ", app.Do("tap sliding_tabs 2"));
+            Assert.Contains("20. Pump 1 start (21) | -", app.Do("tap sliding_tabs 3"));
+
+            app.Do("drawer 1", "tap lv_devices 1");
+            WaitFor(app, () => !app.Screen.Print().Contains("Reading data"));
+            screen = app.Screen.Print();
+            Assert.Contains("text_modeltype_rt TextView: \"TDouble\"", screen);
+            Assert.Contains("current_value_two_rt TextView: \"10.0 A\"", screen);
+            Assert.Contains("led_operational_text TextView: \"87 %\"", screen);
+            screen = app.Do("tap sliding_tabs 1");
+            Assert.Contains("fab_siteStatus_ds_measuringSystem TextView: \"Pressure\"", screen);
+            Assert.Contains("fab_siteStatus_ds_alarmLevel TextView: \"100 A\"", screen);
+
+            app.Do("menu action_edit", "type authentication_input 4662", "tap button1");
+            Assert.Equal("Configuration", app.Screen.Title);
+            Assert.Contains("settings_configuration_dataSetNameField TextView: \"TSetDouble\"", app.Screen.Print());
+        }
+
         [Fact]
         public void RefreshAndTheAutomaticRefreshReadTheUnitAgain()
         {
@@ -41,6 +84,7 @@ namespace DorraBex.Tests
                 unitDataSet.MaxOnTime = 150;
                 WaitFor(app, () => app.Screen.Print().Contains("\"150 min\""));
 
+                // automatic refresh off: the page keeps its values until refresh is chosen
                 app.Do("menu sitestatus_auto_refresh");
                 unitDataSet.MaxOnTime = 120;
                 Thread.Sleep(1500);
@@ -52,6 +96,76 @@ namespace DorraBex.Tests
             {
                 unitDataSet.MaxOnTime = 200;
             }
+        }
+
+        [Fact]
+        public void AReadoutSavedUnderANameOpensAfterARestartWithTheSameValues()
+        {
+            using var app = new AppSession();
+            Connect(app, 1);
+            string screen = app.Do("menu action_save", "tap list 1", "type title_input ", "tap button1");
+            Assert.Contains("title_mismatch TextView: \"Invalid input\"", screen);
+            app.Do("type title_input Pumps A", "tap button1");
+            app.Do("menu action_save", "tap list 0", "type title_input PumpsDS", "tap button1");
+
+            app.Restart();
+            Assert.Contains("0. Pumps A | ", app.Do("drawer 6"));
+            screen = app.Do("tap history_list_view 0");
+            Assert.Equal("Pumps A", app.Screen.Title);
+            Assert.Contains("text_modeltype_rt TextView: \"TDouble\"", screen);
+            Assert.Contains("temp_two_rt TextView: \"43 °C\"", screen);
+            Assert.Contains("fab_siteStatus_ds_datasetName TextView: \"TSetDouble\"", app.Do("tap sliding_tabs 1"));
+            Assert.Contains("20. No flow (12) | -", app.Do("tap sliding_tabs 2"));
+            Assert.Contains("0. Pump 1 start (21) | ", app.Do("tap sliding_tabs 3"));
+            Assert.Contains("PumpsDS | ", app.Do("drawer 4"));
+        }
+
+        [Fact]
+        public void TheSiteStatusAndAReadoutAreSharedAsTextOrDataSetFile()
+        {
+            using var app = new AppSession();
+            Connect(app, 2);
+            string screen = app.Do("menu action_share", "tap list 2");
+            Assert.Contains(">> other app: android.intent.action.CHOOSER -> android.intent.action.SEND text/plain", screen);
+            Assert.Contains("Site name : TV2Float", screen);
+            Assert.Contains("Floats : 2", screen);
+
+            screen = app.Do("menu action_share", "tap list 0");
+            Assert.Contains("SEND text/dorrabex file ", screen);
+            Assert.Contains("V2Float", SharedFile());
+            screen = app.Do("menu action_share", "tap list 1");
+            Assert.Contains("SEND message/rfc822 subject \"DorraBex data set request\" file ", screen);
+
+            Save(app, "Float");
+            app.Do("drawer 6", "tap history_list_view 0");
+            screen = app.Do("menu action_share", "tap list 2");
+            Assert.Contains("Site name : TV2Float", screen);
+            Assert.Contains("Incidents\n  20", screen);
+            app.Do("menu action_share", "tap list 0");
+            Assert.Contains("V2Float", SharedFile());
+        }
+
+        [Fact]
+        public void AReadoutIsDeletedOnItsPageAndSeveralAtOnceInTheSelection()
+        {
+            using var app = new AppSession();
+            Connect(app, 3);
+            Save(app, "R1");
+            Save(app, "R2");
+            Save(app, "R3");
+            Save(app, "R4");
+
+            app.Do("drawer 6", "tap history_list_view 0", "menu action_delete", "tap button1");
+            Assert.Equal("History", app.Screen.Title);
+            Assert.DoesNotContain("R1 |", app.Screen.Print());
+
+            string screen = app.Do("hold history_list_view 0", "tap history_list_view 2", "menu share");
+            Assert.Contains("R2\n  Site name : TV2Press", screen);
+            Assert.Contains("R4\n  Site name : TV2Press", screen);
+            screen = app.Do("hold history_list_view 0", "tap history_list_view 1", "menu delete");
+            Assert.Contains("0. R4 | ", screen);
+            Assert.DoesNotContain("R2 |", screen);
+            Assert.DoesNotContain("R3 |", screen);
         }
     }
 }

@@ -12,6 +12,7 @@ using com.synelix.dorrabex.core.bluetooth;
 using com.synelix.dorrabex.core.objects;
 using DorraBex.bluetooth.commandwrapper;
 using DorraBex.enums;
+using DorraBex.helper;
 using DorraBex.objects;
 using Xunit;
 
@@ -118,21 +119,32 @@ namespace DorraBex.Tests
         [Fact]
         public void AnErrorAnswerShowsTheFailureAndRepeatedOnesEndTheConnection()
         {
+            DataSet unitDataSet = TestDataCreator.CreateTestDataSetOne();
             using var app = new AppSession();
-            Connect(app, 3);
-            app.Do("drawer 1", "wait 4", "wait 4", "tap button2");
+            try
+            {
+                Connect(app, 0);
+                app.Do("drawer 1", "wait 4", "wait 4", "tap button2");
 
-            // the demo units have no internal test data: they answer the error byte
-            Send(BluetoothCommand.TEST_READ_DATA);
-            WaitFor(app, () => app.Screen.Print().Contains("Error number: 1209"));
-            Assert.False(BtService.IsConnected);
+                // a data set the unit cannot put into its answer: it answers the error byte
+                unitDataSet.AlarmHandling = (AlarmHandling)9;
+                Send(BluetoothCommand.READ_DATA_SET_COMMAND);
+                WaitFor(app, () => app.Screen.Print().Contains("Error number: 1209"));
+                Assert.False(BtService.IsConnected);
 
-            app.Do("tap button1", "wait 4", "wait 4", "tap button2", "tap lv_devices 3");
-            Assert.Equal("Site status", app.Screen.Title);
-            Send(Enumerable.Repeat(BluetoothCommand.TEST_READ_DATA, 5).ToArray());
-            WaitFor(app, () => app.Screen.Print().Contains("The connection to the unit was lost."));
-            Assert.False(BtService.IsConnected);
-            Assert.Null(Core.CurrentSiteData);
+                unitDataSet.AlarmHandling = AlarmHandling.BLINKING;
+                app.Do("tap button1", "wait 4", "wait 4", "tap button2", "tap lv_devices 0");
+                Assert.Equal("Site status", app.Screen.Title);
+                unitDataSet.AlarmHandling = (AlarmHandling)9;
+                Send(Enumerable.Repeat(BluetoothCommand.READ_DATA_SET_COMMAND, 5).ToArray());
+                WaitFor(app, () => app.Screen.Print().Contains("The connection to the unit was lost."));
+                Assert.False(BtService.IsConnected);
+                Assert.Null(Core.CurrentSiteData);
+            }
+            finally
+            {
+                unitDataSet.AlarmHandling = AlarmHandling.BLINKING;
+            }
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace DorraBex.objects
             _testData = testData;
         }
 
-        // the answer of the unit to a command (base info: the command echo and two bytes), or the error byte if it has none
+        // the answer of the unit to a command (base info: the command echo and two bytes), or the error byte if it cannot give one
         internal List<byte> GetData(BluetoothCommand command, BluetoothCommandHelper bluetoothCommandHelper)
         {
             try

@@ -208,8 +208,8 @@ namespace DorraBex.bluetooth
             }
             if (IncludesInternalTestData(bluetoothCommand))
             {
-                // the unit's data holds no internal test data to answer with
-                throw ServtoothException.CreateAndLogR(ServtoothFailure.UNKNOWN_DATA_PART, "Encoding internal test data");
+                // the demo units' data holds no internal test readings: all zero
+                listByteBuffer.AddRange(new byte[LengthOf(PartIdent.INTERNAL_TEST_DATA, isProt2Capable)]);
             }
             if (IncludesPCMVersion(bluetoothCommand))
             {

@@ -26,6 +26,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
     private Toolbar? _myToolbar;
 
     private bool _autoRefreshActive = false;
+    private bool _refreshRequested = false;
 
     private bool _initialReadEventsDone = false;
     private bool _initialReadIncidentsDone = false;
@@ -159,6 +160,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
         var command = GetCommandForTab();
         if (BtService.IsConnected)
         {
+            _refreshRequested = true;
             StartCommunication(new RepeatedCommandWrapper(command, false), true);
         }
         else
@@ -347,8 +349,9 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
         }
         else
         {
-            if (_autoRefreshActive)
+            if (_autoRefreshActive || _refreshRequested)
             {
+                _refreshRequested = false;
                 RefreshView();
             }
         }
@@ -371,7 +374,6 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
     protected override bool ShouldDismissProgressDialog(ServtoothFailure? failure,
         BluetoothCommand? decodedCommand)
     {
-        System.Console.Error.WriteLine($"DBG10 dismiss? {failure} {decodedCommand} {_initialReadEventsDone} {_initialReadIncidentsDone}");
         return failure is not null || (_initialReadEventsDone && _initialReadIncidentsDone);
     }
 
