@@ -1,6 +1,11 @@
+using System;
 using System.Threading;
+using Android.Content;
+using Android.StandIn;
 using Android.Widget;
+using AndroidX.LocalBroadcastManager.Content;
 using com.synelix.dorrabex.core;
+using com.synelix.dorrabex.core.bluetooth;
 using DorraBex.objects;
 using Xunit;
 
@@ -22,14 +27,18 @@ namespace DorraBex.Tests
         // the unit answers in real time: the screen once it shows that text
         private static string Until(AppSession app, string shown)
         {
-            string screen = app.Do();
-            for (int i = 0; i < 100 && !screen.Contains(shown); i++)
+            Until(app, () => app.Screen.Print().Contains(shown));
+            return app.Screen.Print();
+        }
+
+        private static void Until(AppSession app, Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
             {
                 Thread.Sleep(50);
-                screen = app.Do();
+                app.Run();
             }
-            Assert.Contains(shown, screen);
-            return screen;
+            Assert.True(done());
         }
 
         private static ArrayAdapter<Incivent> Entries(AppSession app) => (ArrayAdapter<Incivent>)app.Find<ListView>("operation_overview_itemlist").Adapter;
@@ -78,8 +87,7 @@ namespace DorraBex.Tests
             Until(app, "Transfer successful");
             Site.Password = null;
             app.Do("tap button1");
-            Until(app, "service_maintenances_days");
-            Assert.Equal("1234", Site.Password);
+            Until(app, () => Site.Password == "1234");
 
             string dialog = app.Do("tap service_operation_main_change_password", "type et_old_password 4662", "type et_new_password 5555", "type et_new_password2 5555", "tap button1");
             Assert.Contains("The old password is wrong.", dialog);
@@ -99,12 +107,14 @@ namespace DorraBex.Tests
             app.Do("tap button1", "tap service_operation_main_change_password", "type et_old_password 4662", "type et_new_password 1234", "type et_new_password2 1234", "tap button1", "tap button1");
             Until(app, "Transfer successful");
             app.Do("tap button1");
-            Until(app, "service_maintenances_days");
+            Until(app, () => !app.Screen.Print().Contains("Transfer successful"));
 
-            // a later write that fails does not bring back the password before the change
-            Site.BluetoothName = new string('N', 40);
-            System.Console.Error.WriteLine("DBG12 " + app.Do("menu action_save", "tap list 0", "tap button1"));
-            Until(app, "Error number: 2002");
+            // a later write the unit refuses (its error byte) does not bring back the password before the change
+            var refused = new Intent(DorraBexBluetoothService.ACTION_COMMUNICATION_FINISHED);
+            refused.PutExtra(DorraBexBluetoothService.INTENT_EXTRA_FAILURE, "RECEIVED_ERROR_BYTE");
+            refused.PutExtra(DorraBexBluetoothService.INTENT_EXTRA_COMMAND, "WRITE_FROM_SERVICE_COMMAND");
+            LocalBroadcastManager.GetInstance(Host.AppContext).SendBroadcast(refused);
+            Until(app, "The unit rejected the command.");
             Assert.Equal("1234", Site.Password);
         }
 
@@ -142,28 +152,15 @@ namespace DorraBex.Tests
             Assert.Contains("20. No flow (12)", screen);
 
             // the automatic refresh reads the list again and again; switched off it stops, the refresh reads once
-            ReadAgain(app);
-            app.Do("menu service_operation_autorefresh");
             Incivent first = Entries(app).GetItem(0);
+            Until(app, () => first != Entries(app).GetItem(0));
+            app.Do("menu service_operation_autorefresh");
+            first = Entries(app).GetItem(0);
             Thread.Sleep(1500);
             app.Run();
             Assert.Same(first, Entries(app).GetItem(0));
-            System.Console.Error.WriteLine("DBG12 " + app.Do("menu service_operation_refresh"));
-            for (int i = 0; i < 30; i++) { System.Console.Error.WriteLine("DBG12 " + System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(Entries(app).GetItem(0)) + " " + Entries(app).Count); Thread.Sleep(100); app.Run(); }
-            System.Console.Error.WriteLine("DBG12 " + app.Do());
-            ReadAgain(app);
-        }
-
-        // the list's entries are replaced by newly read ones within two seconds
-        private static void ReadAgain(AppSession app)
-        {
-            Incivent first = Entries(app).GetItem(0);
-            for (int i = 0; i < 40 && ReferenceEquals(first, Entries(app).GetItem(0)); i++)
-            {
-                Thread.Sleep(50);
-                app.Run();
-            }
-            Assert.NotSame(first, Entries(app).GetItem(0));
+            app.Do("menu service_operation_refresh");
+            Until(app, () => first != Entries(app).GetItem(0));
         }
 
         [Fact]

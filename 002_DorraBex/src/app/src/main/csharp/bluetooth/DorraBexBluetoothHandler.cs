@@ -93,7 +93,6 @@ namespace DorraBex.bluetooth
                 LOGGER.LogVar("commandWrapper", _commandWrapper?.ToString());
                 LOGGER.LogVar("isBusy", IsBusy);
 
-                System.Console.Error.WriteLine($"DBG12H start stopped={_isStopped} busy={_isBusy} wrapper={_commandWrapper}");
                 if (_isStopped || _isBusy)
                 {
                     return;
