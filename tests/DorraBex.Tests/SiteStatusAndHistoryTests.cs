@@ -159,8 +159,9 @@ namespace DorraBex.Tests
             Assert.Equal("History", app.Screen.Title);
             Assert.DoesNotContain("R1 |", app.Screen.Print());
 
-            string screen = app.Do("hold history_list_view 0", "tap history_list_view 2", "menu share");
+            string screen = app.Do("hold history_list_view 0", "tap history_list_view 1", "tap history_list_view 2", "tap history_list_view 1", "menu share");
             Assert.Contains("R2\n  Site name : TV2Press", screen);
+            Assert.DoesNotContain("R3\n  Site name", screen);
             Assert.Contains("R4\n  Site name : TV2Press", screen);
             screen = app.Do("hold history_list_view 0", "tap history_list_view 1", "menu delete");
             Assert.Contains("0. R4 | ", screen);

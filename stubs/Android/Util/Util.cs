@@ -18,11 +18,11 @@ namespace Android.Util
     {
         private readonly SortedList<int, bool> _map = new SortedList<int, bool>();
 
-        internal SparseBooleanArray(IEnumerable<int> trueKeys)
+        internal SparseBooleanArray(IEnumerable<KeyValuePair<int, bool>> states)
         {
-            foreach (int key in trueKeys)
+            foreach (var state in states)
             {
-                _map[key] = true;
+                _map[state.Key] = state.Value;
             }
         }
 

@@ -259,7 +259,7 @@ namespace Android.Widget
 
     public abstract partial class AbsListView : AdapterView
     {
-        private readonly SortedSet<int> _checked = new SortedSet<int>();
+        private readonly SortedList<int, bool> _checked = new SortedList<int, bool>();
         private ChoiceMode _choiceMode;
         private IMultiChoiceModeListener _multiChoice;
         private ActionMode _mode;
@@ -281,7 +281,7 @@ namespace Android.Widget
 
         public SparseBooleanArray CheckedItemPositions => _choiceMode == ChoiceMode.None ? null : new SparseBooleanArray(_checked);
 
-        public bool IsItemChecked(int position) => _checked.Contains(position);
+        public bool IsItemChecked(int position) => _checked.TryGetValue(position, out bool value) && value;
 
         public void SetMultiChoiceModeListener(IMultiChoiceModeListener listener) => _multiChoice = listener;
 
@@ -295,7 +295,7 @@ namespace Android.Widget
                     _checked.Clear();
                     if (value)
                     {
-                        _checked.Add(position);
+                        _checked[position] = true;
                     }
                     return;
             }
@@ -303,14 +303,16 @@ namespace Android.Widget
             {
                 return;
             }
-            bool changed = value ? _checked.Add(position) : _checked.Remove(position);
+            // as Android, an unchecked row stays in CheckedItemPositions with false until the choices are cleared
+            bool changed = IsItemChecked(position) != value;
+            _checked[position] = value;
             if (_mode != null)
             {
                 if (changed)
                 {
                     _multiChoice.OnItemCheckedStateChanged(_mode, position, RawAdapter?.GetItemId(position) ?? position, value);
                 }
-                if (_checked.Count == 0)
+                if (!_checked.ContainsValue(true))
                 {
                     _mode?.Finish();
                 }

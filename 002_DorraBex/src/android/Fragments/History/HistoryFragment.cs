@@ -91,7 +91,8 @@ namespace com.synelix.dorrabex.fragments.history
 
             for (int i = 0; i < selectedItems.Size(); i++)
             {
-                selectedEntries.Add(_historicDataList[selectedItems.KeyAt(i)]);
+                if (selectedItems.ValueAt(i))
+                    selectedEntries.Add(_historicDataList[selectedItems.KeyAt(i)]);
             }
 
             return selectedEntries;

@@ -202,7 +202,8 @@ namespace com.synelix.dorrabex.fragments.dataset
 			SparseBooleanArray checkedItemPositions = dataSets.CheckedItemPositions;
 			for (int k = 0; k < checkedItemPositions.Size(); k++)
 			{
-				selected.Add(_dataSetList[checkedItemPositions.KeyAt(k)]);
+				if (checkedItemPositions.ValueAt(k))
+					selected.Add(_dataSetList[checkedItemPositions.KeyAt(k)]);
 			}
 
 			return selected;
