@@ -142,10 +142,10 @@ namespace DorraBex.Tests
         {
             using var app = new AppSession();
             OpenService(app, 1, "service_maintenances_days TextView: \"125\"");
-            string screen = app.Do("tap service_operation_overview_events");
+            string screen = app.Do("tap service_operation_overview_history");
             Assert.Equal("Events", app.Screen.Title);
             Assert.Contains("20. Pump 1 start (21)", screen);
-            Assert.Contains("dataset_name_value TextView: \"TSetDouble\"", app.Do("back", "tap service_operation_overview_history"));
+            Assert.Contains("dataset_name_value TextView: \"TSetDouble\"", app.Do("back", "tap service_operation_overview_events"));
 
             screen = app.Do("back", "tap service_operation_overview_incidents");
             Assert.Equal("Incidents", app.Screen.Title);

@@ -68,7 +68,7 @@ namespace com.synelix.dorrabex.fragments.service {
 
             history.Click += (sender, e) => {
                 ResetFocus();
-                Core.NavigateTo (102);
+                Core.NavigateTo (104);
             };
 
             incidents.Click += (sender, e) => {
@@ -78,7 +78,7 @@ namespace com.synelix.dorrabex.fragments.service {
 
             events.Click += (sender, e) => {
                 ResetFocus();
-                Core.NavigateTo (104);
+                Core.NavigateTo (102);
             };
 
             maintenance.Click += (sender, e) => {
