@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Android.Content;
 using Android.StandIn;
 using Android.Views;
@@ -69,7 +70,18 @@ namespace DorraBex.Tests
 
         public void Run() => Assert.True(Host.RunUntilIdle(), "the app did not come to rest");
 
-        // leaves the app as its user does (open dialogs closed, then the activity finished) and starts it again
+        // a unit answers in the background in real time: runs the app until the condition holds
+        public void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+                Run();
+            }
+            Assert.True(condition());
+        }
+
+        // leaves the app as its user does (back until it is closed) and starts it again
         public void Restart(Intent intent = null)
         {
             Quit();
@@ -78,9 +90,9 @@ namespace DorraBex.Tests
 
         private void Quit()
         {
-            for (int i = 0; i < 5 && Host.OpenDialogs.Count > 0; i++)
+            for (int i = 0; i < 10 && Host.CurrentActivity != null; i++)
             {
-                Host.OpenDialogs[^1].Dismiss();
+                Host.Back();
                 Run();
             }
             Host.CurrentActivity?.Finish();

@@ -27,19 +27,10 @@ namespace DorraBex.Tests
         // the unit answers in real time: the screen once it shows that text
         private static string Until(AppSession app, string shown)
         {
-            Until(app, () => app.Screen.Print().Contains(shown));
+            app.WaitFor(() => app.Screen.Print().Contains(shown));
             return app.Screen.Print();
         }
 
-        private static void Until(AppSession app, Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++)
-            {
-                Thread.Sleep(50);
-                app.Run();
-            }
-            Assert.True(done());
-        }
 
         private static ArrayAdapter<Incivent> Entries(AppSession app) => (ArrayAdapter<Incivent>)app.Find<ListView>("operation_overview_itemlist").Adapter;
 
@@ -87,7 +78,7 @@ namespace DorraBex.Tests
             Until(app, "Transfer successful");
             Site.Password = null;
             app.Do("tap button1");
-            Until(app, () => Site.Password == "1234");
+            app.WaitFor(() => Site.Password == "1234");
 
             string dialog = app.Do("tap service_operation_main_change_password", "type et_old_password 4662", "type et_new_password 5555", "type et_new_password2 5555", "tap button1");
             Assert.Contains("The old password is wrong.", dialog);
@@ -107,7 +98,7 @@ namespace DorraBex.Tests
             app.Do("tap button1", "tap service_operation_main_change_password", "type et_old_password 4662", "type et_new_password 1234", "type et_new_password2 1234", "tap button1", "tap button1");
             Until(app, "Transfer successful");
             app.Do("tap button1");
-            Until(app, () => !app.Screen.Print().Contains("Transfer successful"));
+            app.WaitFor(() => !app.Screen.Print().Contains("Transfer successful"));
 
             // a later write the unit refuses (its error byte) does not bring back the password before the change
             var refused = new Intent(DorraBexBluetoothService.ACTION_COMMUNICATION_FINISHED);
@@ -153,14 +144,14 @@ namespace DorraBex.Tests
 
             // the automatic refresh reads the list again and again; switched off it stops, the refresh reads once
             Incivent first = Entries(app).GetItem(0);
-            Until(app, () => first != Entries(app).GetItem(0));
+            app.WaitFor(() => first != Entries(app).GetItem(0));
             app.Do("menu service_operation_autorefresh");
             first = Entries(app).GetItem(0);
             Thread.Sleep(1500);
             app.Run();
             Assert.Same(first, Entries(app).GetItem(0));
             app.Do("menu service_operation_refresh");
-            Until(app, () => first != Entries(app).GetItem(0));
+            app.WaitFor(() => first != Entries(app).GetItem(0));
         }
 
         [Fact]

@@ -17,19 +17,9 @@ namespace DorraBex.Tests
         {
             app.Do("drawer 1", "wait 4", "wait 4", "tap button2", "tap lv_devices " + unit);
             Assert.Equal("Site status", app.Screen.Title);
-            WaitFor(app, () => !app.Screen.Print().Contains("Reading data"));
+            app.WaitFor(() => !app.Screen.Print().Contains("Reading data"));
         }
 
-        // the unit is read in the background in real time
-        private static void WaitFor(AppSession app, Func<bool> condition)
-        {
-            for (int i = 0; i < 60 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-                app.Run();
-            }
-            Assert.True(condition());
-        }
 
         private static void Save(AppSession app, string name) =>
             app.Do("menu action_save", "tap list 1", "type title_input " + name, "tap button1");
@@ -57,7 +47,7 @@ namespace DorraBex.Tests
             Assert.Contains("20. Pump 1 start (21) | -", app.Do("tap sliding_tabs 3"));
 
             app.Do("drawer 1", "tap lv_devices 1");
-            WaitFor(app, () => !app.Screen.Print().Contains("Reading data"));
+            app.WaitFor(() => !app.Screen.Print().Contains("Reading data"));
             screen = app.Screen.Print();
             Assert.Contains("text_modeltype_rt TextView: \"TDouble\"", screen);
             Assert.Contains("current_value_two_rt TextView: \"10.0 A\"", screen);
@@ -82,7 +72,7 @@ namespace DorraBex.Tests
                 Assert.Contains("fab_siteStatus_ds_maxOnTime TextView: \"200 min\"", app.Do("tap sliding_tabs 1"));
 
                 unitDataSet.MaxOnTime = 150;
-                WaitFor(app, () => app.Screen.Print().Contains("\"150 min\""));
+                app.WaitFor(() => app.Screen.Print().Contains("\"150 min\""));
 
                 // automatic refresh off: the page keeps its values until refresh is chosen
                 app.Do("menu sitestatus_auto_refresh");
@@ -90,7 +80,7 @@ namespace DorraBex.Tests
                 Thread.Sleep(1500);
                 Assert.Contains("\"150 min\"", app.Do("wait 1"));
                 app.Do("menu sitestatus_refresh");
-                WaitFor(app, () => app.Screen.Print().Contains("\"120 min\""));
+                app.WaitFor(() => app.Screen.Print().Contains("\"120 min\""));
             }
             finally
             {

@@ -36,16 +36,6 @@ namespace DorraBex.Tests
             app.Do("tap lv_devices " + unit);
         }
 
-        // the background communication goes on in real time: wait until it is there
-        private static void WaitFor(AppSession app, Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-                app.Run();
-            }
-            Assert.True(condition());
-        }
 
         private static void Send(params BluetoothCommand[] commands)
         {
@@ -70,7 +60,7 @@ namespace DorraBex.Tests
             Assert.True(site.RealTimeData.LedDryRunningProtection && !site.RealTimeData.LedOperational);
 
             Send(BluetoothCommand.READ_INCIDENTS_COMMAND, BluetoothCommand.READ_EVENTS_COMMAND);
-            WaitFor(app, () => Core.CurrentSiteData.RealTimeData.EventList?.Count == 21 && Core.CurrentSiteData.RealTimeData.IncidentList?.Count == 21);
+            app.WaitFor(() => Core.CurrentSiteData.RealTimeData.EventList?.Count == 21 && Core.CurrentSiteData.RealTimeData.IncidentList?.Count == 21);
             List<Incivent> incidents = Core.CurrentSiteData.RealTimeData.IncidentList;
             Assert.All(incidents, i => Assert.Equal(12, i.Code));
             Assert.Equal(7, incidents.Count(i => i.Acknowledged));
@@ -96,7 +86,7 @@ namespace DorraBex.Tests
             filter.AddAction(DorraBexBluetoothService.ACTION_COMMUNICATION_FINISHED);
             LocalBroadcastManager.GetInstance(Host.AppContext).RegisterReceiver(new Receiver(finished), filter);
             Send(BluetoothCommand.WRITE_DATA_SET_COMMAND, BluetoothCommand.WRITE_FROM_SERVICE_COMMAND, BluetoothCommand.EXECUTE_RESET_MAINTENANCE_DAYS);
-            WaitFor(app, () => finished.Count == 3);
+            app.WaitFor(() => finished.Count == 3);
             Assert.Equal(new[] { "WRITE_DATA_SET_COMMAND", "WRITE_FROM_SERVICE_COMMAND", "EXECUTE_RESET_MAINTENANCE_DAYS" }, finished);
 
             // the connected unit is read again; unconfigured now, it opens the data-set page
@@ -129,7 +119,7 @@ namespace DorraBex.Tests
                 // a data set the unit cannot put into its answer: it answers the error byte
                 unitDataSet.AlarmHandling = (AlarmHandling)9;
                 Send(BluetoothCommand.READ_DATA_SET_COMMAND);
-                WaitFor(app, () => app.Screen.Print().Contains("Error number: 1209"));
+                app.WaitFor(() => app.Screen.Print().Contains("Error number: 1209"));
                 Assert.False(BtService.IsConnected);
 
                 unitDataSet.AlarmHandling = AlarmHandling.BLINKING;
@@ -137,7 +127,7 @@ namespace DorraBex.Tests
                 Assert.Equal("Site status", app.Screen.Title);
                 unitDataSet.AlarmHandling = (AlarmHandling)9;
                 Send(Enumerable.Repeat(BluetoothCommand.READ_DATA_SET_COMMAND, 5).ToArray());
-                WaitFor(app, () => app.Screen.Print().Contains("The connection to the unit was lost."));
+                app.WaitFor(() => app.Screen.Print().Contains("The connection to the unit was lost."));
                 Assert.False(BtService.IsConnected);
                 Assert.Null(Core.CurrentSiteData);
             }
