@@ -115,7 +115,8 @@ namespace DorraBex.Tests
         {
             using var app = new AppSession();
             Connect(app, 2);
-            string screen = app.Do("menu action_share", "tap list 2");
+            Assert.Contains("-- dialog: Share as --", app.Do("menu action_share"));
+            string screen = app.Do("tap list 2");
             Assert.Contains(">> other app: android.intent.action.CHOOSER -> android.intent.action.SEND text/plain", screen);
             Assert.Contains("Site name : TV2Float", screen);
             Assert.Contains("Floats : 2", screen);

@@ -40,7 +40,7 @@ namespace com.synelix.dorrabex.fragments.dialogs
         {
             AlertDialog.Builder builder = new AlertDialog.Builder(Activity);
 
-            if (_actionId == Resource.Id.share_control_panel_action)
+            if (_actionId == Resource.Id.action_share)
             {
                 builder.SetTitle(Resource.String.choose_share);
             } else
