@@ -21,7 +21,13 @@ namespace Phone
             Host.Start(intent);
             while (true)
             {
-                Host.RunUntilIdle();
+                // the units answer in the background: what they post within a moment is shown with this step
+                var settle = System.Diagnostics.Stopwatch.StartNew();
+                do
+                {
+                    Host.RunUntilIdle();
+                }
+                while (settle.ElapsedMilliseconds < 2000 && Host.WaitForPost(500));
                 Console.Write(screen.Print());
                 if (Host.CurrentActivity == null)
                 {

@@ -160,6 +160,25 @@ namespace Android.StandIn
 
         private const int ShortDelayMillis = 500;
 
+        // waits up to the given time for a message that background work posts; true when one is due
+        public static bool WaitForPost(int timeoutMillis)
+        {
+            var watch = Stopwatch.StartNew();
+            lock (_lock)
+            {
+                while (!_queue.Any(q => q.Due <= Now))
+                {
+                    long left = timeoutMillis - watch.ElapsedMilliseconds;
+                    if (left <= 0)
+                    {
+                        return false;
+                    }
+                    Monitor.Wait(_lock, (int)Math.Min(left, 50));
+                }
+                return true;
+            }
+        }
+
         public static void AdvanceTime(long millis) => Interlocked.Add(ref _offsetMillis, millis);
 
         public static string FindResourceFile(string folder, string name, string language = null)
