@@ -28,6 +28,7 @@ namespace Android.Views
         private EventHandler<FocusChangeEventArgs> _focusChange;
         private EventHandler<TouchEventArgs> _touch;
         private View _focused;
+        private bool _layoutPosted;
 
         // set by Fragment.RegisterForContextMenu: a long press builds the menu, a chosen item goes back to the fragment
         internal Action<IContextMenu, IContextMenuContextMenuInfo> ContextMenuCreator;
@@ -87,6 +88,24 @@ namespace Android.Views
                 }
                 return v;
             }
+        }
+
+        // a layout pass on the next turn of the queue, once however often it is asked for, while the view is on the screen
+        internal void PostLayout(Action layout)
+        {
+            if (_layoutPosted)
+            {
+                return;
+            }
+            _layoutPosted = true;
+            Host.Post(() =>
+            {
+                _layoutPosted = false;
+                if (IsAttachedToWindow)
+                {
+                    layout();
+                }
+            });
         }
 
         public View FindViewById(int id) => id == -1 ? null : FindViewTraversal(id);

@@ -103,7 +103,6 @@ namespace Android.Widget
         private IAdapter _adapter;
         private IOnItemClickListener _itemClickListener;
         private EventHandler<ItemClickEventArgs> _itemClick;
-        private bool _layoutPosted;
 
         protected AdapterView(Context context) : base(context)
         {
@@ -176,22 +175,7 @@ namespace Android.Widget
         }
 
         // the adapter is asked for its views on the next layout pass (posted), once the view is on the screen
-        internal void RequestItemLayout()
-        {
-            if (_layoutPosted)
-            {
-                return;
-            }
-            _layoutPosted = true;
-            Host.Post(() =>
-            {
-                _layoutPosted = false;
-                if (IsAttachedToWindow)
-                {
-                    LayoutItems();
-                }
-            });
-        }
+        internal void RequestItemLayout() => PostLayout(LayoutItems);
 
         internal virtual void LayoutItems()
         {

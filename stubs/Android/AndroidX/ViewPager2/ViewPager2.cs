@@ -35,7 +35,6 @@ namespace AndroidX.ViewPager2.Widget
         private readonly List<OnPageChangeCallback> _callbacks = new List<OnPageChangeCallback>();
         private AndroidX.RecyclerView.Widget.RecyclerView.Adapter _adapter;
         private int _reported = -1;
-        private bool _layoutPosted;
 
         public ViewPager2(Context context) : base(context)
         {
@@ -92,22 +91,7 @@ namespace AndroidX.ViewPager2.Widget
             RequestPageLayout();
         }
 
-        private void RequestPageLayout()
-        {
-            if (_layoutPosted)
-            {
-                return;
-            }
-            _layoutPosted = true;
-            Host.Post(() =>
-            {
-                _layoutPosted = false;
-                if (IsAttachedToWindow)
-                {
-                    LayoutPage();
-                }
-            });
-        }
+        private void RequestPageLayout() => PostLayout(LayoutPage);
 
         private void LayoutPage()
         {
