@@ -300,25 +300,13 @@ namespace Phone
                     image.ImageMatrix.GetValues(m);
                     return $": bitmap {bm.Width}x{bm.Height} shown {bm.Width * m[0]:0}x{bm.Height * m[4]:0}";
                 case ImageView image:
-                    return image.Drawable is Android.Graphics.Drawables.Drawable d && d.ResourceId != 0 ? ": " + NameOfResource(d.ResourceId) : "";
+                    return image.Drawable is Android.Graphics.Drawables.Drawable d && d.ResourceId != 0 ? ": " + NameOf(d.ResourceId) : "";
                 case AdapterView:
                     return ":";
                 case ViewGroup:
                     return view.Clickable ? "" : null;
                 default:
                     return "";
-            }
-        }
-
-        private static string NameOfResource(int id)
-        {
-            try
-            {
-                return Activity.Resources.GetResourceEntryName(id);
-            }
-            catch (Exception)
-            {
-                return "";
             }
         }
 
