@@ -14,16 +14,18 @@ namespace DorraBex.Tests
         {
             using var app = new AppSession();
             app.Do("drawer 4");
-            app.Do("tap dataset_overview_listview " + Row(app, "E-FLOAT-1"), "menu action_edit", "tap tabs 1",
-                "type et_max_on_time 5", "menu action_save", "tap list 1", "type title_input Pump5", "tap button1");
+            string parameters = app.Do("tap dataset_overview_listview " + Row(app, "D-PRS-PEAK"), "menu action_edit", "tap tabs 1");
+            app.Do("type et_max_on_time 5", "tap spinner_switchOver " + Regex.Match(parameters, @"(\d) Pump 2 base load").Groups[1].Value,
+                "menu action_save", "tap list 1", "type title_input Pump5", "tap button1");
             Assert.Equal("Pump5", app.Find<Android.Widget.TextView>("dataset_name_value").Text);
 
             app.Restart();
             app.Do("drawer 4");
-            Assert.Contains("E-FLOAT-1 |", app.Screen.Print());
+            Assert.Contains("D-PRS-PEAK |", app.Screen.Print());
             string detail = app.Do("tap dataset_overview_listview " + Row(app, "Pump5"));
             Assert.Contains("dataset_maxStartTime_value TextView: \"5 h\"", detail);
-            Assert.Contains("dataset_description_value TextView: \"Single pump, float switches\"", detail);
+            Assert.Contains("dataset_description_value TextView: \"Dual pump, bubbler, peak load\"", detail);
+            Assert.Contains("dataset_switchOver_value TextView: \"Pump 2 base load\"", detail);
         }
 
         [Fact]

@@ -111,6 +111,7 @@ namespace DorraBex.Tests
             Assert.Contains("-- dialog: Download failed --", app.Screen.Print());
             Assert.Contains("The data sets could not be read.", app.Screen.Print());
             Assert.DoesNotContain("IMP-A", app.Do("tap button1"));
+            Assert.DoesNotContain("Download failed", app.Do("drawer 0", "drawer 4"));
         }
     }
 }

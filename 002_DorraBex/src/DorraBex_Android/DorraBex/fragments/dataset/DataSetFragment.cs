@@ -179,6 +179,7 @@ namespace com.synelix.dorrabex.fragments.dataset
 			}
 			
 			// Failure
+			Core.TempXmlFile = null;
 			var failureTextId = failure switch
 			{
 				ServtoothFailure.DOWNLOAD_CANCELED => Resource.String.dataset_download_connection_error,

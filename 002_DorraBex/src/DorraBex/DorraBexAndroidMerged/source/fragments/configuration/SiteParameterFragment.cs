@@ -256,8 +256,8 @@ public class SiteParameterFragment : ServtoothFragment,
 		_switchOverNameList ??= new List<string>
 		{
 			GetString(Resource.String.switchOverSpinner_entry_shiftTime),
-			GetString(Resource.String.switchOverSpinner_entry_pumpTwoBase),
 			GetString(Resource.String.switchOverSpinner_entry_pumpOneBase),
+			GetString(Resource.String.switchOverSpinner_entry_pumpTwoBase),
 			GetString(Resource.String.switchOverSpinner_entry_none)
 		};
 
