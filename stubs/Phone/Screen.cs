@@ -59,7 +59,7 @@ namespace Phone
             return text.ToString();
         }
 
-        // one command: tap <id> [n], hold <id> <n>, type <id> <text>, menu <id>, drawer [n], back, wait <seconds>, pinch <id> <factor>
+        // one command: tap <id> [n], hold <id> <n>, type <id> <text>, menu <id or title>, drawer [n], back, wait <seconds>, pinch <id> <factor>
         public void Do(string command)
         {
             string[] words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -68,6 +68,10 @@ namespace Phone
                 return;
             }
             int? n = words.Length > 2 && int.TryParse(words[2], out int i) ? i : null;
+            if (Host.OpenDialogs.Count > 0 && (words[0] == "menu" || words[0] == "drawer"))
+            {
+                throw new ArgumentException("a dialog is open: tap its views or go back");
+            }
             switch (words[0])
             {
                 case "tap":
@@ -83,7 +87,7 @@ namespace Phone
                     edit.ClearFocus();
                     break;
                 case "menu":
-                    ChooseMenuItem(words[1]);
+                    ChooseMenuItem(command.Trim().Substring(4).Trim());
                     break;
                 case "drawer":
                     if (words.Length > 1)
@@ -115,19 +119,11 @@ namespace Phone
             }
         }
 
-        // the shown view with that id name: in the topmost dialog first, then on the page
+        // the shown view with that id name: in the topmost dialog while one is open (the page beneath takes no touch), else on the page
         public View Find(string idName)
         {
-            int id = IdOf(idName);
-            foreach (View root in Host.OpenDialogs.Reverse().Select(d => (View)d.Decor).Append(Activity.Decor))
-            {
-                View view = FindShown(root, id);
-                if (view != null)
-                {
-                    return view;
-                }
-            }
-            throw new ArgumentException("no such view on the screen: " + idName);
+            View root = Host.OpenDialogs.Count > 0 ? Host.OpenDialogs[^1].Decor : Activity.Decor;
+            return FindShown(root, IdOf(idName)) ?? throw new ArgumentException("no such view on the screen: " + idName);
         }
 
         public static int IdOf(string idName)
@@ -182,30 +178,25 @@ namespace Phone
             }
         }
 
-        private void ChooseMenuItem(string idName)
+        // a shown item of the context menu, the selection, the options menu or a shown toolbar, by its id name or its title
+        private void ChooseMenuItem(string nameOrTitle)
         {
-            int id = IdOf(idName);
-            foreach (IMenu menu in new[] { Host.ContextMenu, Host.ActionMode?.Menu })
+            var menus = new[] { Host.ContextMenu, Host.ActionMode?.Menu, Activity.OptionsMenu }
+                .Concat(Views(Activity.Decor).OfType<Toolbar>().Where(t => t.IsShown).Select(t => t.Menu));
+            foreach (IMenu menu in menus.Where(m => m != null))
             {
-                if (menu?.FindItem(id)?.IsVisible == true)
+                IMenuItem item = Items(menu).FirstOrDefault(i => i.IsVisible && (NameOf(i.ItemId) == nameOrTitle || i.Title == nameOrTitle));
+                if (item != null)
                 {
-                    menu.PerformIdentifierAction(id, MenuPerformFlags.None);
+                    if (!item.IsEnabled)
+                    {
+                        throw new ArgumentException("the menu item is disabled: " + nameOrTitle);
+                    }
+                    menu.PerformIdentifierAction(item.ItemId, MenuPerformFlags.None);
                     return;
                 }
             }
-            if (Host.ChooseMenuItem(id))
-            {
-                return;
-            }
-            foreach (Toolbar toolbar in Views(Activity.Decor).OfType<Toolbar>())
-            {
-                if (toolbar.IsShown && toolbar.Menu.FindItem(id)?.IsVisible == true)
-                {
-                    toolbar.Menu.PerformIdentifierAction(id, MenuPerformFlags.None);
-                    return;
-                }
-            }
-            throw new ArgumentException("no such menu item shown: " + idName);
+            throw new ArgumentException("no such menu item shown: " + nameOrTitle);
         }
 
         private static IEnumerable<View> Views(View view)
@@ -221,16 +212,15 @@ namespace Phone
             }
         }
 
+        private static IEnumerable<IMenuItem> Items(IMenu menu) => Enumerable.Range(0, menu?.Size() ?? 0).Select(menu.GetItem);
+
+        // each shown item: its id name (none for an item without id) and title, its icon where one is set, and whether it is disabled
         private static IEnumerable<string> ShownItems(IMenu menu)
         {
-            for (int i = 0; menu != null && i < menu.Size(); i++)
-            {
-                IMenuItem item = menu.GetItem(i);
-                if (item.IsVisible)
-                {
-                    yield return NameOf(item.ItemId);
-                }
-            }
+            return Items(menu).Where(item => item.IsVisible).Select(item =>
+                (item.ItemId == 0 ? "" : NameOf(item.ItemId) + " ") + $"\"{item.Title}\""
+                + (item.Icon is Android.Graphics.Drawables.Drawable icon ? $" [{NameOf(icon.ResourceId)}]" : "")
+                + (item.IsEnabled ? "" : " (disabled)"));
         }
 
         private static string NameOf(int id)
@@ -255,7 +245,7 @@ namespace Phone
             string line = Describe(view);
             if (line != null && (name != null || view is TextView { Text.Length: > 0 }))
             {
-                text.AppendLine($"{indent}{name ?? "-"} {view.Kind}{line}".Replace("\n", "\n" + indent + "    "));
+                text.AppendLine($"{indent}{name ?? "-"} {view.Kind}{line}{Dimmed(view)}".Replace("\n", "\n" + indent + "    "));
             }
             if (view is AdapterView list && !(view is Spinner))
             {
@@ -313,8 +303,21 @@ namespace Phone
         private static IEnumerable<string> Texts(View view)
         {
             return Views(view).Where(v => v.IsShown || v.Visibility == ViewStates.Visible).OfType<TextView>()
-                .Select(t => t is CompoundButton c ? $"{t.Text} [{(c.Checked ? "on" : "off")}]" : t.Text)
-                .Where(t => !string.IsNullOrEmpty(t));
+                .Where(t => !string.IsNullOrEmpty(t.Text))
+                .Select(t => (t is CompoundButton c ? $"{t.Text} [{(c.Checked ? "on" : "off")}]" : t.Text) + Dimmed(t));
+        }
+
+        // a view that the code dims (alpha below 1, itself or a parent) is shown dimmed
+        private static string Dimmed(View view)
+        {
+            for (View v = view; v != null; v = v.Parent as View)
+            {
+                if (v.Alpha < 1)
+                {
+                    return " (dimmed)";
+                }
+            }
+            return "";
         }
 
         private static string Describe(Intent intent)
@@ -334,6 +337,10 @@ namespace Phone
                 if (i.Data != null)
                 {
                     text.Append(" " + (Host.FilePathOf(i.Data) ?? i.Data.ToString()));
+                }
+                if (i.Extras.Get(Intent.ExtraEmail) is string[] recipients)
+                {
+                    text.Append(" to " + string.Join(", ", recipients));
                 }
                 if (i.GetStringExtra(Intent.ExtraSubject) is string subject)
                 {

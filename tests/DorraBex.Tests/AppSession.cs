@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Android.Content;
 using Android.StandIn;
@@ -36,6 +37,8 @@ namespace DorraBex.Tests
         public AppSession(bool throughIntro = true, Intent intent = null, string dataDir = null)
         {
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "dorrabex-test-" + Guid.NewGuid().ToString("N"));
+            // a new phone: the demo units as they are made, not as an earlier test left them
+            typeof(DorraBex.helper.TestDataCreator).GetField("_testDevices", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Start(intent);
             if (throughIntro)
             {

@@ -53,15 +53,17 @@ namespace DorraBex.Tests
             using var app = new AppSession();
             app.Do("drawer 4");
             app.Do("tap dataset_overview_listview " + Row(app, "E-FLOAT-1"), "menu action_edit", "tap tabs 1", "type et_max_on_time 9",
-                "menu action_save", "tap list 0", "wait 7");
+                "menu action_save", "tap list 0", "wait 4", "wait 4", "tap button2");
             Assert.Equal("Connect", app.Screen.Title);
             app.Do("tap lv_devices " + Row(app, "TV2Float"), "wait 5", "type authentication_input 4662", "tap button1");
             Assert.Contains("et_max_on_time EditText: \"9\"", app.Screen.Print());
             Assert.Contains("The values on the unit will be overwritten.", app.Screen.Print());
             Assert.Contains("The data set was written to the unit.", app.Do("tap button1", "wait 3"));
-            app.Do("tap button1", "wait 3", "drawer 1", "wait 7");
+            app.Do("tap button1", "wait 3", "drawer 1", "wait 4", "wait 4", "tap button2");
 
-            string status = app.Do("tap lv_devices " + Row(app, "TV2Float"), "wait 5", "tap sliding_tabs 1");
+            app.Do("tap lv_devices " + Row(app, "TV2Float"), "wait 5");
+            app.WaitFor(() => Android.StandIn.Host.OpenDialogs.Count == 0);
+            string status = app.Do("tap sliding_tabs 1");
             Assert.Equal("Site status", app.Screen.Title);
             Assert.Contains("fab_siteStatus_ds_maxOnTime TextView: \"9 ", status);
         }

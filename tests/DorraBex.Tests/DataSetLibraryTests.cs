@@ -81,7 +81,7 @@ namespace DorraBex.Tests
             Assert.Contains("E-420-250 |", app.Do("tap button1"));
 
             app.Do("hold dataset_overview_listview " + Row(app, "Mine1"), "tap dataset_overview_listview " + Row(app, "Mine2"));
-            Assert.Contains("message/rfc822 subject \"DorraBex data set request\"", app.Do("menu action_share_list", "tap list 1"));
+            Assert.Contains("message/rfc822 to datasets@vendor.example subject \"DorraBex data set request\"", app.Do("menu action_share_list", "tap list 1"));
             string xml = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(SharedFile())));
             Assert.Contains("Mine1", xml);
             Assert.Contains("Mine2", xml);

@@ -11,7 +11,7 @@ namespace DorraBex.Tests
         private static void OpenTestPage(AppSession app)
         {
             app.Restart();
-            app.Do("drawer 12", "wait 7", "tap lv_devices 0", "wait 3");
+            app.Do("drawer 12", "wait 4", "wait 4", "tap button2", "tap lv_devices 0", "wait 3");
             Assert.Contains("authentication_fail", app.Do("type authentication_input 1234", "tap button1"));
             app.Do("type authentication_input 4662", "tap button1", "wait 3");
             Assert.Equal("Test page", app.Screen.Title);
@@ -26,10 +26,14 @@ namespace DorraBex.Tests
             app.Do(Enumerable.Repeat("tap helpSubDevByQuanobex", 11).ToArray());
             OpenTestPage(app);
             Assert.Contains("board_version_label TextView: \"TSingle\"", app.Screen.Print());
-            Assert.Contains("menu: action_pause action_disconnect", app.Screen.Print());
+            // the unit's own readings: temperature, battery, current of TSingle
+            Assert.Contains("temp_pump_one_value TextView: \"15\"", app.Screen.Print());
+            Assert.Contains("battery_voltage_value TextView: \"20\"", app.Screen.Print());
+            Assert.Contains("current_pump_one_value TextView: \"22\"", app.Screen.Print());
+            Assert.Contains("menu: action_pause \"Pause\" action_disconnect \"Disconnect\"", app.Screen.Print());
 
-            Assert.Contains("menu: action_resume action_disconnect", app.Do("menu action_pause"));
-            Assert.Contains("menu: action_pause action_disconnect", app.Do("menu action_resume", "wait 3"));
+            Assert.Contains("menu: action_resume \"Resume\" action_disconnect", app.Do("menu action_pause"));
+            Assert.Contains("menu: action_pause \"Pause\" action_disconnect", app.Do("menu action_resume", "wait 3"));
 
             app.Do("menu action_disconnect", "wait 3");
             Assert.Equal("Home", app.Screen.Title);

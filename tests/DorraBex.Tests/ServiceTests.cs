@@ -83,6 +83,14 @@ namespace DorraBex.Tests
             string dialog = app.Do("tap service_operation_main_change_password", "type et_old_password 4662", "type et_new_password 5555", "type et_new_password2 5555", "tap button1");
             Assert.Contains("The old password is wrong.", dialog);
             Assert.Contains("The values on the unit will be overwritten.", app.Do("type et_old_password 1234", "tap button1"));
+
+            // the unit keeps its new password: disconnected on the Connect page, found again, it asks for the new one
+            app.Do("tap button2", "drawer 1", "wait 4", "wait 4", "tap button2", "hold lv_devices 1");
+            Assert.Contains("1. TDouble | Not connected", app.Do("menu Disconnect"));
+            Assert.Contains("authentication_fail", app.Do("drawer 0", "tap start_nav_grid 3", "wait 4", "wait 4", "tap button2",
+                "tap lv_devices 1", "type authentication_input 4662", "tap button1"));
+            app.Do("type authentication_input 1234", "tap button1");
+            Assert.Equal("Service", app.Screen.Title);
         }
 
         [Fact]
@@ -145,7 +153,7 @@ namespace DorraBex.Tests
             // the automatic refresh reads the list again and again; switched off it stops, the refresh reads once
             Incivent first = Entries(app).GetItem(0);
             app.WaitFor(() => first != Entries(app).GetItem(0));
-            app.Do("menu service_operation_autorefresh");
+            Assert.Contains("service_operation_autorefresh \"Auto refresh\" [ic_sync_disabled_black_36dp]", app.Do("menu service_operation_autorefresh"));
             first = Entries(app).GetItem(0);
             Thread.Sleep(1500);
             app.Run();
@@ -163,7 +171,9 @@ namespace DorraBex.Tests
             Assert.False(Entries(app).GetItem(12).Acknowledged);
 
             Assert.Contains("selection 2:", app.Do("hold operation_overview_itemlist 12", "tap operation_overview_itemlist 14"));
-            Assert.DoesNotContain("selection", app.Do("menu service_incident_acknowledge"));
+            string list = app.Do("menu service_incident_acknowledge");
+            Assert.DoesNotContain("selection", list);
+            Assert.Contains("14. No flow (12) (dimmed)", list);
             Assert.True(Entries(app).GetItem(12).Acknowledged && Entries(app).GetItem(14).Acknowledged);
             Assert.False(Entries(app).GetItem(13).Acknowledged);
         }

@@ -42,11 +42,11 @@ namespace DorraBex.Tests
             Assert.Contains("fab_siteStatus_ds_datasetName TextView: \"V2Float\"", screen);
             Assert.Contains("fab_siteStatus_ds_floatType TextView: \"2\"", screen);
             Assert.DoesNotContain("fab_siteStatus_ds_alarmLevel", screen);
-            Assert.Contains("menu: action_save action_share action_edit", screen);
+            Assert.Contains("menu: action_save \"Save\" action_share \"Share\" action_edit \"Edit\"", screen);
             Assert.Contains("0. No flow (12) | ", app.Do("tap sliding_tabs 2"));
             Assert.Contains("20. Pump 1 start (21) | -", app.Do("tap sliding_tabs 3"));
 
-            app.Do("drawer 1", "tap lv_devices 1");
+            app.Do("drawer 1", "wait 4", "wait 4", "tap button2", "tap lv_devices 1");
             app.WaitFor(() => !app.Screen.Print().Contains("Reading data"));
             screen = app.Screen.Print();
             Assert.Contains("text_modeltype_rt TextView: \"TDouble\"", screen);
@@ -125,7 +125,7 @@ namespace DorraBex.Tests
             Assert.Contains("SEND text/dorrabex file ", screen);
             Assert.Contains("V2Float", SharedFile());
             screen = app.Do("menu action_share", "tap list 1");
-            Assert.Contains("SEND message/rfc822 subject \"DorraBex data set request\" file ", screen);
+            Assert.Contains("SEND message/rfc822 to datasets@pump-vendor.example subject \"DorraBex data set request\" file ", screen);
 
             Save(app, "Float");
             app.Do("drawer 6", "tap history_list_view 0");

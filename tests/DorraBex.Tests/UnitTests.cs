@@ -34,6 +34,7 @@ namespace DorraBex.Tests
             Assert.Contains("4. TV2420mA | Not connected", list);
             app.Do("tap button2");
             app.Do("tap lv_devices " + unit);
+            app.WaitFor(() => Host.OpenDialogs.Count == 0);
         }
 
 

@@ -359,10 +359,12 @@ namespace Android.Widget
                 return false;
             }
             _multiChoice.OnPrepareActionMode(mode, mode.Menu);
+            // as Android, the list lays its rows out again when the selection mode ends
             mode.Finished += () =>
             {
                 _mode = null;
                 _checked.Clear();
+                RequestItemLayout();
             };
             _mode = mode;
             Host.ActionMode = mode;

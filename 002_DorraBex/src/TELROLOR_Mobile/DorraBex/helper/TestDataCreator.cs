@@ -8,15 +8,21 @@ namespace DorraBex.helper
     public static class TestDataCreator
     {
         private static DataSet _testDataSetOne, _testDataSetTwo;
+        private static List<ServtoothDevice> _testDevices;
 
         internal static List<ServtoothDevice> GetTestDevices()
         {
+            if (_testDevices != null)
+            {
+                return _testDevices;
+            }
             List<ServtoothDevice> devices = new List<ServtoothDevice>();
             devices.Add(CreateTestDataObjectOne());
             devices.Add(CreateTestDataObjectTwo());
             devices.Add(CreateTestDataObjectThree());
             devices.Add(CreateTestDataObjectFour());
             devices.Add(CreateTestDataObjectFive());
+            _testDevices = devices;
             return devices;
         }
 

@@ -368,6 +368,9 @@ namespace com.synelix.dorrabex.core.bluetooth {
             if (_connectedDevice is ServtoothLEDevice leDevice) {
                 _connectionHandler.DisconnectFromDevice(leDevice);
             }
+            else if (_connectedDevice != null) {
+                _connectedDevice.Connected = false;
+            }
             
             _connectedDevice = null;
             _gattCallback = null;

@@ -39,6 +39,7 @@ namespace DorraBex.objects
             try
             {
                 BluetoothDecoder.DecodeWrite(new List<byte>(data), command, _testData);
+                Name = _testData.BluetoothName;
             }
             catch (Exception)
             {

@@ -208,8 +208,8 @@ namespace DorraBex.bluetooth
             }
             if (IncludesInternalTestData(bluetoothCommand))
             {
-                // the demo units' data holds no internal test readings: all zero
-                listByteBuffer.AddRange(new byte[LengthOf(PartIdent.INTERNAL_TEST_DATA, isProt2Capable)]);
+                listByteBuffer = EncodeInternalTestData(listByteBuffer, realTimeData, dataSet.MeasuringSystem,
+                        LengthOf(PartIdent.INTERNAL_TEST_DATA, isProt2Capable));
             }
             if (IncludesPCMVersion(bluetoothCommand))
             {
@@ -260,6 +260,31 @@ namespace DorraBex.bluetooth
                 bytes.Add((byte)((rt.LedDryRunningProtection ? MASK_DRY_RUNNING_PROTECTION_LED : 0) | (rt.LedRemoteLock ? MASK_REMOTE_LOCK_LED : 0)
                         | (rt.LedLeackageMonitoringOne ? MASK_LEAKAGE_MONITORING_LED_ONE : 0) | (rt.LedLeackageMonitoringTwo ? MASK_LEAKAGE_MONITORING_LED_TWO : 0)));
             }
+
+            return bytes;
+        }
+
+        // encodes the internal test readings as a unit sends them, from its real time data: level (floats), regulator,
+        // remote lock and power fail flags, battery, currents, pressure (3 bytes), 4-20 mA, temperatures, pump and alarm flags
+        private List<byte> EncodeInternalTestData(List<byte> bytes, RealTimeData rt, MeasuringSystem measuringSystem, int length)
+        {
+            int start = bytes.Count;
+            bytes.Add((byte)((rt.FloatOneActive ? MASK_FIRST_BIT : 0) | (rt.FloatTwoActive ? MASK_SECOND_BIT : 0)
+                    | (rt.FloatThreeActive ? MASK_THIRD_BIT : 0) | (rt.FloatAlarmActive ? MASK_FOURTH_BIT : 0)));
+            bytes.Add(rt.LedRemoteLock ? MASK_THIRD_BIT : (byte)0);
+            bytes.Add(0x00);
+            bytes = EncodeTwobyteInt(bytes, rt.BatteryVoltage);
+            bytes = EncodeTwobyteInt(bytes, rt.CurrentValueOne);
+            bytes = EncodeTwobyteInt(bytes, rt.CurrentValueTwo);
+            bytes = EncodeFourbyteLong(bytes, MeasuringSystem.PRESSURE == measuringSystem ? rt.Level : 0);
+            bytes.RemoveAt(bytes.Count - 1);
+            bytes = EncodeTwobyteInt(bytes, MeasuringSystem.FOUR_TWENTY_MA == measuringSystem ? rt.Level : 0);
+            bytes = EncodeTwobyteInt(bytes, rt.TemperatureOne);
+            bytes = EncodeTwobyteInt(bytes, rt.TemperatureTwo);
+            bytes.Add((byte)((rt.LedRunningOne ? MASK_FIRST_BIT : 0) | (rt.LedMalfunctioningOne ? MASK_SECOND_BIT : 0)
+                    | (rt.LedRunningTwo ? MASK_THIRD_BIT : 0) | (rt.LedMalfunctioningTwo ? MASK_FOURTH_BIT : 0)
+                    | (rt.LedAlarm ? MASK_SEVENTH_BIT : 0)));
+            bytes.AddRange(new byte[length - (bytes.Count - start)]);
 
             return bytes;
         }
