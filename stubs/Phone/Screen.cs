@@ -283,10 +283,10 @@ namespace Phone
                 case CompoundButton button:
                     return $": \"{button.Text}\" [{(button.Checked ? "on" : "off")}]";
                 case TextView textView:
-                    return $": \"{textView.Text}\"";
+                    return textView.Text.Length == 0 && !string.IsNullOrEmpty(textView.Hint) ? $": hint \"{textView.Hint}\"" : $": \"{textView.Text}\"";
                 case Spinner spinner:
                     var entries = spinner.ItemViews.Select((v, i) => $"{i} {string.Join(" ", Texts(v))}");
-                    return $": {spinner.SelectedItemPosition} ({string.Join(", ", entries)})";
+                    return $": {(spinner.Prompt != null ? $"\"{spinner.Prompt}\" " : "")}{spinner.SelectedItemPosition} ({string.Join(", ", entries)})";
                 case TabLayout tabs:
                     var tabTexts = Enumerable.Range(0, 20).Select(tabs.GetTabAt).TakeWhile(t => t != null)
                         .Select((t, i) => $"{i}{(t.IsSelected ? "*" : "")} {t.Text}");

@@ -127,10 +127,10 @@ namespace DorraBex.Tests
 
             app.Restart();
             screen = app.Do("drawer 11");
-            Assert.Contains("fab_settings_sp_autoSyncInterval Spinner: 4", screen);
-            Assert.Contains("fab_settings_sw_autoSyncWlanOnly Switch: \"\" [off]", screen);
-            Assert.Contains("fab_settings_sw_useInternalPdfViewer Switch: \"\" [off]", screen);
-            Assert.Contains("fab_settings_sw_showErrorCodes Switch: \"\" [on]", screen);
+            Assert.Contains("fab_settings_sp_autoSyncInterval Spinner: \"Update interval\" 4", screen);
+            Assert.Contains("fab_settings_sw_autoSyncWlanOnly Switch: \"Download data sets over Wi-Fi only\" [off]", screen);
+            Assert.Contains("fab_settings_sw_useInternalPdfViewer Switch: \"Use the built-in PDF viewer\" [off]", screen);
+            Assert.Contains("fab_settings_sw_showErrorCodes Switch: \"Error numbers\" [on]", screen);
             Assert.DoesNotContain("fab_settings_sw_useRuntimeLogger", screen);
         }
 

@@ -42,7 +42,7 @@ namespace DorraBex.Tests
             Assert.Contains("service_overview_pump_one_runningtime TextView: \"12\"", screen);
             Assert.Contains("service_maintenances_days TextView: \"0\"", screen);
             Assert.Contains("service_maintenances_interval_days EditText: \"365\"", screen);
-            Assert.Contains("service_maintenances_signal_active Switch: \"\" [off]", screen);
+            Assert.Contains("service_maintenances_signal_active Switch: \"Maintenance signal\" [off]", screen);
             // a single float unit: no second pump, no sensor to calibrate
             Assert.DoesNotContain("pump_two", screen);
             Assert.DoesNotContain("service_operation_main_sensor_calibration", screen);
@@ -66,7 +66,7 @@ namespace DorraBex.Tests
             Site.DataSet.MaintenanceInterval = 0;
             app.Do("tap button1");
             string screen = Until(app, "service_maintenances_interval_days EditText: \"180\"");
-            Assert.Contains("service_maintenances_signal_active Switch: \"\" [on]", screen);
+            Assert.Contains("service_maintenances_signal_active Switch: \"Maintenance signal\" [on]", screen);
         }
 
         [Fact]

@@ -130,6 +130,9 @@ namespace Android.Views
                     case "hint" when view is TextView hinted:
                         hinted.Hint = res.ResolveText(v);
                         break;
+                    case "prompt" when view is Spinner spinner:
+                        spinner.Prompt = res.ResolveText(v);
+                        break;
                     case "checked" when view is CompoundButton button:
                         button.Checked = v == "true";
                         break;

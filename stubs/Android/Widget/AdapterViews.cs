@@ -433,6 +433,8 @@ namespace Android.Widget
 
         public int SelectedItemPosition { get; private set; } = -1;
 
+        public string Prompt { get; set; }
+
         public override IReadOnlyList<View> ItemViews => Enumerable.Range(0, Adapter?.Count ?? 0).Select(i => Adapter.GetDropDownView(i, null, this)).ToList();
 
         public void SetSelection(int position)
