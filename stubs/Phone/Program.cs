@@ -16,7 +16,7 @@ namespace Phone
             {
                 intent = new Intent(Intent.ActionView) { Data = Android.Net.Uri.Parse(new Uri(Path.GetFullPath(args[0])).AbsoluteUri) };
             }
-            Console.WriteLine("commands: tap <id> [n] | hold <id> <n> | type <id> <text> | menu <id or title> | drawer [n] | back | wait <s> | pinch <id> <factor> | quit");
+            Console.WriteLine("commands: tap <id> [n] | hold <id> <n> | type <id> <text> | menu <id or title> | drawer [n] | back | wait <s> | pinch <id> <factor> | leave | return | rotate | quit");
             var screen = new Screen();
             Host.Start(intent);
             while (true)

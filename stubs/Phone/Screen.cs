@@ -59,7 +59,8 @@ namespace Phone
             return text.ToString();
         }
 
-        // one command: tap <id> [n], hold <id> <n>, type <id> <text>, menu <id or title>, drawer [n], back, wait <seconds>, pinch <id> <factor>
+        // one command: tap <id> [n], hold <id> <n>, type <id> <text>, menu <id or title>, drawer [n], back, wait <seconds>, pinch <id> <factor>,
+        // leave, return (the home button and back to the app), rotate (the activity is made again)
         public void Do(string command)
         {
             string[] words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -113,6 +114,15 @@ namespace Phone
                     break;
                 case "wait":
                     Host.AdvanceTime((long)(double.Parse(words[1]) * 1000));
+                    break;
+                case "leave":
+                    Host.Leave();
+                    break;
+                case "return":
+                    Host.Return();
+                    break;
+                case "rotate":
+                    Activity.Recreate();
                     break;
                 default:
                     throw new ArgumentException("unknown command: " + words[0]);

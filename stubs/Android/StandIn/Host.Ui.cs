@@ -130,6 +130,11 @@ namespace Android.StandIn
             return true;
         }
 
+        // the home button and back to the app: the current activity is paused and stopped, then started and resumed again
+        public static void Leave() => CurrentActivity?.MoveTo(1);
+
+        public static void Return() => CurrentActivity?.MoveTo(3);
+
         internal static void Finish(Activity activity)
         {
             if (!_activities.Contains(activity))
