@@ -107,14 +107,15 @@ namespace DorraBex.Tests
         public void TheAppComesBackInGermanAfterTheSwitchAndShowsTheGermanTerms()
         {
             using var app = new AppSession();
+            // the activity is made again in the new language, on the page that was shown
             app.Do("drawer 11", "tap fab_settings_sp_language 0");
-            Assert.Equal("Start", app.Screen.Title);
+            Assert.Equal("Einstellungen", app.Screen.Title);
             Assert.Contains(VIEWER + app.DataDir + "/files/privacy_de.pdf", app.Do("drawer 10"));
 
             app.Restart();
             Assert.Equal("Start", app.Screen.Title);
             app.Do("drawer 11", "tap fab_settings_sp_language 1");
-            Assert.Equal("Home", app.Screen.Title);
+            Assert.Equal("Settings", app.Screen.Title);
         }
 
         [Fact]

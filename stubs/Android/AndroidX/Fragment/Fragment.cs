@@ -56,6 +56,10 @@ namespace AndroidX.Fragment.App
         public bool IsHidden { get; internal set; }
         public bool IsVisible => IsAdded && !IsHidden && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
         public FragmentManager ParentFragmentManager { get; internal set; }
+
+        // the fragments nested in this one: they follow its state and go when it is destroyed
+        public FragmentManager ChildFragmentManager => Children ??= new FragmentManager(Activity);
+        internal FragmentManager Children;
         public AndroidX.Lifecycle.Lifecycle Lifecycle { get; } = new AndroidX.Lifecycle.Lifecycle();
 
         public string GetString(int resId) => Context.GetString(resId);
@@ -332,6 +336,7 @@ namespace AndroidX.Fragment.App
                         break;
                 }
                 f.State++;
+                f.Children?.MoveTo(f.State);
             }
             while (f.State > target)
             {
@@ -358,6 +363,7 @@ namespace AndroidX.Fragment.App
                         break;
                 }
                 f.State--;
+                f.Children?.MoveTo(f.State);
             }
         }
 

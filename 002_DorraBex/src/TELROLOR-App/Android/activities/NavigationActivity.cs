@@ -71,7 +71,7 @@ namespace com.synelix.dorrabex
         private const int NAV_RULE_SHOW_INTRO = 300;
         private const int NAV_RULE_SHOW_INTRO_PRIVACY = 301;
 
-        private ActivityState _activityState;
+        private static ActivityState _activityState;
 
         private DrawerLayout _mDrawerLayout;
         private LinearLayout _mDrawerContainer;
@@ -137,7 +137,8 @@ namespace com.synelix.dorrabex
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            base.OnCreate(savedInstanceState);
+            // no fragment is restored from a saved state: the pages and their dialogs are made again by the app (HandleStartedNormally)
+            base.OnCreate(null);
             LOGGER.LogVar(nameof(ActivityState), _activityState, nameof(OnCreate));
 
             _serviceConnection = new DorraBexBluetoothService.ServiceActivityConnection(this);
@@ -153,7 +154,7 @@ namespace com.synelix.dorrabex
 
             HandleStartedNormally();
 
-            if (_activityState == ActivityState.NEW)
+            if (_activityState != ActivityState.RECONFIGURATION)
             {
                 if (!_xmlStart && !_shouldShowIntro)
                 {

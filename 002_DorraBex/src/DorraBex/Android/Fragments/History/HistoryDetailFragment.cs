@@ -52,7 +52,7 @@ namespace com.synelix.dorrabex.fragments.history
 
         private ViewPagerAdapter SetupViewPager(AndroidX.ViewPager2.Widget.ViewPager2 viewPager)
         {
-            ViewPagerAdapter viewPagerAdapter = new ViewPagerAdapter(Activity.SupportFragmentManager, this);
+            ViewPagerAdapter viewPagerAdapter = new ViewPagerAdapter(ChildFragmentManager, this);
 
             viewPagerAdapter.AddFragment(new HistoryRTFragment(), GetString(Resource.String.page_real_time_title));
             viewPagerAdapter.AddFragment(new HistoryDSFragment(), GetString(Resource.String.page_data_set_title));

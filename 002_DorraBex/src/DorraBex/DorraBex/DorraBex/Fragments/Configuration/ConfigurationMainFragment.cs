@@ -69,7 +69,7 @@ namespace com.synelix.dorrabex.fragments.configuration
         private ViewPagerAdapter SetupViewPager(View view)
         {
             _viewPager = view.FindViewById<ViewPager2>(Resource.Id.viewpager);
-            ViewPagerAdapter adapter = new ViewPagerAdapter(Activity.SupportFragmentManager, this);
+            ViewPagerAdapter adapter = new ViewPagerAdapter(ChildFragmentManager, this);
 
             ConfigurationFragment configurationFragment = new ConfigurationFragment();
             SiteParameterFragment siteParameterFragment = new SiteParameterFragment();

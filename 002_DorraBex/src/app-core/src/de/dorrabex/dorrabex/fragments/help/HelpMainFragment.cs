@@ -107,7 +107,7 @@ namespace com.synelix.dorrabex.fragments.help
 
         private ViewPagerAdapter SetupViewPager(ViewPager2 viewPager)
         {
-            ViewPagerAdapter adapter = new ViewPagerAdapter(Activity.SupportFragmentManager, this);
+            ViewPagerAdapter adapter = new ViewPagerAdapter(ChildFragmentManager, this);
             if (Core.CheckPrivacyApproved() == PrivacyState.Approved)
             {
                 adapter.AddFragment(new HelpFragment(), GetString(Resource.String.nav_help));

@@ -112,7 +112,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
 
     private ViewPagerAdapter SetupViewPager(ViewPager2 viewPager)
     {
-        var adapter = new ViewPagerAdapter(Activity!.SupportFragmentManager, this);
+        var adapter = new ViewPagerAdapter(ChildFragmentManager, this);
         adapter.AddFragment(new SiteStatusRTFragment(), GetString(Resource.String.TabTitle_RealTime)!);
         adapter.AddFragment(new SiteStatusDSFragment(), GetString(Resource.String.TabTitle_Data_Set)!);
         adapter.AddFragment(new SiteStatusILFragment(), GetString(Resource.String.TabTitle_Incients)!);
