@@ -95,10 +95,12 @@ namespace DorraBex.Tests
             Connect(app, 1);
             string screen = app.Do("menu action_save", "tap list 1", "type title_input ", "tap button1");
             Assert.Contains("title_mismatch TextView: \"Invalid input\"", screen);
-            app.Do("type title_input Pumps A", "tap button1");
-            app.Do("menu action_save", "tap list 0", "type title_input PumpsDS", "tap button1");
+            // the app left and opened again while a save dialog is open: one tap saves once
+            app.Do("type title_input Pumps A", "leave", "return", "tap button1");
+            app.Do("menu action_save", "tap list 0", "type title_input PumpsDS", "leave", "return", "tap button1");
 
             app.Restart();
+            Assert.DoesNotContain("1. Pumps A", app.Do("drawer 6"));
             Assert.Contains("0. Pumps A | ", app.Do("drawer 6"));
             screen = app.Do("tap history_list_view 0");
             Assert.Equal("Pumps A", app.Screen.Title);
@@ -107,7 +109,8 @@ namespace DorraBex.Tests
             Assert.Contains("fab_siteStatus_ds_datasetName TextView: \"TSetDouble\"", app.Do("tap sliding_tabs 1"));
             Assert.Contains("20. No flow (12) | -", app.Do("tap sliding_tabs 2"));
             Assert.Contains("0. Pump 1 start (21) | ", app.Do("tap sliding_tabs 3"));
-            Assert.Contains("PumpsDS | ", app.Do("drawer 4"));
+            screen = app.Do("drawer 4");
+            Assert.Single(screen.Split("PumpsDS | ")[1..]);
         }
 
         [Fact]

@@ -41,7 +41,14 @@ namespace com.synelix.dorrabex.fragments.dialogs
         public override void OnResume()
         {
             base.OnResume();
-            ((AlertDialog)Dialog).GetButton(-1 /*BUTTON_POSITIVE*/).Click += (sender, args) => { PerformOkButtonAction(); };
+            Button okayButton = ((AlertDialog)Dialog).GetButton(-1 /*BUTTON_POSITIVE*/);
+            okayButton.Click -= OkayButtonClicked;
+            okayButton.Click += OkayButtonClicked;
+        }
+
+        private void OkayButtonClicked(object sender, System.EventArgs args)
+        {
+            PerformOkButtonAction();
         }
 
         public override void OnDismiss(IDialogInterface dialog)

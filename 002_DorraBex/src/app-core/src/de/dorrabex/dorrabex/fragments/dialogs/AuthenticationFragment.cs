@@ -45,7 +45,13 @@ namespace com.synelix.dorrabex.fragments.dialogs
             base.OnResume();
 
             var alert = (AlertDialog)Dialog;
-            alert.GetButton((int)DialogButtonType.Positive).Click += (sender, args) => HandlePositiveClick();
+            alert.GetButton((int)DialogButtonType.Positive).Click -= PositiveButtonClicked;
+            alert.GetButton((int)DialogButtonType.Positive).Click += PositiveButtonClicked;
+        }
+
+        private void PositiveButtonClicked(object sender, EventArgs args)
+        {
+            HandlePositiveClick();
         }
 
         public void HandlePositiveClick()

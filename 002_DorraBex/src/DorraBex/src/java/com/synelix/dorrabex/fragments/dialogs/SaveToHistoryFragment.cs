@@ -50,9 +50,14 @@ namespace com.synelix.dorrabex.fragments.dialogs
         {
             base.OnResume ();
             //this overwrites the default click listeners for the positive button to allow custom behaviour, more info: https://stackoverflow.com/a/15619098
-            ((AlertDialog) Dialog).GetButton ((int) DialogButtonType.Positive).Click += (sender, args) => {
-                PerformOkButtonAction();
-            };
+            Button okayButton = ((AlertDialog) Dialog).GetButton ((int) DialogButtonType.Positive);
+            okayButton.Click -= OkayButtonClicked;
+            okayButton.Click += OkayButtonClicked;
+        }
+
+        private void OkayButtonClicked (object sender, EventArgs args)
+        {
+            PerformOkButtonAction();
         }
 
         public override void OnDismiss (IDialogInterface dialog)

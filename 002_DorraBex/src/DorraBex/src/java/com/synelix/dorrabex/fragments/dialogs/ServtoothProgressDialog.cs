@@ -106,8 +106,8 @@ namespace com.synelix.dorrabex.fragments.dialogs
 
         internal void UpdateMessage (string newMessage)
         {
-            if (View != null && !IsHidden && !IsDetached) {
-                UpdateMessage (View, newMessage);
+            if (Dialog != null && !IsHidden && !IsDetached) {
+                UpdateMessage (Dialog.FindViewById (Resource.Id.message), newMessage);
             }
         }
 
@@ -127,7 +127,6 @@ namespace com.synelix.dorrabex.fragments.dialogs
         {
             base.OnDismiss (dialog);
             IS_SHOWING = false;
-            dialog.Cancel ();
         }
 
         public override void OnCancel (IDialogInterface dialog)
@@ -167,6 +166,7 @@ namespace com.synelix.dorrabex.fragments.dialogs
                 return;
             }
 
+            IS_SHOWING = true;
             Show (fragmentManager, "ServtoothProgressDialog");
         }
 
