@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Android.StandIn;
 using com.synelix.dorrabex;
 using com.synelix.dorrabex.core;
@@ -95,6 +97,49 @@ namespace DorraBex.Tests
                 Assert.Equal(ServtoothFailure.DOWNLOAD_INFO_FILE_INVALID, callback.Failure);
                 Assert.Empty(ServtoothCore.GetInstance().GetDownloadedManualsDir(Host.CurrentActivity).ListFiles());
             }
+        }
+
+        [Fact]
+        public void AManualWhoseDownloadBreaksOffIsDownloadedAgainByTheNextUpdate()
+        {
+            using var app = new AppSession(throughIntro: false);
+            byte[] manual = Encoding.ASCII.GetBytes("%PDF-1.4\n" + new string('x', 4000));
+            bool breakOff = true;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            // the index in full; the manual cut off after 100 bytes while breakOff holds
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    using TcpClient client = await listener.AcceptTcpClientAsync();
+                    NetworkStream stream = client.GetStream();
+                    var reader = new StreamReader(stream);
+                    bool index = reader.ReadLine().Contains("inhalt.txt");
+                    while (!string.IsNullOrEmpty(reader.ReadLine()))
+                    {
+                    }
+                    byte[] body = index ? Encoding.ASCII.GetBytes("Eintraege:1\n1manual_pcm_de_20240301.pdf\n") : manual;
+                    stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"));
+                    stream.Write(body, 0, index || !breakOff ? body.Length : 100);
+                }
+            });
+            Host.NetworkBase = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+
+            ServtoothFailure? Update()
+            {
+                var callback = new Callback { Failure = ServtoothFailure.UNKNOWN };
+                new UpdateManualsTask(1, Host.CurrentActivity, callback, true).Execute();
+                app.WaitFor(() => callback.Failure != ServtoothFailure.UNKNOWN);
+                return callback.Failure;
+            }
+
+            Assert.NotNull(Update());
+            breakOff = false;
+            Assert.Null(Update());
+            listener.Stop();
+            string file = Path.Combine(ServtoothCore.GetInstance().GetDownloadedManualsDir(Host.CurrentActivity).Path, "manual_pcm_de_20240301.pdf");
+            Assert.Equal(manual, File.ReadAllBytes(file));
         }
 
         [Fact]

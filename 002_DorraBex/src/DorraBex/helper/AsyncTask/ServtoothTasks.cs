@@ -87,7 +87,7 @@ namespace com.synelix.dorrabex.helper.AsyncTask
         {
             using (File tempFile = new File(_context.FilesDir, INFO_FILE_NAME))
             {
-                DownloadFileFromServer("http://manuals.example/app/inhalt.txt", tempFile);
+                DownloadFileFromServer("https://manuals.example/app/inhalt.txt", tempFile);
                 string fileContent = System.IO.File.ReadAllText(tempFile.Path);
                 return ValidateAndPrepareInforFileContent(fileContent);
             }
@@ -246,7 +246,16 @@ namespace com.synelix.dorrabex.helper.AsyncTask
                             continue;
                         }
 
-                        bool success = DownloadFileFromServer("http://manuals.example/app/" + fileInfo.NewName, targetFile, false);
+                        bool success;
+                        try
+                        {
+                            success = DownloadFileFromServer("https://manuals.example/app/" + fileInfo.NewName, targetFile, false);
+                        }
+                        catch (Exception)
+                        {
+                            targetFile.Delete();
+                            throw;
+                        }
                         if (success && fileInfo.OldName != null)
                         {
                             System.IO.File.Delete(Path.Combine(targetDir.Path, fileInfo.OldName)); 
@@ -349,7 +358,15 @@ namespace com.synelix.dorrabex.helper.AsyncTask
         private File DownloadXML()
         {
             File tempFile = File.CreateTempFile("tmp", "xml");
-            DownloadFileFromServer(_urlString, tempFile);
+            try
+            {
+                DownloadFileFromServer(_urlString, tempFile);
+            }
+            catch (Exception)
+            {
+                tempFile.Delete();
+                throw;
+            }
             return tempFile;
         }
 
