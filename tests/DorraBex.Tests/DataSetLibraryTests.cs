@@ -93,6 +93,22 @@ namespace DorraBex.Tests
         }
 
         [Fact]
+        public void AShareWhoseFileCannotBeWrittenSendsNoFile()
+        {
+            using var app = new AppSession();
+            Store("Mine1", "Mine2");
+            app.Do("drawer 4");
+            app.Do("tap dataset_overview_listview " + Row(app, "Mine1"), "menu action_share", "tap list 0", "back");
+            int sent = Host.ExternalIntents.Count;
+            // the mail app still holds the first file
+            using (new FileStream(SharedFile(), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                app.Do("tap dataset_overview_listview " + Row(app, "Mine2"), "menu action_share", "tap list 0");
+            }
+            Assert.Equal(sent, Host.ExternalIntents.Count);
+        }
+
+        [Fact]
         public void ThePhoneStartedWithADorrabexFileImportsItsDataSets()
         {
             using var app = new AppSession();

@@ -91,6 +91,7 @@ namespace DorraBex.xml
             catch (Exception e)
             {
                 LOGGER.Log(e, "CreateXMLFile");
+                throw;
             }
             finally
             {
