@@ -104,7 +104,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 
 			if (oldVersion <= 3)
 			{
-				AddColumnToTable(db, SETTINGS_TABLE, "ONLINE_DATA_SET_VERSION", "INTEGER", null);
+				AddColumnToTable(db, SETTINGS_TABLE, "ONLINE_DATA_SET_VERSION", "TEXT", null);
 				AddColumnToTable(db, SETTINGS_TABLE, "LAST_DATA_SET_SYNC", "INTEGER", null);
 			}
 

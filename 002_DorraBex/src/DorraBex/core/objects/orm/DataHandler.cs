@@ -181,8 +181,14 @@ namespace com.synelix.dorrabex.core.objects.orm
 			if (val != null)
 			{
 				val.MoveToFirst();
-				historicData = historicDataMapper.MapToObject(val, false);
-				val.Close();
+				try
+				{
+					historicData = historicDataMapper.MapToObject(val, false);
+				}
+				finally
+				{
+					val.Close();
+				}
 			}
 			else
 			{
@@ -334,8 +340,14 @@ namespace com.synelix.dorrabex.core.objects.orm
 				if (val != null)
 				{
 					val.MoveToFirst();
-					result = dataSetMapper.MapToObject(val, false);
-					val.Close();
+					try
+					{
+						result = dataSetMapper.MapToObject(val, false);
+					}
+					finally
+					{
+						val.Close();
+					}
 				}
 				else
 				{
@@ -457,7 +469,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			catch (Exception ex)
 			{
 				((SynelixLoggerBase)LOGGER).Log(ex, "RemoveDataSet", 636);
-				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_W_DATA_SET_FAILED, ex);
+				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_D_DATA_SET_FAILED, ex);
 			}
 		}
 
@@ -475,7 +487,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			catch (Exception ex)
 			{
 				((SynelixLoggerBase)LOGGER).Log(ex, "RemoveDataSet", 660);
-				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_W_DATA_SET_FAILED, ex);
+				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_D_DATA_SET_FAILED, ex);
 			}
 		}
 
@@ -514,13 +526,15 @@ namespace com.synelix.dorrabex.core.objects.orm
 					if (val != null)
 					{
 						val.MoveToFirst();
-						_settings = settingsMapper.MapToObject(val, false);
+						_settings = val.Count > 0 ? settingsMapper.MapToObject(val, false) : null;
 						val.Close();
 					}
 					readableDatabase.Close();
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					((SynelixLoggerBase)LOGGER).Log(ex, "GetSettings");
+					throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_R_SETTINGS_FAILED, ex);
 				}
 				if (_settings == null)
 				{
