@@ -24,10 +24,9 @@ namespace DorraBex.helper
             if (!string.IsNullOrWhiteSpace(str)) {
                 if (regex.IsMatch(str)) {
                     try {
-                        str = str.Replace(decimalSym, "");
-                        str = str.Replace(".", "");
-                        str = str.Replace(",", "");
-                        int number = int.Parse(str);
+                        str = str.Replace(decimalSym, ".");
+                        str = str.Replace(",", ".");
+                        int number = (int)Math.Round(decimal.Parse(str, CultureInfo.InvariantCulture) * 10, MidpointRounding.AwayFromZero);
                         return number;
                     }
                     catch (Exception) {

@@ -24,7 +24,7 @@ namespace DorraBex.objects
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _uuid?.GetHashCode() ?? 0;
         }
 
         public override bool Equals(object? other)

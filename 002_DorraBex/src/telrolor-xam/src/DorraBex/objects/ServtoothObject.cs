@@ -10,7 +10,7 @@ namespace DorraBex.objects
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _id.GetHashCode();
         }
 
         public override bool Equals(object? other)

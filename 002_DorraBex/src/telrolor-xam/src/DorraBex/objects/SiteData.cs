@@ -72,6 +72,7 @@ namespace DorraBex.objects
             {
                 DataSet = _dataSet!.Clone(),
                 RealTimeData = _realTimeData!.Clone(),
+                InternalTestData = _internalTestData,
 
                 BluetoothName = _bluetoothName,
                 Password = _password,
