@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace QualeVel.Internals
@@ -17,7 +18,7 @@ namespace QualeVel.Internals
             {
                 if (LOG_R == null)
                 {
-                    LOG_R = new SynelixLoggerR();
+                    Interlocked.CompareExchange(ref LOG_R, new SynelixLoggerR(), null);
                 }
                 return LOG_R;
             }
@@ -69,7 +70,7 @@ namespace QualeVel.Internals
         {
             if (LOG_R == null)
             {
-                LOG_R = new SynelixLoggerR();
+                Interlocked.CompareExchange(ref LOG_R, new SynelixLoggerR(), null);
             }
             LOG_R.ActivateLogR(logSize);
         }
