@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Android.Content;
 using Android.StandIn;
 using DorraBex.helper;
+using DorraBex.objects;
 using Xunit;
 
 namespace DorraBex.Tests
@@ -86,6 +88,32 @@ namespace DorraBex.Tests
             {
                 unitDataSet.MaxOnTime = 200;
             }
+        }
+
+        // the user leaves the app (home button) before the connect has finished: on return the unit is read and shown
+        [Fact]
+        public void AUnitConnectedWhileTheAppIsLeftIsReadWhenTheUserReturns()
+        {
+            using var app = new AppSession();
+            app.Do("drawer 1", "wait 4", "wait 4", "tap button2");
+            app.Screen.Do("tap lv_devices 1");
+            app.Do("leave", "return");
+            app.WaitFor(() => Host.OpenDialogs.Count == 0);
+            Assert.Equal("Site status", app.Screen.Title);
+            Assert.Contains("text_modeltype_rt TextView: \"TDouble\"", app.Screen.Print());
+        }
+
+        // the demo unit's battery voltage falls below 26 between two refreshes: the battery LED turns from green to red
+        [Fact]
+        public void TheBatteryLedTurnsRedWhenTheUnitsVoltageFallsBetweenRefreshes()
+        {
+            using var app = new AppSession();
+            Connect(app, 1);
+            Assert.Contains("batt_rt ImageView: led_green_on", app.Screen.Print());
+
+            var unit = (SiteData)typeof(TestDataDevice).GetField("_testData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TestDataCreator.GetTestDevices()[1]);
+            unit.RealTimeData.BatteryVoltage = 20;
+            app.WaitFor(() => app.Screen.Print().Contains("batt_rt ImageView: led_on"));
         }
 
         [Fact]

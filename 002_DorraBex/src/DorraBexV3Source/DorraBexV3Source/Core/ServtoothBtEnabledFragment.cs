@@ -20,6 +20,7 @@ namespace com.synelix.dorrabex.core
         private static readonly SynelixLogger LOGGER = new SynelixLogger(typeof(ServtoothBtEnabledFragment));
 
         private bool _isPaused;
+        private Intent _connectFinishedWhilePaused;
 
         private DorraBexBluetoothService.ServiceFragmentConnection _btServiceConnection;
         private DorraBexBluetoothService.DorraBexBluetoothServiceBinder _btService;
@@ -59,6 +60,13 @@ namespace com.synelix.dorrabex.core
         {
             base.OnResume();
             _isPaused = false;
+
+            if (_connectFinishedWhilePaused != null)
+            {
+                Intent connectFinished = _connectFinishedWhilePaused;
+                _connectFinishedWhilePaused = null;
+                _btBroadcastReceiver?.OnReceive(Context, connectFinished);
+            }
         }
 
         public override void OnPause()
@@ -80,6 +88,11 @@ namespace com.synelix.dorrabex.core
             {
                 Context.UnbindService(_btServiceConnection);
                 _btServiceConnection = null;
+            }
+            if (_bondingBroadcastReceiver != null)
+            {
+                Context.UnregisterReceiver(_bondingBroadcastReceiver);
+                _bondingBroadcastReceiver = null;
             }
         }
 
@@ -250,6 +263,10 @@ namespace com.synelix.dorrabex.core
             {
                 if (_btEnabledFragment._isPaused)
                 {
+                    if (ACTION_CONNECT_HAS_FINISHED.Equals(intent.Action))
+                    {
+                        _btEnabledFragment._connectFinishedWhilePaused = intent;
+                    }
                     return;
                 }
 

@@ -249,7 +249,7 @@ public class SiteStatusRTFragment : ServtoothFragment, ViewPagerAdapter.IViewPag
     #endregion
     private void SetValueForLed(View view, int elementId, bool active, LedKind ledKind)
     {
-        if (_ledStateCache!.ContainsKey(elementId) && _ledStateCache[elementId].Item1 == active)
+        if (_ledStateCache!.ContainsKey(elementId) && _ledStateCache[elementId] == (active, ledKind))
         {
             return;
         }
