@@ -73,6 +73,7 @@ namespace Android.Content
         public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
+        public Intent PutExtra(string name, IParcelable[] value) => Put(name, value);
 
         private Intent Put(string name, object value)
         {
@@ -114,7 +115,7 @@ namespace Android.Content
         internal bool HasAction(string action) => action != null && _actions.Contains(action);
     }
 
-    public sealed partial class ComponentName : Java.Lang.Object
+    public sealed partial class ComponentName : Java.Lang.Object, IParcelable
     {
         public ComponentName(string pkg, string cls)
         {

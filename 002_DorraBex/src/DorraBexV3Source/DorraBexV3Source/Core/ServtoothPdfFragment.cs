@@ -239,6 +239,12 @@ namespace com.synelix.dorrabex.core
 
                         output.Flush();
                     }
+                    catch (Exception)
+                    {
+                        // no half-copied manual may stay behind: the next check would take it as complete
+                        manual.Delete();
+                        throw;
+                    }
                     finally
                     {
                         try 
@@ -271,6 +277,7 @@ namespace com.synelix.dorrabex.core
             }
 
             Android.Graphics.Bitmap bitmap = Android.Graphics.BitmapFactory.DecodeStream(istr);
+            istr?.Close();
             return bitmap;
         }
 

@@ -660,7 +660,7 @@ namespace com.synelix.dorrabex
                 try
                 {
                     Intent intentChooser = Intent.CreateChooser(_shareIntent, GetString(R.String.content_share));
-                    intentChooser = intentChooser.PutExtra(Intent.ExtraExcludeComponents, "com.synelix.dorrabex");
+                    intentChooser = intentChooser.PutExtra(Intent.ExtraExcludeComponents, new IParcelable[] { new ComponentName("com.synelix.dorrabex", "com.synelix.dorrabex.NavigationActivity") });
 
                     ComponentName resolvedActivitySource = _shareIntent.ResolveActivity(PackageManager);
                     ComponentName resolvedChooser = intentChooser.ResolveActivity(PackageManager);

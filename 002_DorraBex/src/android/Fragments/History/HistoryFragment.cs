@@ -153,6 +153,11 @@ namespace com.synelix.dorrabex.fragments.history
             }
             catch (Exception exception)
             {
+                if (IsAdded)
+                {
+                    dialogs.CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.message_error_data_failed_to_load)
+                        .Replace("%%ERROR_NUMBER%%", Core.GetErrorCodeForFailure((exception as ServtoothException)?.Failure)));
+                }
             }
 
             // Update

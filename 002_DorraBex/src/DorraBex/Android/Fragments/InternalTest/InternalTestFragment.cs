@@ -206,7 +206,7 @@ namespace com.synelix.dorrabex.fragments.internalTest
 
         private string GetBtNameForUpload()
         {
-            int lastPartOfBtName = _random.Next(0, 65535);
+            int lastPartOfBtName = _random.Next(0, 65536);
 
             return "PCM-" + lastPartOfBtName.ToString("X4");
         }

@@ -186,6 +186,8 @@ namespace com.synelix.dorrabex.fragments.dataset
 			switch (itemId)
 			{
 				case Resource.Id.action_delete:
+					if (_activeDataSet == null)
+						return true;
 					if (_activeDataSet.OnlineDataSet)
 					{
 						if (IsAdded)

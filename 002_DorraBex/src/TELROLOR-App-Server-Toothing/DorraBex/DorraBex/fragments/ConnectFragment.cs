@@ -288,7 +288,7 @@ namespace com.synelix.dorrabex.fragments
                 if (core.IsEqualToConnectToSendDataFlag(1))
                 {
                     // Reading Logger readout info, navigate to logger readout
-                    Activity.RunOnUiThread(() =>
+                    Activity?.RunOnUiThread(() =>
                     {
                         core.ConnectToSendDataFlag = 106;
                         core.NavigateTo(106);
@@ -330,7 +330,7 @@ namespace com.synelix.dorrabex.fragments
                         core.NavigateAfterConnect();
                     });
                 }
-                catch (InvalidOperationException)
+                catch (NullReferenceException)
                 {
                     // ConnectFragment was left while working, do only finish progress dialog instead
                     OnDataUpdateFailed(ServtoothFailure.INTERNAL, command);

@@ -188,7 +188,7 @@ namespace com.synelix.dorrabex.fragments.help
                 core.NavigationActivity?.UpdateHighlightedPageInNavDrawer(ACTIVE_TAB_NAV_CASE);
 
                 _helpMainFragment.HideAllActions();
-                if (newPosition == TAB_POSITION_PRIVACY)
+                if (ACTIVE_TAB_NAV_CASE == 11)
                 {
                     _helpMainFragment.ShowOpenPdfExternally();
                 }
