@@ -129,8 +129,7 @@ namespace DorraBex.enums
         PERSISTENCE_W_HISTORIC_FAILED                       = 0x5001,
         PERSISTENCE_D_HISTORIC_FAILED                       = 0x5002,
         PERSISTENCE_W_DATA_SET_FAILED                       = 0x5003,
-        PERSISTENCE_D_DATA_SET_FAILED                       = 0x5004,
-        PERSISTENCE_R_SETTINGS_FAILED                       = 0x5005
+        PERSISTENCE_D_DATA_SET_FAILED                       = 0x5004
         //----------------------
     } // EoE ServtoothFailure
 } // EoN DorraBex.enums

@@ -526,15 +526,13 @@ namespace com.synelix.dorrabex.core.objects.orm
 					if (val != null)
 					{
 						val.MoveToFirst();
-						_settings = val.Count > 0 ? settingsMapper.MapToObject(val, false) : null;
+						_settings = settingsMapper.MapToObject(val, false);
 						val.Close();
 					}
 					readableDatabase.Close();
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					((SynelixLoggerBase)LOGGER).Log(ex, "GetSettings");
-					throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_R_SETTINGS_FAILED, ex);
 				}
 				if (_settings == null)
 				{
