@@ -139,6 +139,22 @@ namespace DorraBex.Tests
         }
 
         [Fact]
+        public void ASensorCalibrationTheUnitRefusesIsShownAsRefused()
+        {
+            using var app = new AppSession();
+            Connect(app, 4);
+            app.Do("drawer 5", "type authentication_input 4662", "tap button1");
+            app.WaitFor(() => Host.OpenDialogs.Count == 0 && app.Screen.Print().Contains("service_operation_main_sensor_calibration"));
+
+            // a unit that refuses the calibration answers its error byte: the service reports it for the command sent
+            var refused = new Intent(DorraBexBluetoothService.ACTION_COMMUNICATION_FINISHED);
+            refused.PutExtra(DorraBexBluetoothService.INTENT_EXTRA_FAILURE, "RECEIVED_ERROR_BYTE");
+            refused.PutExtra(DorraBexBluetoothService.INTENT_EXTRA_COMMAND, "EXECUTE_MEASURING_SYSTEM_SENSOR_CALIBRATION");
+            LocalBroadcastManager.GetInstance(Host.AppContext).SendBroadcast(refused);
+            app.WaitFor(() => app.Screen.Print().Contains("The unit rejected the command."));
+        }
+
+        [Fact]
         public void ARealUnitOutOfReachEndsInTheConnectFailure()
         {
             using var app = new AppSession();

@@ -167,12 +167,12 @@ namespace DorraBex.helper
 
         internal bool IsWriteCommand(BluetoothCommand command)
         {
-            return BluetoothCommand.WRITE_DATA_SET_COMMAND == command || BluetoothCommand.WRITE_FROM_SERVICE_COMMAND == command || BluetoothCommand.WRITE_TIME_COMMAND == command || AreSameOrEquivalentCommands(BluetoothCommand.EXECUTE_RESET_MAINTENANCE_DAYS, command);
+            return BluetoothCommand.WRITE_DATA_SET_COMMAND == command || BluetoothCommand.WRITE_FROM_SERVICE_COMMAND == command || BluetoothCommand.WRITE_TIME_COMMAND == command || AreSameOrEquivalentCommands(BluetoothCommand.SPECIAL_EXECUTE_RESPONSE_COMMAND, command);
         }
 
         internal bool IsExecuteCommand(BluetoothCommand command)
         {
-            return AreSameOrEquivalentCommands(BluetoothCommand.EXECUTE_RESET_MAINTENANCE_DAYS, command);
+            return AreSameOrEquivalentCommands(BluetoothCommand.SPECIAL_EXECUTE_RESPONSE_COMMAND, command);
         }
 
         internal bool AreSameOrEquivalentCommands(BluetoothCommand? first, BluetoothCommand? second)
