@@ -160,6 +160,7 @@ namespace DorraBex.bluetooth
                 if (_delayCancellationTokenSource != null)
                 {
                     _delayCancellationTokenSource.Cancel();
+                    _delayCancellationTokenSource.Dispose();
                 }
                 _delayCancellationTokenSource = new CancellationTokenSource();
             }
@@ -245,6 +246,12 @@ namespace DorraBex.bluetooth
                         servFailure = ServtoothFailure.INTERNAL;
                     }
                     LOGGER.Log(e);
+
+                    _commandWrapper?.CommandHasFailed();
+                    if (_commandWrapper?.StopOnFailure ?? false)
+                    {
+                        StopCommunication();
+                    }
                 }
 
                 // reset boolean isBusy and restart communication if needed
@@ -292,7 +299,7 @@ namespace DorraBex.bluetooth
         {
             try
             {
-                _delayCancellationTokenSource.Dispose();
+                StopCommunication();
             }
             catch (Exception)
             {
@@ -301,7 +308,7 @@ namespace DorraBex.bluetooth
 
             try
             {
-                StopCommunication();
+                _delayCancellationTokenSource.Dispose();
             }
             catch (Exception)
             {
