@@ -96,6 +96,9 @@ namespace com.synelix.dorrabex.core.bluetooth {
         public override void OnDestroy() {
             base.OnDestroy();
             StopSearch();
+            lock (_syncLock) {
+                _bluetoothBusy = false;
+            }
             DoDisconnect(true);
         }
 
@@ -321,6 +324,8 @@ namespace com.synelix.dorrabex.core.bluetooth {
                         }
                         catch (Exception e) {
                             _logger.Log(e);
+                            FinalizeConnect(ACTION_CONNECT_HAS_FINISHED, ServtoothFailure.CONNECT_ES_BOND_FAILED);
+                            DoDisconnect(true);
                         }
                     }
                 }
@@ -394,6 +399,7 @@ namespace com.synelix.dorrabex.core.bluetooth {
         internal void StartCommunication(DorraBex.bluetooth.commandwrapper.BluetoothCommandWrapper commandWrapper) {
             ServtoothFailure? failure; ;
             failure = null;
+            DorraBexBluetoothHandler dorrabexBluetoothHandler;
 
             lock (_syncLock) {
                 if (_dorrabexBluetoothHandler == null) {
@@ -404,11 +410,12 @@ namespace com.synelix.dorrabex.core.bluetooth {
                     _dorrabexBluetoothHandler = new DorraBexBluetoothHandler(this, communicationHandler);
                 }
 
+                dorrabexBluetoothHandler = _dorrabexBluetoothHandler;
                 _failedBtComAttempts = 0;
             }
 
             try {
-                _dorrabexBluetoothHandler.SetNext(commandWrapper);
+                dorrabexBluetoothHandler.SetNext(commandWrapper);
             }
             catch (ServtoothException se) {
                 failure = se.Failure;
@@ -420,7 +427,7 @@ namespace com.synelix.dorrabex.core.bluetooth {
             }
 
             if (failure != null) {
-                _dorrabexBluetoothHandler.IHOMAppBluetoothSubject.NotifyWithFailure(failure, null);
+                dorrabexBluetoothHandler.IHOMAppBluetoothSubject.NotifyWithFailure(failure, null);
             }
         }
 
@@ -453,7 +460,9 @@ namespace com.synelix.dorrabex.core.bluetooth {
             lock (_syncLock) {
                 if (_failedBtComAttempts > 3) {
                     DoDisconnect(true);
-                    SendUpdate(ACTION_CONNECTION_LOST);
+                    if (!IsConnected) {
+                        SendUpdate(ACTION_CONNECTION_LOST);
+                    }
                 }
                 else {
                     _failedBtComAttempts++;
