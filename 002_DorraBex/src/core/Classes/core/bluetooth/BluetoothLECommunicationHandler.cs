@@ -33,6 +33,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
         private CancellationTokenSource _timeoutHandlerTokenSource;
         private List<byte> _recievedDataBuffer;
         private Queue<byte[]> _pendingFragments;
+        private readonly object _syncLock = new object();
 
         public BluetoothLECommunicationHandler(ServtoothDevice connectedDevice, ServtoothGattCallback gattCallback)
         {
@@ -121,6 +122,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
             _firstWriteAnswer = true;
             _notifyReadCallbackWasCalled = true;
             _recievedDataBuffer = new List<byte>();
+            _pendingFragments.Clear();
 
             if (_timeoutHandlerTokenSource != null)
                 _timeoutHandlerTokenSource.Cancel();
@@ -198,7 +200,10 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
         public void OnCharacteristicWrite(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, GattStatus status)
         {
             if (status != GattStatus.Success)
+            {
                 NotifyBluetoothHandler(ServtoothFailure.SENDING_TO_DEVICE_FAILED_CALLBACK);
+                return;
+            }
 
             try
             {
@@ -310,6 +315,8 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
 
                     byte[] data = BluetoothEncoder.Encode(sendCommand, core.CurrentSiteData, DateTime.Now);
                     _currentExecuteCommand = null;
+                    _timeoutHandlerTokenSource.Cancel();
+                    _timeoutHandlerTokenSource = new CancellationTokenSource();
                     SendToDeviceInner(data);
                 }
                 else
@@ -329,9 +336,12 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
             LOGGER.Log("BluetoothLECommunicationHandler.notifyReadCallback was called");
             LOGGER.LogVar("BluetoothLECommunicationHandler.failure", failure);
             LOGGER.LogVar("BluetoothLECommunicationHandler.notifyReadCallbackWasCalled", _notifyReadCallbackWasCalled);
-            if (_notifyReadCallbackWasCalled)
-                return;
-            _notifyReadCallbackWasCalled = true;
+            lock (_syncLock)
+            {
+                if (_notifyReadCallbackWasCalled)
+                    return;
+                _notifyReadCallbackWasCalled = true;
+            }
 
             if (!failure.HasValue)
             {
