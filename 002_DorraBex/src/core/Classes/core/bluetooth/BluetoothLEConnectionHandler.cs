@@ -36,6 +36,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
             _doAutoReconnect = true;
 
             _connectionChangeWasCalled = false;
+            _connectionChangeWithIllegalState = false;
             _serviceDiscoverdWasCalled = false;
             _connectFinishWasCalled = false;
 
@@ -98,9 +99,9 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
             {
                 if (!_connectionChangeWasCalled)
                     failure = ServtoothFailure.CONNECTION_CHANGE_TIMEOUT;
-                if (_mConnectionState != ProfileState.Connected)
+                else if (_mConnectionState != ProfileState.Connected)
                     failure = ServtoothFailure.CONNECT_GATT_FAILED;
-                if (!_serviceDiscoverdWasCalled)
+                else if (!_serviceDiscoverdWasCalled)
                     failure = ServtoothFailure.DISCOVER_SERVICES_TIMEOUT;
             }
 
