@@ -86,7 +86,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
             {
                 var btLEScanner = btAdapter.BluetoothLeScanner;
 
-                if ( _scanCallback != null )
+                if ( _scanCallback != null && btLEScanner != null )
                 {
                     btLEScanner.FlushPendingScanResults(_scanCallback);
                     btLEScanner.StopScan ( _scanCallback );
