@@ -538,7 +538,7 @@ namespace DorraBex.bluetooth
             {
                 throw ServtoothException.CreateAndLogR(ServtoothFailure.ILLEGAL_DATA_LENGTH, "Decoding four byte long");
             }
-            long highestTransformed = (bytes[3] & 0xFF) << 24;
+            long highestTransformed = (long)(bytes[3] & 0xFF) << 24;
             long secondTransformed = (bytes[2] & 0xFF) << 16;
             long thirdTransformed = (bytes[1] & 0xFF) << 8;
             long fourth = (bytes[0] & 0xFF);
