@@ -48,6 +48,19 @@ namespace DorraBex.Tests
         }
 
         [Fact]
+        public void ADataSetChosenForTheConnectedUnitKeepsItsOutletWhenItsMeasuringSystemDiffers()
+        {
+            using var app = new AppSession();
+            app.Do("drawer 1", "wait 4", "wait 4", "tap button2");
+            app.Do("tap lv_devices " + Row(app, "TV2Float"));
+            app.WaitFor(() => Android.StandIn.Host.OpenDialogs.Count == 0);
+            app.Do("drawer 3", "type authentication_input 4662", "tap button1", "tap settings_configuration_chooseDataSetButton");
+            string screen = app.Do("tap list " + Row(app, "D-PRS-PEAK"));
+            Assert.Contains("settings_configuration_dataSetNameField TextView: \"D-PRS-PEAK\"", screen);
+            Assert.Contains("settings_configuration_outlet230VoltSpinner Spinner: 3 (0 Unused, 1 Alarm, 2 Power outlet, 3 Compressor control)", screen);
+        }
+
+        [Fact]
         public void AChangedDataSetWrittenToADemoUnitWithoutAConnectionIsWhatTheUnitReportsOnItsNextRead()
         {
             using var app = new AppSession();

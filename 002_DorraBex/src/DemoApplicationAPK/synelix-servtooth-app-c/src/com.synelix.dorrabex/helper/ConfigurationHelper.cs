@@ -162,6 +162,7 @@ namespace com.synelix.dorrabex.helper
 
         internal void ReloadActiveDataSet()
         {
+            _activeDataSet = null;
             Init();
         }
 

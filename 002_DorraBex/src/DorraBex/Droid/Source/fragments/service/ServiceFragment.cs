@@ -26,6 +26,7 @@ namespace com.synelix.dorrabex.fragments.service {
         private SiteData _currentSiteData;
         private VisibilityHelper _visibilityHelper;
         private string _oldPasswordTemp;
+        private View _buttonsView;
 
         public ServiceFragment () { }
 
@@ -53,7 +54,11 @@ namespace com.synelix.dorrabex.fragments.service {
         {
             _currentSiteData = Core.CurrentSiteData;
             _visibilityHelper = new VisibilityHelper(_currentSiteData.DataSet);
-            InitButtons (view, _currentSiteData.DataSet);
+            // the buttons get their handlers once for the view, not again on each reading
+            if (view != _buttonsView) {
+                _buttonsView = view;
+                InitButtons (view, _currentSiteData.DataSet);
+            }
             InitPageData (view, false);
         }
 

@@ -108,15 +108,18 @@ namespace com.synelix.dorrabex.fragments.configuration
             Spinner outlet230VoltSpinner = InitSpinner(view, Resource.Id.settings_configuration_outlet230VoltSpinner,
                     CreateOutlet230VoltList(), this, true, !update);
 
-            chooseDataSetButton.Click += delegate {
-                ResetFocus();
+            if (!update)
+            {
+                chooseDataSetButton.Click += delegate {
+                    ResetFocus();
 
-                if (IsAdded)
-                {
-                    ChooseDataSetFragment.Show(
-                            ParentFragmentManager, this, _activeDataSet.DataSetName);
-                }
-            };
+                    if (IsAdded)
+                    {
+                        ChooseDataSetFragment.Show(
+                                ParentFragmentManager, this, _activeDataSet.DataSetName);
+                    }
+                };
+            }
 
             if (_activeDataSet.SinglePump)
             {
@@ -512,6 +515,7 @@ namespace com.synelix.dorrabex.fragments.configuration
             }
 
             _helper.ActiveDataSet = dataSet;
+            _outlet230VoltList = null;
             _helper.UpdateViews();
         }
 
