@@ -160,6 +160,18 @@ namespace DorraBex.Tests
             Assert.Same(first, Entries(app).GetItem(0));
             app.Do("menu service_operation_refresh");
             app.WaitFor(() => first != Entries(app).GetItem(0));
+
+            // switched on again, it stops with a warning when the unit fails to answer it five times
+            app.Do("menu service_operation_autorefresh");
+            var failed = new Intent(DorraBexBluetoothService.ACTION_COMMUNICATION_FINISHED);
+            failed.PutExtra(DorraBexBluetoothService.INTENT_EXTRA_FAILURE, "COMMUNICATION_TIMEOUT");
+            failed.PutExtra(DorraBexBluetoothService.INTENT_EXTRA_COMMAND, "READ_INCIDENTS_COMMAND");
+            for (int i = 0; i < 5; i++)
+            {
+                LocalBroadcastManager.GetInstance(Host.AppContext).SendBroadcast(failed);
+            }
+            string warned = Until(app, "Communication with the unit failed. Auto refresh was stopped.");
+            Assert.Contains("service_operation_autorefresh \"Auto refresh\" [ic_sync_disabled_black_36dp]", warned);
         }
 
         [Fact]

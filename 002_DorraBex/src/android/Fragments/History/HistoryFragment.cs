@@ -155,8 +155,7 @@ namespace com.synelix.dorrabex.fragments.history
             {
                 if (IsAdded)
                 {
-                    dialogs.CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.message_error_data_failed_to_load)
-                        .Replace("%%ERROR_NUMBER%%", Core.GetErrorCodeForFailure((exception as ServtoothException)?.Failure)));
+                    dialogs.CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.deleteError), (exception as ServtoothException)?.Failure);
                 }
             }
 

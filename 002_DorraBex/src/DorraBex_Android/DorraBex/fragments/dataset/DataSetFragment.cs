@@ -115,9 +115,15 @@ namespace com.synelix.dorrabex.fragments.dataset
 
 			var listView = view.FindViewById(Resource.Id.dataset_overview_listview) as ListView;
 			listView.Adapter = new DataSetArrayAdapter(Context, Resource.Layout.listview_datasets, _dataSetList);
-			listView.ItemClick += (sender, args) => { GoToDataSetDetail(args.Position); };
+			listView.ItemClick -= DataSetClicked;
+			listView.ItemClick += DataSetClicked;
 			listView.ChoiceMode = ChoiceMode.MultipleModal;
 			listView.SetMultiChoiceModeListener(new DataSetMultiChoiceListener(this));
+		}
+
+		private void DataSetClicked(object sender, AdapterView.ItemClickEventArgs args)
+		{
+			GoToDataSetDetail(args.Position);
 		}
 
 		private void GoToDataSetDetail(int position)
@@ -231,6 +237,8 @@ namespace com.synelix.dorrabex.fragments.dataset
 			catch (ServtoothException e)
 			{
 				LOGGER.Log(e);
+				if (IsAdded)
+					CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.deleteError), e.Failure);
 			}
 
 			Init(View);

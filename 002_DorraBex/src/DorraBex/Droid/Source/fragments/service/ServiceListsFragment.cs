@@ -205,6 +205,10 @@ namespace com.synelix.dorrabex.fragments.service {
                         CommonAlertDialog.Show(ParentFragmentManager, Resource.String.global_warning, message, failure);
                     }
                 }
+                else
+                {
+                    _failureCount++;
+                }
             }
         }
         #endregion

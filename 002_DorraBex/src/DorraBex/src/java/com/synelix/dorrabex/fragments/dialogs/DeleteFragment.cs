@@ -34,7 +34,9 @@ namespace com.synelix.dorrabex.fragments.dialogs
                 ServtoothCore core = ServtoothCore.GetInstance ();
                 try {
                     core.DataHandler.RemoveItem (_toBeDeleted);
-                } catch (Exception) {
+                } catch (Exception e) {
+                    CommonAlertDialog.Show (ParentFragmentManager, Resource.String.title_error, GetString (Resource.String.deleteError), (e as ServtoothException)?.Failure);
+                    return;
                 }
                 Dialog.Hide();
                 Dialog.Dismiss();

@@ -90,12 +90,19 @@ namespace com.synelix.dorrabex.fragments.dialogs
                 try {
                     core.DataHandler.AddHistoricData (newHistoricData);
                 } catch (Exception) {
+                    TextView description = (TextView) Dialog.FindViewById (Resource.Id.title_mismatch);
+                    if (description != null) {
+                        description.SetText (Resource.String.entrySaveError);
+                        description.Visibility = ViewStates.Visible;
+                    }
+                    return;
                 }
                 Dialog.Hide();
                 Dialog.Dismiss();
             } else {
                 TextView description = (TextView) Dialog.FindViewById (Resource.Id.title_mismatch);
                 if (description != null) {
+                    description.SetText (Resource.String.errorTitleMismatch);
                     description.Visibility = ViewStates.Visible;
                 }
             }
