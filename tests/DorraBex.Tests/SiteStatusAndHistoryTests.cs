@@ -98,6 +98,12 @@ namespace DorraBex.Tests
             app.Do("drawer 1", "wait 4", "wait 4", "tap button2");
             app.Screen.Do("tap lv_devices 1");
             app.Do("leave", "return");
+            // left again while the unit is read: the reading that ends meanwhile is shown on the return
+            app.WaitFor(() => app.Screen.Print().Contains("Reading data"));
+            app.Do("leave");
+            Thread.Sleep(2000);
+            app.Run();
+            app.Do("return");
             app.WaitFor(() => Host.OpenDialogs.Count == 0);
             Assert.Equal("Site status", app.Screen.Title);
             Assert.Contains("text_modeltype_rt TextView: \"TDouble\"", app.Screen.Print());

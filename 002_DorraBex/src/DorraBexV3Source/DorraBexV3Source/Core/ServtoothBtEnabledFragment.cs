@@ -7,6 +7,7 @@ using static com.synelix.dorrabex.core.bluetooth.DorraBexBluetoothService;
 using DorraBex.enums;
 using DorraBex.objects;
 using System;
+using System.Collections.Generic;
 using AndroidX.LocalBroadcastManager.Content;
 using Android.Content;
 using Android.OS;
@@ -20,7 +21,7 @@ namespace com.synelix.dorrabex.core
         private static readonly SynelixLogger LOGGER = new SynelixLogger(typeof(ServtoothBtEnabledFragment));
 
         private bool _isPaused;
-        private Intent _connectFinishedWhilePaused;
+        private readonly List<Intent> _receivedWhilePaused = new List<Intent>();
 
         private DorraBexBluetoothService.ServiceFragmentConnection _btServiceConnection;
         private DorraBexBluetoothService.DorraBexBluetoothServiceBinder _btService;
@@ -61,11 +62,12 @@ namespace com.synelix.dorrabex.core
             base.OnResume();
             _isPaused = false;
 
-            if (_connectFinishedWhilePaused != null)
+            // what the service reported while the page was paused is handled now
+            List<Intent> receivedWhilePaused = new List<Intent>(_receivedWhilePaused);
+            _receivedWhilePaused.Clear();
+            foreach (Intent intent in receivedWhilePaused)
             {
-                Intent connectFinished = _connectFinishedWhilePaused;
-                _connectFinishedWhilePaused = null;
-                _btBroadcastReceiver?.OnReceive(Context, connectFinished);
+                _btBroadcastReceiver?.OnReceive(Context, intent);
             }
         }
 
@@ -263,10 +265,10 @@ namespace com.synelix.dorrabex.core
             {
                 if (_btEnabledFragment._isPaused)
                 {
-                    if (ACTION_CONNECT_HAS_FINISHED.Equals(intent.Action))
-                    {
-                        _btEnabledFragment._connectFinishedWhilePaused = intent;
-                    }
+                    // kept for the resume: the last one of each kind, in the order they came
+                    _btEnabledFragment._receivedWhilePaused.RemoveAll(kept => kept.Action == intent.Action
+                        && kept.GetStringExtra(INTENT_EXTRA_COMMAND) == intent.GetStringExtra(INTENT_EXTRA_COMMAND));
+                    _btEnabledFragment._receivedWhilePaused.Add(intent);
                     return;
                 }
 
