@@ -89,8 +89,10 @@ namespace DorraBex.Tests
             Assert.Contains("1. TDouble | Not connected", app.Do("menu Disconnect"));
             Assert.Contains("authentication_fail", app.Do("drawer 0", "tap start_nav_grid 3", "wait 4", "wait 4", "tap button2",
                 "tap lv_devices 1", "type authentication_input 4662", "tap button1"));
-            app.Do("type authentication_input 1234", "tap button1");
+            // the app left and opened again while the log-in is asked: one tap logs in once, the page is read and comes to rest
+            app.Do("leave", "return", "type authentication_input 1234", "tap button1");
             Assert.Equal("Service", app.Screen.Title);
+            app.WaitFor(() => Host.OpenDialogs.Count == 0);
         }
 
         [Fact]
