@@ -108,18 +108,15 @@ namespace com.synelix.dorrabex.fragments.configuration
             Spinner outlet230VoltSpinner = InitSpinner(view, Resource.Id.settings_configuration_outlet230VoltSpinner,
                     CreateOutlet230VoltList(), this, true, !update);
 
-            if (!update)
-            {
-                chooseDataSetButton.Click += delegate {
-                    ResetFocus();
+            if (!update) chooseDataSetButton.Click += delegate {
+                ResetFocus();
 
-                    if (IsAdded)
-                    {
-                        ChooseDataSetFragment.Show(
-                                ParentFragmentManager, this, _activeDataSet.DataSetName);
-                    }
-                };
-            }
+                if (IsAdded)
+                {
+                    ChooseDataSetFragment.Show(
+                            ParentFragmentManager, this, _activeDataSet.DataSetName);
+                }
+            };
 
             if (_activeDataSet.SinglePump)
             {

@@ -106,8 +106,9 @@ namespace com.synelix.dorrabex.fragments.dialogs
 
         internal void UpdateMessage (string newMessage)
         {
-            if (Dialog != null && !IsHidden && !IsDetached) {
-                UpdateMessage (Dialog.FindViewById (Resource.Id.message), newMessage);
+            View messageView = Dialog?.FindViewById (Resource.Id.message);
+            if (messageView != null && !IsHidden && !IsDetached) {
+                UpdateMessage (messageView, newMessage);
             }
         }
 
