@@ -35,6 +35,10 @@ namespace DorraBex.Tests
         {
             using var app = new AppSession();
             Connect(app, 2);
+            // the screen turned: the page is made again and reads the unit again
+            app.Do("rotate");
+            app.WaitFor(() => Host.OpenDialogs.Count == 0);
+            Assert.Equal("Site status", app.Screen.Title);
             string screen = app.Screen.Print();
             Assert.Contains("text_modeltype_rt TextView: \"TV2Float\"", screen);
             Assert.Contains("start_count_one_rt TextView: \"22\"", screen);

@@ -257,6 +257,8 @@ namespace com.synelix.dorrabex
             if (DorraBexCore.IsInitialized())
             {
                 _core = ServtoothCore.GetInstance();
+                // an instance made again takes the bound service over, so that the page it shows again can use it at once
+                _btService = _core.NavigationActivity?.BtService;
                 _core.UpdateNavigationActivity(this);
             }
             else
