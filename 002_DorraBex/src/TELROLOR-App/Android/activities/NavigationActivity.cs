@@ -137,7 +137,7 @@ namespace com.synelix.dorrabex
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            // no fragment is restored from a saved state: the pages and their dialogs are made again by the app (HandleStartedNormally)
+            // no fragment is restored from a saved state: the app shows its page again itself (HandleStartedNormally), and a restored dialog would lack what its Show handed it
             base.OnCreate(null);
             LOGGER.LogVar(nameof(ActivityState), _activityState, nameof(OnCreate));
 
