@@ -15,9 +15,6 @@ namespace AndroidX.Lifecycle
 {
     public partial class Lifecycle : Java.Lang.Object
     {
-        internal event Action Destroyed;
-
-        internal void Destroy() => Destroyed?.Invoke();
     }
 }
 
@@ -355,7 +352,6 @@ namespace AndroidX.Fragment.App
                         break;
                     case 2:
                         f.OnDestroy();
-                        f.Lifecycle.Destroy();
                         break;
                     case 1:
                         f.OnDetach();

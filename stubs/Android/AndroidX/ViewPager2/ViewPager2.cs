@@ -124,7 +124,7 @@ namespace AndroidX.ViewPager2.Widget
 namespace AndroidX.ViewPager2.Adapter
 {
     // each page's fragment is made once and added to the fragment manager given; the shown page is resumed, the others only started;
-    // the pages go when the lifecycle's owner is destroyed
+    // the pages stay in that manager (a fragment's child manager takes them with it when the fragment is destroyed)
     public abstract partial class FragmentStateAdapter : AndroidX.RecyclerView.Widget.RecyclerView.Adapter
     {
         private readonly FragmentManager _manager;
@@ -133,14 +133,6 @@ namespace AndroidX.ViewPager2.Adapter
         public FragmentStateAdapter(FragmentManager fragmentManager, AndroidX.Lifecycle.Lifecycle lifecycle)
         {
             _manager = fragmentManager;
-            lifecycle.Destroyed += () =>
-            {
-                foreach (var page in _pages.Values)
-                {
-                    _manager.Remove(page);
-                }
-                _pages.Clear();
-            };
         }
 
         public abstract AndroidX.Fragment.App.Fragment CreateFragment(int position);
