@@ -40,7 +40,7 @@ namespace QualeVel.Internals
 
         protected SynelixLoggerBase(Type usingInstanceType)
         {
-            _typeName = $"";
+            _typeName = "";
         }
 
         public void LogEnumerable<T>(string nameOfEnumerable, IEnumerable<T>? enumerable, [CallerMemberName] string memberName = "", [CallerLineNumber] int lineNumber = -1)
@@ -147,7 +147,7 @@ namespace QualeVel.Internals
                     _messages!.Enqueue(now.ToString() + " : " + hexaString + " : " + message);
                     if (_messages!.Count > _logSize)
                     {
-                        _messages!.TryDequeue(out var x);
+                        _messages!.TryDequeue(out _);
                     }
                 }
                 catch (Exception)
