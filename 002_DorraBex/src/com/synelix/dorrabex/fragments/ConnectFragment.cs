@@ -70,7 +70,7 @@ namespace com.synelix.dorrabex.fragments
         public override void OnDetach()
         {
             base.OnDetach();
-            if (Core.IsEqualToConnectToSendDataFlag(1))
+            if (Core.IsEqualToConnectToSendDataFlag(ServtoothCore.NAV_CONNECT))
             {
                 Core.ConnectToSendDataFlag = null;
             }
@@ -91,7 +91,7 @@ namespace com.synelix.dorrabex.fragments
 
         private bool CheckPermissions()
         {
-            if ((int)Build.VERSION.SdkInt < 23)
+            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M)
             {
                 return true;
             }
@@ -110,7 +110,7 @@ namespace com.synelix.dorrabex.fragments
 
         public void BluetoothPermissionRequestFragmentCallback(string permission, bool okay)
         {
-            LOGGER.Log("Permission: " + permission + "granted = " + okay, "BluetoothPermissionRequestFragmentCallback", 127);
+            LOGGER.Log("Permission: " + permission + "granted = " + okay);
             if (okay)
             {
                 RequestPermissions(_neccessaryPermissions, REQUEST_PERMISSIONS_CODE);
@@ -218,35 +218,35 @@ namespace com.synelix.dorrabex.fragments
 
             if (IsAdded)
             {
-                CommonAlertDialog.Show(ParentFragmentManager, Resource.String.bluetooth_frag_bt_problems_title, message, 0);
+                CommonAlertDialog.Show(ParentFragmentManager, Resource.String.bluetooth_frag_bt_problems_title, message, ServtoothCore.NAV_START);
             }
         }
 
         private void EnableBluetooth()
         {
             Intent intent = new Intent(BluetoothAdapter.ActionRequestEnable);
-            StartActivityForResult(intent, 7701);
+            StartActivityForResult(intent, ServtoothCore.REQUEST_ENABLE_BT);
         }
 
         [Obsolete]
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
-            if (requestCode == 7701 || requestCode == 7702)
+            if (requestCode == ServtoothCore.REQUEST_ENABLE_BT || requestCode == ServtoothCore.REQUEST_ENABLE_LOCATION)
             {
                 if (resultCode == (int)Android.App.Result.Ok)
                 {
-                    Core.NavigateTo(1);
+                    Core.NavigateTo(ServtoothCore.NAV_CONNECT);
                 }
 
                 if (resultCode == (int)Android.App.Result.Canceled)
                 {
-                    if (requestCode == 7701)
+                    if (requestCode == ServtoothCore.REQUEST_ENABLE_BT)
                     {
                         ShowError(ServtoothFailure.BLUETOOTH_DEACTIVATED);
                     }
-                    else if (requestCode == 7702)
+                    else if (requestCode == ServtoothCore.REQUEST_ENABLE_LOCATION)
                     {
-                        Core.NavigateTo(1);
+                        Core.NavigateTo(ServtoothCore.NAV_CONNECT);
                     }
                 }
             }
@@ -271,7 +271,7 @@ namespace com.synelix.dorrabex.fragments
                     {
                         CommonAlertDialog.Show(ParentFragmentManager, Resource.String.bluetooth_frag_bt_problems_title, message, failure);
                     }
-                    LOGGER.Log("ConnectFragment.ConnectToDeviceTaskHasFinishedChild: Could not connect. Failure: " + failure, "ConnectToDeviceTaskHasFinishedChild", 421);
+                    LOGGER.Log("ConnectFragment.ConnectToDeviceTaskHasFinishedChild: Could not connect. Failure: " + failure);
                     UpdateView();
                 }
             }
@@ -285,13 +285,13 @@ namespace com.synelix.dorrabex.fragments
             bool? navigate;
             if (command == BluetoothCommand.READ_ALL_COMMAND)
             {
-                if (core.IsEqualToConnectToSendDataFlag(1))
+                if (core.IsEqualToConnectToSendDataFlag(ServtoothCore.NAV_CONNECT))
                 {
                     // Reading Logger readout info, navigate to logger readout
                     Activity?.RunOnUiThread(() =>
                     {
-                        core.ConnectToSendDataFlag = 106;
-                        core.NavigateTo(106);
+                        core.ConnectToSendDataFlag = ServtoothCore.NAV_PCM_SITE_PARAMETER;
+                        core.NavigateTo(ServtoothCore.NAV_PCM_SITE_PARAMETER);
                     });
                     navigate = false;
                 }
@@ -342,7 +342,7 @@ namespace com.synelix.dorrabex.fragments
         {
             if (failure == ServtoothFailure.UNKNOWN_COMMAND && this._initialRaAttempts < 3)
             {
-                LOGGER.Log("Initial RA failed.", "OnDataUpdateFailed", 487);
+                LOGGER.Log("Initial RA failed.");
 
                 this._initialRaAttempts++;
 
@@ -388,7 +388,7 @@ namespace com.synelix.dorrabex.fragments
 
         internal override int GetNavRuleOfPage()
         {
-            return 1;
+            return ServtoothCore.NAV_CONNECT;
         }
 
         internal override CommandBarAction[] RequiredActions()
@@ -608,7 +608,7 @@ namespace com.synelix.dorrabex.fragments
             public void HandleAlertDialogCallback()
             {
                 Intent gpsOptionsIntent = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
-                _fragment.StartActivityForResult(gpsOptionsIntent, 7702);
+                _fragment.StartActivityForResult(gpsOptionsIntent, ServtoothCore.REQUEST_ENABLE_LOCATION);
             }
         }
 
@@ -623,8 +623,8 @@ namespace com.synelix.dorrabex.fragments
 
             public void HandleAlertDialogCallback()
             {
-                Intent gpsOptionsIntent = new Intent(Android.Provider.Settings.ActionBluetoothSettings);
-                _fragment.StartActivityForResult(gpsOptionsIntent, 7703);
+                Intent bluetoothSettingsIntent = new Intent(Android.Provider.Settings.ActionBluetoothSettings);
+                _fragment.StartActivityForResult(bluetoothSettingsIntent, ServtoothCore.REQUEST_OBSOLETE_BOND_INTENT);
             }
         }
 
