@@ -246,7 +246,7 @@ namespace com.synelix.dorrabex.fragments
 
         internal override int GetNavRuleOfPage ()
         {
-            return 12;
+            return ServtoothCore.NAV_SETTINGS;
         }
 
         void LanguageHasChanged (int position)

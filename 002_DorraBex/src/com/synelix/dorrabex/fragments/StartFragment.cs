@@ -34,12 +34,12 @@ namespace com.synelix.dorrabex.fragments
         {
             this._startNavList = new List<int>()
             {
-                2,
-                4,
-                3,
-                6,
-                12,
-                8
+                ServtoothCore.NAV_SITE_STATUS,
+                ServtoothCore.NAV_PCM_CONFIGURATION,
+                ServtoothCore.NAV_DATA_SET,
+                ServtoothCore.NAV_SERVICE,
+                ServtoothCore.NAV_SETTINGS,
+                ServtoothCore.NAV_HELP
             };
         }
 
@@ -52,7 +52,7 @@ namespace com.synelix.dorrabex.fragments
             int screenWidth, screenHeight;
 
             //get the width based on the platform version
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.R)
             {
                 metrics = Context.Resources.DisplayMetrics;
                 Android.Views.WindowMetrics windowMetrics = ((AndroidX.AppCompat.App.AppCompatActivity)Context).WindowManager.CurrentWindowMetrics;
@@ -104,7 +104,7 @@ namespace com.synelix.dorrabex.fragments
                     ParentFragmentManager,
                     Resource.String.dialog_privacy_title,
                     GetString(Resource.String.dialog_privacy_body),
-                    11,
+                    ServtoothCore.NAV_PRIVACY,
                     false
                 );
             }
@@ -169,7 +169,7 @@ namespace com.synelix.dorrabex.fragments
 
         internal override int GetNavRuleOfPage()
         {
-            return 0;
+            return ServtoothCore.NAV_START;
         }
 
         #endregion
