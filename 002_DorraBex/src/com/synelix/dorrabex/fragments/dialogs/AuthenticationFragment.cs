@@ -91,7 +91,7 @@ namespace com.synelix.dorrabex.fragments.dialogs
 
             try
             {
-                if (targetedPageBeforeNav == 1)
+                if (targetedPageBeforeNav == ServtoothCore.NAV_CONNECT)
                 {
                     core.NavigateToAfterConnect = _targetedPage;
                     core.NavigationActivity.BtService.DoDisconnect();

@@ -41,7 +41,7 @@ namespace com.synelix.dorrabex.fragments.dialogs
         public override void OnResume()
         {
             base.OnResume();
-            Button okayButton = ((AlertDialog)Dialog).GetButton(-1 /*BUTTON_POSITIVE*/);
+            Button okayButton = ((AlertDialog)Dialog).GetButton((int)DialogButtonType.Positive);
             okayButton.Click -= OkayButtonClicked;
             okayButton.Click += OkayButtonClicked;
         }

@@ -37,12 +37,12 @@ namespace com.synelix.dorrabex.fragments.dialogs
 
             ServtoothCore core = ServtoothCore.GetInstance();
             ServtoothSettings settings = core.DataHandler.GetSettings();
-            bool extendedSettings = DorraBex.core.DorraBexCore.DEBUG_OVERRIDE || settings.AdvancedErrorReporting;
+            bool showErrorNumber = DorraBex.core.DorraBexCore.DEBUG_OVERRIDE || settings.AdvancedErrorReporting;
 
             builder.SetTitle(Resource.String.updater_error_failed_to_load_data);
 
             string message;
-            if (extendedSettings && _failure.HasValue)
+            if (showErrorNumber && _failure.HasValue)
             {
                 string extendedMessage = GetString(Resource.String.message_error_data_failed_to_load);
                 extendedMessage = extendedMessage.Replace("%%ERROR_NUMBER%%", core.GetErrorCodeForFailure(_failure));
