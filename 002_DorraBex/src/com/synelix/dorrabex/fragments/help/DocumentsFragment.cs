@@ -58,9 +58,9 @@ namespace com.synelix.dorrabex.fragments.help
 
         private void ShowPdfOrImage(HelpDocument document)
         {
-            ServtoothCore serveCore = this.Core;
+            ServtoothCore core = this.Core;
 
-            ServtoothSettings settings = serveCore.DataHandler.GetSettings();
+            ServtoothSettings settings = core.DataHandler.GetSettings();
 
             ACTIVE_DOCUMENT = document;
 
@@ -75,7 +75,7 @@ namespace com.synelix.dorrabex.fragments.help
 
             if (settings.UseInternalPdfViewer || ACTIVE_DOCUMENT_MODE == HelpDocumentMode.IMAGE)
             {
-                serveCore.NavigateTo(ServtoothCore.NAV_DOCUMENTS_SUB);
+                core.NavigateTo(ServtoothCore.NAV_DOCUMENTS_SUB);
             }
             else
             {

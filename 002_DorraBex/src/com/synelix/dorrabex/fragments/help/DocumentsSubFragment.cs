@@ -91,7 +91,7 @@ namespace com.synelix.dorrabex.fragments.help
 
         private string FindDownloadedFile(HelpDocument helpDocument, Context c)
         {
-            string r = null;
+            string foundFileName = null;
             string filterType;
             
             var resLocale = "_" + c.GetString(Resource.String.current_locale)[..2] + "_";
@@ -122,12 +122,12 @@ namespace com.synelix.dorrabex.fragments.help
                 
                 if (fileName.Contains(filterType) && fileName.Contains(resLocale))
                 {
-                    r = file.Name;
+                    foundFileName = file.Name;
                     break;
                 }
             }
 
-            return r;
+            return foundFileName;
         }
         
         public override bool IsPartOfTabGroup()

@@ -79,7 +79,7 @@ namespace com.synelix.dorrabex.fragments.help
 
     internal override int GetNavRuleOfPage()
     {
-      return 8;
+      return ServtoothCore.NAV_HELP;
     }
 
     public ServtoothFragment GetNewInstance()
@@ -101,7 +101,7 @@ namespace com.synelix.dorrabex.fragments.help
         var core = ServtoothCore.GetInstance();
         ACTIVE_HELP_ROW = _rowId;
 
-        core.NavigateTo(200);
+        core.NavigateTo(ServtoothCore.NAV_HELP_SUB);
       }
     }
   }

@@ -40,23 +40,23 @@ namespace com.synelix.dorrabex.fragments.help
             _tabLayout = (TabLayout)view.FindViewById(Resource.Id.tabLayout);
             new TabLayoutMediator(_tabLayout, _viewPager, new TabConfigurationStrategy(adapter)).Attach();
 
-            if (ACTIVE_TAB_NAV_CASE == 8)
+            if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_HELP)
             {
                 _tabLayout.GetTabAt(TAB_POSITION_HELP).Select();
             }
-            else if (ACTIVE_TAB_NAV_CASE == 105)
+            else if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_DOCUMENTS)
             {
                 _tabLayout.GetTabAt(TAB_POSITION_DOCUMENTS).Select();
             }
-            else if (ACTIVE_TAB_NAV_CASE == 9)
+            else if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_SUPPORT)
             {
                 _tabLayout.GetTabAt(TAB_POSITION_SUPPORT).Select();
             }
-            else if (ACTIVE_TAB_NAV_CASE == 10)
+            else if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_IMPRINT)
             {
                 _tabLayout.GetTabAt(TAB_POSITION_IMPRINT).Select();
             }
-            else if (ACTIVE_TAB_NAV_CASE == 11)
+            else if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_PRIVACY)
             {
                 if (Core.CheckPrivacyApproved() == PrivacyState.Approved)
                 {
@@ -135,7 +135,7 @@ namespace com.synelix.dorrabex.fragments.help
         
         internal override CommandBarAction[] RequiredActions()
         {
-            if (ACTIVE_TAB_NAV_CASE == 11)
+            if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_PRIVACY)
             {
                 return new[] { CommandBarAction.OpenPdfExternally };
             }
@@ -163,7 +163,7 @@ namespace com.synelix.dorrabex.fragments.help
                 
                 if (newPosition == TAB_POSITION_HELP && core.CheckPrivacyApproved() != PrivacyState.Approved)
                 {
-                    HelpMainFragment.ACTIVE_TAB_NAV_CASE = 11;
+                    HelpMainFragment.ACTIVE_TAB_NAV_CASE = ServtoothCore.NAV_PRIVACY;
                 }
                 else
                 {
@@ -171,16 +171,16 @@ namespace com.synelix.dorrabex.fragments.help
                     {
                         case TAB_POSITION_HELP:
                         case TAB_POSITION_DOCUMENTS:
-                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = 8;
+                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = ServtoothCore.NAV_HELP;
                             break;
                         case TAB_POSITION_SUPPORT:
-                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = 9;
+                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = ServtoothCore.NAV_SUPPORT;
                             break;
                         case TAB_POSITION_IMPRINT:
-                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = 10;
+                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = ServtoothCore.NAV_IMPRINT;
                             break;
                         case TAB_POSITION_PRIVACY:
-                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = 11;
+                            HelpMainFragment.ACTIVE_TAB_NAV_CASE = ServtoothCore.NAV_PRIVACY;
                             break;
                     }
                 }
@@ -188,7 +188,7 @@ namespace com.synelix.dorrabex.fragments.help
                 core.NavigationActivity?.UpdateHighlightedPageInNavDrawer(ACTIVE_TAB_NAV_CASE);
 
                 _helpMainFragment.HideAllActions();
-                if (ACTIVE_TAB_NAV_CASE == 11)
+                if (ACTIVE_TAB_NAV_CASE == ServtoothCore.NAV_PRIVACY)
                 {
                     _helpMainFragment.ShowOpenPdfExternally();
                 }

@@ -26,7 +26,7 @@ namespace com.synelix.dorrabex.fragments.help
     {
       if (!HelpFragment.ACTIVE_HELP_ROW.HasValue)
       {
-        Core.NavigateTo(8);
+        Core.NavigateTo(ServtoothCore.NAV_HELP);
         return inflater.Inflate(Resource.Layout.fragment_help_sub_screen, container, false);
       }
 
@@ -348,7 +348,7 @@ namespace com.synelix.dorrabex.fragments.help
 
     internal override int GetNavRuleOfPage()
     {
-      return 200;
+      return ServtoothCore.NAV_HELP_SUB;
     }
 
     internal override string GetTitleForPage(Context c)

@@ -29,7 +29,7 @@ namespace com.synelix.dorrabex.fragments.help
 
         internal override int GetNavRuleOfPage()
         {
-            return 10;
+            return ServtoothCore.NAV_IMPRINT;
         }
         
         public ServtoothFragment GetNewInstance()

@@ -92,7 +92,7 @@ namespace com.synelix.dorrabex.fragments.help
 
         protected virtual void NavigateOnAccept()
         {
-            Core.NavigateTo(0);
+            Core.NavigateTo(ServtoothCore.NAV_START);
         }
 
         private void OnPdfRendered(bool isRendered)
@@ -123,8 +123,8 @@ namespace com.synelix.dorrabex.fragments.help
                 return;
             }
 
-            var active = _settings.AcceptedVersionOfPrivacy;
-            if (active != null && active.Equals(PRIVACY_VIEWED_PROOF_STUB) && !active.Equals("4"))
+            var acceptedVersion = _settings.AcceptedVersionOfPrivacy;
+            if (acceptedVersion != null && acceptedVersion.Equals(PRIVACY_VIEWED_PROOF_STUB) && !acceptedVersion.Equals("4"))
             {
                 ShowElement(View, Resource.Id.accept_privacy);
             }

@@ -27,7 +27,7 @@ namespace com.synelix.dorrabex.fragments.help
 
         internal override int GetNavRuleOfPage()
         {
-            return 9;
+            return ServtoothCore.NAV_SUPPORT;
         }
 
         public ServtoothFragment GetNewInstance()
