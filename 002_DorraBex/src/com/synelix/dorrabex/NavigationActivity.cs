@@ -132,14 +132,14 @@ namespace com.synelix.dorrabex
             string lang = settings?.Language;
             var ctx = string.IsNullOrWhiteSpace(lang) ? newBase : ServtoothContextWrapper.Wrap(newBase, new Java.Util.Locale(lang.ToLower()));
             base.AttachBaseContext(ctx);
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(AttachBaseContext));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
             // no fragment is restored from a saved state: the app shows its page again itself (HandleStartedNormally), and a restored dialog would lack what its Show handed it
             base.OnCreate(null);
-            LOGGER.LogVar(nameof(ActivityState), _activityState, nameof(OnCreate));
+            LOGGER.LogVar(nameof(ActivityState), _activityState);
 
             _serviceConnection = new DorraBexBluetoothService.ServiceActivityConnection(this);
             Intent btServiceIntent = new Intent(this, typeof(DorraBexBluetoothService)); 
@@ -165,7 +165,7 @@ namespace com.synelix.dorrabex
             }
 
             _activityState = ActivityState.CREATED;
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnCreate));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         protected override void OnStart()
@@ -180,14 +180,14 @@ namespace com.synelix.dorrabex
                 HandleStartedWithXMLIntent(Intent);
             }
 
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnStart));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         protected override void OnPostCreate(Bundle savedInstanceState)
         {
             base.OnPostCreate(savedInstanceState);
             _mDrawerToggle.SyncState();
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnPostCreate));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         protected override void OnResume()
@@ -196,7 +196,7 @@ namespace com.synelix.dorrabex
 
             _activityState = ActivityState.RUNNING;
 
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnResume));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         protected override void OnPause()
@@ -205,13 +205,13 @@ namespace com.synelix.dorrabex
 
             _activityState = ActivityState.PAUSED;
 
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnPause));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         protected override void OnStop()
         {
             base.OnStop();
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnStop));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         protected override void OnDestroy()
@@ -228,7 +228,7 @@ namespace com.synelix.dorrabex
                 }
                 catch (System.Exception e)
                 {
-                    LOGGER.Log(e, nameof(OnDestroy));
+                    LOGGER.Log(e);
                 }
 
                 try
@@ -249,7 +249,7 @@ namespace com.synelix.dorrabex
             }
 
             base.OnDestroy();
-            LOGGER.Log("Completed Activity Lifecycle Event", nameof(OnDestroy));
+            LOGGER.Log("Completed Activity Lifecycle Event");
         }
 
         private void InitCore(Context currentContext)
@@ -336,7 +336,7 @@ namespace com.synelix.dorrabex
             catch (System.Exception e)
             {
                 CommonAlertDialog.Show(SupportFragmentManager, R.String.error, GetString(R.String.error_resolving_content_uri), 0);
-                LOGGER.Log(e, nameof(HandleStartedWithXMLIntent));
+                LOGGER.Log(e);
             }
         }
 
