@@ -273,7 +273,7 @@ namespace com.synelix.dorrabex
 
             if (toolbar != null)
             {
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Lollipop)
                 {
                     toolbar.OverflowIcon = GetDrawable(R.Drawable.ic_settings);
                 }
@@ -335,7 +335,7 @@ namespace com.synelix.dorrabex
             }
             catch (System.Exception e)
             {
-                CommonAlertDialog.Show(SupportFragmentManager, R.String.error, GetString(R.String.error_resolving_content_uri), 0);
+                CommonAlertDialog.Show(SupportFragmentManager, R.String.error, GetString(R.String.error_resolving_content_uri), NAV_RULE_ALLOW_GUESTS);
                 LOGGER.Log(e);
             }
         }
