@@ -383,7 +383,7 @@ namespace com.synelix.dorrabex.core
         {
             var settings = _dataHandler.GetSettings();
             double delay = (double)settings.DataSetSyncInterval;
-            if (delay == -1)
+            if (delay == (int)SyncInterval.NEVER)
             {
                 return;
             }
