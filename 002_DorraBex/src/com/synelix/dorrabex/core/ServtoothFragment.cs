@@ -194,7 +194,7 @@ namespace com.synelix.dorrabex.core
         internal void ShowProgressDialog(int resourceId)
         {
             // Run on ui thread of activity
-            ((Activity)this.Activity).RunOnUiThread(() =>
+            this.Activity.RunOnUiThread(() =>
             {
                 // if no progress dialog was created
                 if (this._progressDialog == null)
@@ -241,7 +241,7 @@ namespace com.synelix.dorrabex.core
             if (_progressDialog != null)
             {
                 // Run on ui thread of activity
-                ((Activity)this.Activity).RunOnUiThread(() =>
+                this.Activity.RunOnUiThread(() =>
                 {
                     // Change message of progress dialog
                     this.ChangeMessageOfProgressDialogInner(resourceId);
@@ -273,7 +273,7 @@ namespace com.synelix.dorrabex.core
         internal void InitFocusWorkAround(View view, int tableId)
         {
             // declare table element
-            var table = (View)view.FindViewById<ViewGroup>(tableId);
+            var table = view.FindViewById<ViewGroup>(tableId);
 
             // build event for click in background of table
             table.Click += (sender, e) =>
@@ -724,7 +724,7 @@ namespace com.synelix.dorrabex.core
             }
 
             // Select element
-            var element = (View)view.FindViewById(resourceId);
+            var element = view.FindViewById(resourceId);
 
             // if element exist
             if (element != null)
@@ -923,7 +923,7 @@ namespace com.synelix.dorrabex.core
                 if (this._lastFocus != null)
                 {
                     // Hide keyboard
-                    inputManger.HideSoftInputFromWindow(this._lastFocus.WindowToken, 0);
+                    inputManger.HideSoftInputFromWindow(this._lastFocus.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
                 }
             }
             catch (System.Exception)
