@@ -147,7 +147,7 @@ namespace com.synelix.dorrabex.core
                     failure = ServtoothFailure.INTERNAL;
                 }
 
-                LOGGER.Log(e, "StartConnect");
+                LOGGER.Log(e);
                 SynelixLogger.R.LogR((uint)failure, "Connect has failed");
                 ConnectToDeviceTaskHasFinished(failure);
             }
@@ -196,10 +196,10 @@ namespace com.synelix.dorrabex.core
 
         internal void LeCommunicationSucceeded(BluetoothCommand decodedCommand)
         {
-            LOGGER.Log("Got Callback", "LeCommunicationSucceeded");
+            LOGGER.Log("Got Callback");
             if (_isPaused || IsDetached)
             {
-                LOGGER.Log("Fragment is hidden or detached callback will be ignored", "LeCommunicationSucceeded");
+                LOGGER.Log("Fragment is hidden or detached callback will be ignored");
                 return;
             }
 
@@ -213,10 +213,10 @@ namespace com.synelix.dorrabex.core
 
         internal void LeCommunicationFailed(ServtoothFailure failure, BluetoothCommand? decodedCommand)
         {
-            LOGGER.Log("Got Callback", "LeCommunicationFailed");
+            LOGGER.Log("Got Callback");
             if (_isPaused || IsDetached)
             {
-                LOGGER.Log("Fragment is hidden or detached callback will be ignored", "LeCommunicationFailed");
+                LOGGER.Log("Fragment is hidden or detached callback will be ignored");
                 return;
             }
 
