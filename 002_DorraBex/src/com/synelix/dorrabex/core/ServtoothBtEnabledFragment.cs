@@ -104,7 +104,7 @@ namespace com.synelix.dorrabex.core
 
             if (IsAdded)
             {
-                CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.error_nodata), 1);
+                CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.error_nodata), ServtoothCore.NAV_CONNECT);
             }
         }
 
@@ -114,7 +114,7 @@ namespace com.synelix.dorrabex.core
 
             if (IsAdded)
             {
-                CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.general_connection_lost), 0);
+                CommonAlertDialog.Show(ParentFragmentManager, Resource.String.title_error, GetString(Resource.String.general_connection_lost), ServtoothCore.NAV_START);
             }
         }
 
