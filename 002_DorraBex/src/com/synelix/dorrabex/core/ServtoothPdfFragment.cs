@@ -113,7 +113,7 @@ namespace com.synelix.dorrabex.core
             catch (Java.IO.IOException ioex)
             {
                 pdfVorhanden = false;
-                LOGGER.Log(ioex, "InitPdfViewer");
+                LOGGER.Log(ioex);
             }
 
             if (!pdfVorhanden)
@@ -151,7 +151,7 @@ namespace com.synelix.dorrabex.core
             var manualFilePath = "file://" + manualFile.AbsolutePath;
             var uri = string.Format(webViewerPath, manualFilePath);
 
-            LOGGER.LogVar("uri", uri, "InitPdfViewer");
+            LOGGER.LogVar("uri", uri);
 
             webView.LoadUrl(uri);
 
@@ -273,7 +273,7 @@ namespace com.synelix.dorrabex.core
             }
             catch (Exception ex)
             {
-                LOGGER.Log(ex, "GetBitmapFromAsset");
+                LOGGER.Log(ex);
             }
 
             Android.Graphics.Bitmap bitmap = Android.Graphics.BitmapFactory.DecodeStream(istr);
