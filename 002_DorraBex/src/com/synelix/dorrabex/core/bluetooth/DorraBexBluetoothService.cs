@@ -397,8 +397,7 @@ namespace com.synelix.dorrabex.core.bluetooth {
         }
 
         internal void StartCommunication(DorraBex.bluetooth.commandwrapper.BluetoothCommandWrapper commandWrapper) {
-            ServtoothFailure? failure; ;
-            failure = null;
+            ServtoothFailure? failure = null;
             DorraBexBluetoothHandler dorrabexBluetoothHandler;
 
             lock (_syncLock) {
