@@ -47,7 +47,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
                 if (_btService.IsConnected)
                 {
                     _btService.DoDisconnect ( true );
-                    _btService.SendUpdate( "com.synelix.dorrabex.CONNECTION_LOST" );
+                    _btService.SendUpdate( DorraBexBluetoothService.ACTION_CONNECTION_LOST );
                     return;
                 }
             } // EoI
