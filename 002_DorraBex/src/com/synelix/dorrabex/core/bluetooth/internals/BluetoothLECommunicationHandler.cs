@@ -183,7 +183,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
             if (writeChar == null)
                 throw ServtoothException.CreateAndLogR(ServtoothFailure.DEVICE_MISSING_WRITE_CHAR);
 
-            int maxDataLength = 15; // byte array is for up to 15 bytes, yes hardcoded
+            int maxDataLength = BluetoothLEHelper.MAX_FRAGMENT_LENGTH; // byte array is for up to 15 bytes
             int fragmentCount = data.Length / maxDataLength;
             for (int i = 0; i < fragmentCount; i++)
                 _pendingFragments.Enqueue(ArrayHelper.CopyOfRange(data, maxDataLength * i, maxDataLength * (i + 1)));
@@ -191,7 +191,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
                 _pendingFragments.Enqueue(ArrayHelper.CopyOfRange(data, fragmentCount * maxDataLength, data.Length));
 
             WriteDataToCharacteristic(writeChar, gatt);
-            Task.Delay(10000, _timeoutHandlerTokenSource.Token).ContinueWith(_ => {
+            Task.Delay(BluetoothLEHelper.BLUETOOTH_TIME_OUT, _timeoutHandlerTokenSource.Token).ContinueWith(_ => {
                 if (!_notifyReadCallbackWasCalled)
                     NotifyBluetoothHandler(ServtoothFailure.COMMUNICATION_TIMEOUT);
             }, _timeoutHandlerTokenSource.Token);
@@ -241,7 +241,7 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
 
                 if (!_finished)
                 {
-                    if (_recievedDataBuffer.Count == 0 && newDataLength > 0 && newData[newDataLength - 1] == (byte)170)
+                    if (_recievedDataBuffer.Count == 0 && newDataLength > 0 && newData[newDataLength - 1] == BluetoothLEHelper.ERROR_BYTE_VALUE)
                     {
                         NotifyBluetoothHandler(ServtoothFailure.RECEIVED_ERROR_BYTE);
                         return;
@@ -263,12 +263,12 @@ namespace com.synelix.dorrabex.core.bluetooth.internals
             if (_connectedLeDevice.ChipVersion == ServtoothLEDevice.BtChipVersion.V_2016_Original)
                 return false;
 
-            if (newDataLength >= 8 && newData.Any(b => b == (byte)35))
+            if (newDataLength >= 8 && newData.Any(b => b == BluetoothLEHelper.HASH_BYTE_VALUE))
             {
                 // look for an 8 byte command starting with '#' in the received data
                 for (int i = 0; i + 7 < newDataLength; i++)
                 {
-                    if (newData[i] == (byte)35)
+                    if (newData[i] == BluetoothLEHelper.HASH_BYTE_VALUE)
                     {
                         List<byte> eightBytes = newData
                             .Skip(i)
