@@ -184,7 +184,7 @@ namespace com.synelix.dorrabex.core
         internal void ShowProgressDialog()
         {
             // Show progress dialog with default message
-            this.ShowProgressDialog(2131689666);
+            this.ShowProgressDialog(Resource.String.loading);
         }
 
         /// <summary>
@@ -366,7 +366,7 @@ namespace com.synelix.dorrabex.core
         internal Spinner InitSpinner(View view, int elementId, List<string> items, IServtoothListenerCallback callback, bool updateItems, bool updateListener)
         {
             // call init spinner with default resource id
-            return this.InitSpinner(view, elementId, items, callback, updateItems, updateListener, 2131427468);
+            return this.InitSpinner(view, elementId, items, callback, updateItems, updateListener, Resource.Layout.app_spinner_item);
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace com.synelix.dorrabex.core
         internal Spinner InitInlineSpinner(View view, int elementId, List<string> items, IServtoothListenerCallback callback, bool updateItems, bool updateListener)
         {
             // call init spinner with inline spinner
-            return this.InitSpinner(view, elementId, items, callback, updateItems, updateListener, 2131427470);
+            return this.InitSpinner(view, elementId, items, callback, updateItems, updateListener, Resource.Layout.app_inline_spinner_item);
         }
 
         /// <summary>
@@ -512,12 +512,12 @@ namespace com.synelix.dorrabex.core
             if (value)
             {
                 // Update value with yes
-                this.SetValueForField(view, resourceId, this.GetString(2131689710));
+                this.SetValueForField(view, resourceId, this.GetString(Resource.String.yes));
             }
             else
             {
                 // Update value with no
-                this.SetValueForField(view, resourceId, this.GetString(2131689653));
+                this.SetValueForField(view, resourceId, this.GetString(Resource.String.no));
             }
         }
 
@@ -533,12 +533,12 @@ namespace com.synelix.dorrabex.core
             if (value)
             {
                 // Update value with on
-                this.SetValueForField(view, resourceId, this.GetString(2131689658));
+                this.SetValueForField(view, resourceId, this.GetString(Resource.String.word_ON));
             }
             else
             {
                 // Update value with off
-                this.SetValueForField(view, resourceId, this.GetString(2131689656));
+                this.SetValueForField(view, resourceId, this.GetString(Resource.String.word_OFF));
             }
         }
 
@@ -606,7 +606,7 @@ namespace com.synelix.dorrabex.core
             var numberHelper = new NumberHelper();
 
             //Build value pattern
-            string valuePattern = GetString(2131690091);
+            string valuePattern = GetString(Resource.String.value_pattern);
 
             // Declare off string
             string offString;
@@ -615,7 +615,7 @@ namespace com.synelix.dorrabex.core
             if (zeroIsOff && value == 0)
             {
                 // Get "off" text and add brackets
-                offString = "(" + GetString(2131689668) + ")";
+                offString = "(" + GetString(Resource.String.HandOffAutoOff) + ")";
                 offString = offString.ToLower();
             }
             else
@@ -643,7 +643,7 @@ namespace com.synelix.dorrabex.core
             // check if the number should be as a decimal string
             if (numberAsDecString)
             {
-                valuePattern = valuePattern.Replace("##value##", numberHelper.ConvertLongToDecimalString(value, GetString(2131689500)));
+                valuePattern = valuePattern.Replace("##value##", numberHelper.ConvertLongToDecimalString(value, GetString(Resource.String.language_code)));
             }
             else
             {
