@@ -44,33 +44,6 @@ namespace com.synelix.dorrabex
         private static readonly SynelixLogger LOGGER = new SynelixLogger(typeof(NavigationActivity));
         private const string INTENT_WAS_PROCESSED_EXTRA = "com.synelix.dorrabex.HAS_HANDLED";
 
-        private const int NAV_RULE_ALLOW_GUESTS = 0;
-        private const int NAV_RULE_REQUIRES_CONNECTION = 1;
-        private const int NAV_RULE_REQUIRES_DATA_ON_DEVICE = 2;
-        private const int NAV_RULE_REQUIRES_XML_DATA_SET_IMPORT = 3;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER = 4;
-        private const int NAV_RULE_REQUIRES_SERVICE_REPORT = 6;
-        private const int NAV_RULE_REQUIRES_SERVICE_REPORT_SAVE_RESULTS = 7;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LAST_GRAPH = 8;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_CURRENT_GRAPH = 9;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_MORE_INFO = 10;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_MODE_SWITCH = 11;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_SETTINGS = 12;
-        private const int NAV_RULE_INTERNAL_TEST = 13;
-        private const int NAV_RULE_REQUIRES_ANALYZED_REPORT = 100;
-        private const int NAV_RULE_REQUIRES_XML_DATA_SET_IMPORT_SHOW_AS_DATA_SET_DETAIL = 101;
-        private const int NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_DATA_SET = 102;
-        private const int NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_INCIDENT_LIST = 103;
-        private const int NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_EVENT_LIST = 104;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LAST_DATA = 105;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LANGUAGE_TAB = 106;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_DATA_IMPORT_TAB = 107;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_CONFIGURATION_TAB = 108;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LOAD_COMPARISON_GRAPH = 200;
-        private const int NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_DEVICE_INFO = 201;
-        private const int NAV_RULE_SHOW_INTRO = 300;
-        private const int NAV_RULE_SHOW_INTRO_PRIVACY = 301;
-
         private static ActivityState _activityState;
 
         private DrawerLayout _mDrawerLayout;
@@ -306,7 +279,7 @@ namespace com.synelix.dorrabex
             }
             else
             {
-                pageToShow = _shouldShowIntro ? NAV_RULE_SHOW_INTRO : NAV_RULE_ALLOW_GUESTS;
+                pageToShow = _shouldShowIntro ? ServtoothCore.NAV_INTRO_START : ServtoothCore.NAV_START;
             }
 
             _core.NavigateTo(pageToShow);
@@ -331,11 +304,11 @@ namespace com.synelix.dorrabex
 
                 _core.TempXmlFile = tempXmlFile;
 
-                _core.NavigateTo(NAV_RULE_REQUIRES_XML_DATA_SET_IMPORT);
+                _core.NavigateTo(ServtoothCore.NAV_DATA_SET);
             }
             catch (System.Exception e)
             {
-                CommonAlertDialog.Show(SupportFragmentManager, R.String.error, GetString(R.String.error_resolving_content_uri), NAV_RULE_ALLOW_GUESTS);
+                CommonAlertDialog.Show(SupportFragmentManager, R.String.error, GetString(R.String.error_resolving_content_uri), ServtoothCore.NAV_START);
                 LOGGER.Log(e);
             }
         }
@@ -375,8 +348,8 @@ namespace com.synelix.dorrabex
             if (_btService?.IsConnected == false && _core.NeedsConnection(highlightedPage))
             {
                 _core.NavigateToAfterConnect = highlightedPage;
-                targetedPage = NAV_RULE_REQUIRES_CONNECTION;
-                highlightedPage = NAV_RULE_REQUIRES_CONNECTION;
+                targetedPage = ServtoothCore.NAV_CONNECT;
+                highlightedPage = ServtoothCore.NAV_CONNECT;
             }
 
             if (_btService != null && _btService.IsConnected)
@@ -420,82 +393,82 @@ namespace com.synelix.dorrabex
 
             switch (targetedPage)
             {
-                case NAV_RULE_ALLOW_GUESTS:
+                case ServtoothCore.NAV_START:
                     activeFragment = new StartFragment();
                     break;
-                case NAV_RULE_REQUIRES_CONNECTION:
+                case ServtoothCore.NAV_CONNECT:
                     activeFragment = new ConnectFragment();
                     break;
-                case NAV_RULE_REQUIRES_XML_DATA_SET_IMPORT:
+                case ServtoothCore.NAV_DATA_SET:
                     activeFragment = new DataSetFragment();
                     break;
-                case NAV_RULE_REQUIRES_XML_DATA_SET_IMPORT_SHOW_AS_DATA_SET_DETAIL:
+                case ServtoothCore.NAV_DATA_SET_DETAIL:
                     activeFragment = new DataSetDetailFragment();
                     break;
-                case NAV_RULE_REQUIRES_DATA_ON_DEVICE:
+                case ServtoothCore.NAV_SITE_STATUS:
                     activeFragment = new SiteStatusFragment();
                     break;
-                case NAV_RULE_REQUIRES_SERVICE_REPORT:
+                case ServtoothCore.NAV_SERVICE:
                     activeFragment = new ServiceFragment();
                     break;
-                case NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_DATA_SET:
+                case ServtoothCore.NAV_SERVICE_DATA_SET_DETAIL:
                     activeFragment = new ServiceDataSetFragment();
                     break;
-                case NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_INCIDENT_LIST:
+                case ServtoothCore.NAV_SERVICE_INCIDENT_DETAIL:
                     activeFragment = new ServiceIncidentListFragment();
                     break;
-                case NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_EVENT_LIST:
+                case ServtoothCore.NAV_SERVICE_EVENT_DETAIL:
                     activeFragment = new ServiceEventListFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER:
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LANGUAGE_TAB:
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_DATA_IMPORT_TAB:
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_CONFIGURATION_TAB:
+                case ServtoothCore.NAV_PCM_CONFIGURATION:
+                case ServtoothCore.NAV_PCM_SITE_PARAMETER:
+                case ServtoothCore.NAV_DATA_SET_EDIT_CONFIGURATION:
+                case ServtoothCore.NAV_DATA_SET_EDIT_SITE_PARAMETER:
                     ConfigurationMainFragment.ACTIVE_TAB_NAV_CASE = targetedPage;
                     activeFragment = new ConfigurationMainFragment();
                     break;
-                case NAV_RULE_REQUIRES_SERVICE_REPORT_SAVE_RESULTS:
+                case ServtoothCore.NAV_HISTORY:
                     activeFragment = new HistoryFragment();
                     break;
-                case NAV_RULE_REQUIRES_ANALYZED_REPORT:
+                case ServtoothCore.NAV_HISTORY_DETAIL:
                     activeFragment = new HistoryDetailFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_CURRENT_GRAPH:
+                case ServtoothCore.NAV_SUPPORT:
                     HelpMainFragment.ACTIVE_TAB_NAV_CASE = targetedPage;
                     activeFragment = new HelpMainFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LAST_GRAPH:
+                case ServtoothCore.NAV_HELP:
                     HelpMainFragment.ACTIVE_TAB_NAV_CASE = targetedPage;
                     activeFragment = new HelpMainFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LOAD_COMPARISON_GRAPH:
+                case ServtoothCore.NAV_HELP_SUB:
                     activeFragment = new HelpSubFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LAST_DATA:
+                case ServtoothCore.NAV_DOCUMENTS:
                     HelpMainFragment.ACTIVE_TAB_NAV_CASE = targetedPage;
                     activeFragment = new HelpMainFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_DEVICE_INFO:
+                case ServtoothCore.NAV_DOCUMENTS_SUB:
                     activeFragment = new DocumentsSubFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_SETTINGS:
+                case ServtoothCore.NAV_SETTINGS:
                     activeFragment = new SettingsFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_MORE_INFO:
+                case ServtoothCore.NAV_IMPRINT:
                     HelpMainFragment.ACTIVE_TAB_NAV_CASE = targetedPage;
                     activeFragment = new HelpMainFragment();
                     break;
-                case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_MODE_SWITCH:
+                case ServtoothCore.NAV_PRIVACY:
                     HelpMainFragment.ACTIVE_TAB_NAV_CASE = targetedPage;
                     activeFragment = new HelpMainFragment();
                     break;
-                case NAV_RULE_INTERNAL_TEST:
+                case ServtoothCore.NAV_INTERNAL_TEST_PAGE:
                     activeFragment = new InternalTestFragment();
                     break;
-                case NAV_RULE_SHOW_INTRO:
+                case ServtoothCore.NAV_INTRO_START:
                     activeFragment = new IntroStartFragment();
                     break;
-                case NAV_RULE_SHOW_INTRO_PRIVACY:
+                case ServtoothCore.NAV_INTRO_PRIVACY:
                     activeFragment = new IntroPrivacyFragment();
                     break;
                 default:
@@ -573,34 +546,34 @@ namespace com.synelix.dorrabex
                 {
                     switch (activeFragment.GetNavRuleOfPage())
                     {
-                        case (NAV_RULE_REQUIRES_ANALYZED_REPORT):
-                            _core.NavigateTo(NAV_RULE_REQUIRES_SERVICE_REPORT_SAVE_RESULTS);
+                        case (ServtoothCore.NAV_HISTORY_DETAIL):
+                            _core.NavigateTo(ServtoothCore.NAV_HISTORY);
                             break;
-                        case NAV_RULE_REQUIRES_XML_DATA_SET_IMPORT_SHOW_AS_DATA_SET_DETAIL:
-                            _core.NavigateTo(NAV_RULE_REQUIRES_XML_DATA_SET_IMPORT);
+                        case ServtoothCore.NAV_DATA_SET_DETAIL:
+                            _core.NavigateTo(ServtoothCore.NAV_DATA_SET);
                             break;
-                        case NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_DATA_SET:
-                        case NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_EVENT_LIST:
-                        case NAV_RULE_REQUIRES_SERVICE_REPORT_SHOW_AS_INCIDENT_LIST:
-                            _core.NavigateTo(NAV_RULE_REQUIRES_SERVICE_REPORT);
+                        case ServtoothCore.NAV_SERVICE_DATA_SET_DETAIL:
+                        case ServtoothCore.NAV_SERVICE_EVENT_DETAIL:
+                        case ServtoothCore.NAV_SERVICE_INCIDENT_DETAIL:
+                            _core.NavigateTo(ServtoothCore.NAV_SERVICE);
                             break;
-                        case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LOAD_COMPARISON_GRAPH:
-                            _core.NavigateTo(NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LAST_GRAPH);
+                        case ServtoothCore.NAV_HELP_SUB:
+                            _core.NavigateTo(ServtoothCore.NAV_HELP);
                             break;
-                        case NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_DEVICE_INFO:
-                            _core.NavigateTo(NAV_RULE_REQUIRES_INTERNAL_TEST_USER_DISPLAYING_LAST_DATA);
+                        case ServtoothCore.NAV_DOCUMENTS_SUB:
+                            _core.NavigateTo(ServtoothCore.NAV_DOCUMENTS);
                             break;
-                        case NAV_RULE_SHOW_INTRO_PRIVACY:
-                            _core.NavigateTo(NAV_RULE_SHOW_INTRO);
+                        case ServtoothCore.NAV_INTRO_PRIVACY:
+                            _core.NavigateTo(ServtoothCore.NAV_INTRO_START);
                             break;
-                        case NAV_RULE_SHOW_INTRO:
+                        case ServtoothCore.NAV_INTRO_START:
                             functionalityPageShown = false;
                             break;
-                        case NAV_RULE_ALLOW_GUESTS:
+                        case ServtoothCore.NAV_START:
                             functionalityPageShown = false;
                             break;
                         default:
-                            _core.NavigateTo(NAV_RULE_ALLOW_GUESTS);
+                            _core.NavigateTo(ServtoothCore.NAV_START);
                             break;
                     }
                 }
