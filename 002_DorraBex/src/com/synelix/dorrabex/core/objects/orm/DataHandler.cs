@@ -43,7 +43,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 		private ServtoothSettings _settings;
 
 		public DataHandler(Context context)
-			: base(context, "dorrabexData", null, 12)
+			: base(context, DATABASE_NAME, null, DATABASE_VERSION)
 		{
 		}
 
@@ -52,13 +52,13 @@ namespace com.synelix.dorrabex.core.objects.orm
 			SettingsMapper settingsMapper = new SettingsMapper();
 			DataSetMapper dataSetMapper = new DataSetMapper();
 			HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-			InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
-			InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
+			InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: true);
+			InciventMapper eventMapper = new InciventMapper(asIncidentMapper: false);
 			db.ExecSQL(settingsMapper.GetCreateTable());
 			db.ExecSQL(dataSetMapper.GetCreateTable());
 			db.ExecSQL(historicDataMapper.GetCreateTable());
-			db.ExecSQL(eventMapper.GetCreateTable());
 			db.ExecSQL(incidentMapper.GetCreateTable());
+			db.ExecSQL(eventMapper.GetCreateTable());
 		}
 
 		public override void OnUpgrade(SQLiteDatabase db, int oldVersion, int newVersion)
@@ -66,14 +66,14 @@ namespace com.synelix.dorrabex.core.objects.orm
 			SettingsMapper settingsMapper = new SettingsMapper();
 			DataSetMapper dataSetMapper = new DataSetMapper();
 			HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-			InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
-			InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
+			InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: true);
+			InciventMapper eventMapper = new InciventMapper(asIncidentMapper: false);
 			OnCreate(db);
 			settingsMapper.UpgradeTable(db, oldVersion, newVersion);
 			dataSetMapper.UpgradeTable(db, oldVersion, newVersion);
 			historicDataMapper.UpgradeTable(db, oldVersion, newVersion);
-			eventMapper.UpgradeTable(db, oldVersion, newVersion);
 			incidentMapper.UpgradeTable(db, oldVersion, newVersion);
+			eventMapper.UpgradeTable(db, oldVersion, newVersion);
 		}
 
 		public HistoricData AddHistoricData(HistoricData historicData)
@@ -82,11 +82,11 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase writableDatabase = base.WritableDatabase;
 				HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
-				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
+				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: false);
+				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: true);
 				long nextId = GetNextId(writableDatabase, "HISTORIC_DATA");
-				long nextId2 = GetNextId(writableDatabase, "EVENTS");
-				long nextId3 = GetNextId(writableDatabase, "INCIDENTS");
+				long nextEventId = GetNextId(writableDatabase, "EVENTS");
+				long nextIncidentId = GetNextId(writableDatabase, "INCIDENTS");
 				List<Incivent> eventList = historicData.RealTimeData.EventList;
 				List<Incivent> incidentList = historicData.RealTimeData.IncidentList;
 				ContentValues contentValue = historicDataMapper.MapToSQL(historicData, nextId);
@@ -94,27 +94,27 @@ namespace com.synelix.dorrabex.core.objects.orm
 				historicData.Id = nextId;
 				if (eventList != null)
 				{
-					foreach (Incivent item in eventList)
+					foreach (Incivent eventItem in eventList)
 					{
-						AddIncivent(writableDatabase, incidentMapper, item, nextId2, nextId);
-						item.Id = nextId2;
-						nextId2++;
+						AddIncivent(writableDatabase, eventMapper, eventItem, nextEventId, nextId);
+						eventItem.Id = nextEventId;
+						nextEventId++;
 					}
 				}
 				if (incidentList != null)
 				{
-					foreach (Incivent item2 in incidentList)
+					foreach (Incivent incidentItem in incidentList)
 					{
-						AddIncivent(writableDatabase, eventMapper, item2, nextId3, nextId);
-						item2.Id = nextId3;
-						nextId3++;
+						AddIncivent(writableDatabase, incidentMapper, incidentItem, nextIncidentId, nextId);
+						incidentItem.Id = nextIncidentId;
+						nextIncidentId++;
 					}
 				}
 				writableDatabase.Close();
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "AddHistoricData", 199);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_W_HISTORIC_FAILED, ex);
 			}
 			return historicData;
@@ -134,14 +134,14 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase readableDatabase = base.ReadableDatabase;
 				HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
-				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
-				result = GetHistoricDataInner(readableDatabase, id, historicDataMapper, incidentMapper, eventMapper);
+				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: false);
+				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: true);
+				result = GetHistoricDataInner(readableDatabase, id, historicDataMapper, eventMapper, incidentMapper);
 				readableDatabase.Close();
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "GetHistoricData", 233);
+				LOGGER.Log(ex);
 				result = null;
 			}
 			return result;
@@ -154,11 +154,11 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase readableDatabase = base.ReadableDatabase;
 				HistoricDataMapper historicDataMapper = new HistoricDataMapper();
-				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: false);
-				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: true);
+				InciventMapper eventMapper = new InciventMapper(asIncidentMapper: false);
+				InciventMapper incidentMapper = new InciventMapper(asIncidentMapper: true);
 				foreach (HistoricData overviewHistoricData in overviewHistoricDataList)
 				{
-					HistoricData historicDataInner = GetHistoricDataInner(readableDatabase, overviewHistoricData.Id, historicDataMapper, incidentMapper, eventMapper);
+					HistoricData historicDataInner = GetHistoricDataInner(readableDatabase, overviewHistoricData.Id, historicDataMapper, eventMapper, incidentMapper);
 					if (historicDataInner != null)
 					{
 						result.Add(historicDataInner);
@@ -168,7 +168,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "LoadCompleteHistoricDataObjects", 271);
+				LOGGER.Log(ex);
 				result = null;
 			}
 			return result;
@@ -176,37 +176,37 @@ namespace com.synelix.dorrabex.core.objects.orm
 
 		private HistoricData GetHistoricDataInner(SQLiteDatabase db, long id, HistoricDataMapper historicDataMapper, InciventMapper eventMapper, InciventMapper incidentMapper)
 		{
-			ICursor val = db.Query("HISTORIC_DATA", null, "ID = " + id.ToString(), null, null, null, null);
+			ICursor cursor = db.Query("HISTORIC_DATA", null, "ID = " + id.ToString(), null, null, null, null);
 			HistoricData historicData;
-			if (val != null)
+			if (cursor != null)
 			{
-				val.MoveToFirst();
+				cursor.MoveToFirst();
 				try
 				{
-					historicData = historicDataMapper.MapToObject(val, false);
+					historicData = historicDataMapper.MapToObject(cursor, false);
 				}
 				finally
 				{
-					val.Close();
+					cursor.Close();
 				}
 			}
 			else
 			{
 				return null;
 			}
-			val = db.Query("EVENTS", null, "HISTORIC_ID = " + id.ToString(), null, null, null, null);
-			if (val != null)
+			cursor = db.Query("EVENTS", null, "HISTORIC_ID = " + id.ToString(), null, null, null, null);
+			if (cursor != null)
 			{
-				val.MoveToFirst();
-				historicData.RealTimeData.EventList = eventMapper.MapToObjectList(val, false);
-				val.Close();
+				cursor.MoveToFirst();
+				historicData.RealTimeData.EventList = eventMapper.MapToObjectList(cursor, false);
+				cursor.Close();
 			}
-			val = db.Query("INCIDENTS", null, "HISTORIC_ID = " + id.ToString(), null, null, null, null);
-			if (val != null)
+			cursor = db.Query("INCIDENTS", null, "HISTORIC_ID = " + id.ToString(), null, null, null, null);
+			if (cursor != null)
 			{
-				val.MoveToFirst();
-				historicData.RealTimeData.IncidentList = incidentMapper.MapToObjectList(val, false);
-				val.Close();
+				cursor.MoveToFirst();
+				historicData.RealTimeData.IncidentList = incidentMapper.MapToObjectList(cursor, false);
+				cursor.Close();
 			}
 			return historicData;
 		}
@@ -219,12 +219,12 @@ namespace com.synelix.dorrabex.core.objects.orm
 				SQLiteDatabase readableDatabase = base.ReadableDatabase;
 				HistoricDataMapper historicDataMapper = new HistoricDataMapper();
 				string[] columns = new string[3] { "ID", "HISTORIC_DATA_NAME", "SAVED_ON" };
-				ICursor val = readableDatabase.Query("HISTORIC_DATA", columns, null, null, null, null, "SAVED_ON");
-				if (val != null)
+				ICursor cursor = readableDatabase.Query("HISTORIC_DATA", columns, null, null, null, null, "SAVED_ON");
+				if (cursor != null)
 				{
-					val.MoveToFirst();
-					result = historicDataMapper.MapToObjectList(val, forOverview: true);
-					val.Close();
+					cursor.MoveToFirst();
+					result = historicDataMapper.MapToObjectList(cursor, forOverview: true);
+					cursor.Close();
 				}
 				else
 				{
@@ -234,7 +234,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "GetHistoricDataOverviewList", 346);
+				LOGGER.Log(ex);
 				result = null;
 			}
 			return result;
@@ -250,7 +250,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "RemoveHistoricData", 369);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_D_HISTORIC_FAILED, ex);
 			}
 		}
@@ -268,7 +268,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "RemoveHistoricData", 393);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_D_HISTORIC_FAILED, ex);
 			}
 		}
@@ -296,7 +296,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "AddDataSet", 428);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_W_DATA_SET_FAILED, ex);
 			}
 			return dataSet;
@@ -318,7 +318,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "AddDataSets", 455);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_W_DATA_SET_FAILED, ex);
 			}
 		}
@@ -336,17 +336,17 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase readableDatabase = base.ReadableDatabase;
 				DataSetMapper dataSetMapper = new DataSetMapper();
-				ICursor val = readableDatabase.Query("DATA_SETS", null, "ID = " + id.ToString(), null, null, null, null);
-				if (val != null)
+				ICursor cursor = readableDatabase.Query("DATA_SETS", null, "ID = " + id.ToString(), null, null, null, null);
+				if (cursor != null)
 				{
-					val.MoveToFirst();
+					cursor.MoveToFirst();
 					try
 					{
-						result = dataSetMapper.MapToObject(val, false);
+						result = dataSetMapper.MapToObject(cursor, false);
 					}
 					finally
 					{
-						val.Close();
+						cursor.Close();
 					}
 				}
 				else
@@ -357,7 +357,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "GetDataSet", 495);
+				LOGGER.Log(ex);
 				result = null;
 			}
 			return result;
@@ -365,20 +365,19 @@ namespace com.synelix.dorrabex.core.objects.orm
 
 		public bool HasOnlineDataSets()
 		{
-			long num = -1L;
+			long count = -1L;
 			try
 			{
-				using (SQLiteDatabase sQLiteDatabase = base.ReadableDatabase)
+				using (SQLiteDatabase db = base.ReadableDatabase)
 				{
-					new DataSetMapper();
-					num = DatabaseUtils.QueryNumEntries(sQLiteDatabase, "DATA_SETS", "ONLINE_DATA_SET = 1", null);
+					count = DatabaseUtils.QueryNumEntries(db, "DATA_SETS", "ONLINE_DATA_SET = 1", null);
 				}
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "HasOnlineDataSets", 517);
+				LOGGER.Log(ex);
 			}
-			return num > 0;
+			return count > 0;
 		}
 
 		public List<DataSet> LoadCompleteDataSets(List<DataSet> overviewDataSet)
@@ -388,22 +387,22 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase readableDatabase = base.ReadableDatabase;
 				DataSetMapper dataSetMapper = new DataSetMapper();
-				foreach (DataSet item2 in overviewDataSet)
+				foreach (DataSet overviewItem in overviewDataSet)
 				{
-					ICursor val = readableDatabase.Query("DATA_SETS", null, "ID = " + item2.Id.ToString(), null, null, null, null);
-					if (val != null)
+					ICursor cursor = readableDatabase.Query("DATA_SETS", null, "ID = " + overviewItem.Id.ToString(), null, null, null, null);
+					if (cursor != null)
 					{
-						val.MoveToFirst();
-						DataSet item = dataSetMapper.MapToObject(val, false);
-						result.Add(item);
-						val.Close();
+						cursor.MoveToFirst();
+						DataSet dataSet = dataSetMapper.MapToObject(cursor, false);
+						result.Add(dataSet);
+						cursor.Close();
 					}
 				}
 				readableDatabase.Close();
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "LoadCompleteDataSets", 556);
+				LOGGER.Log(ex);
 				result = null;
 			}
 			return result;
@@ -429,20 +428,18 @@ namespace com.synelix.dorrabex.core.objects.orm
 				string[] columns;
 				if (!asOverviewList)
 				{
-					string[] array = null;
-					columns = array;
+					columns = null;
 				}
 				else
 				{
-					string[] array = new string[4] { "ID", "DATA_SET_NAME", "ONLINE_DATA_SET", "DATA_SET_DESCRIPTION" };
-					columns = array;
+					columns = new string[4] { "ID", "DATA_SET_NAME", "ONLINE_DATA_SET", "DATA_SET_DESCRIPTION" };
 				}
-				ICursor val = readableDatabase.Query("DATA_SETS", columns, null, null, null, null, null);
-				if (val != null)
+				ICursor cursor = readableDatabase.Query("DATA_SETS", columns, null, null, null, null, null);
+				if (cursor != null)
 				{
-					val.MoveToFirst();
-					result = dataSetMapper.MapToObjectList(val, asOverviewList);
-					val.Close();
+					cursor.MoveToFirst();
+					result = dataSetMapper.MapToObjectList(cursor, asOverviewList);
+					cursor.Close();
 				}
 				else
 				{
@@ -452,7 +449,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "GetDataSetListInner", 613);
+				LOGGER.Log(ex);
 				result = null;
 			}
 			return result;
@@ -468,7 +465,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "RemoveDataSet", 636);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_D_DATA_SET_FAILED, ex);
 			}
 		}
@@ -486,7 +483,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "RemoveDataSet", 660);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_D_DATA_SET_FAILED, ex);
 			}
 		}
@@ -509,7 +506,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "RemoveAllOnlineDataSets", 689);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_W_DATA_SET_FAILED, ex);
 			}
 		}
@@ -522,12 +519,12 @@ namespace com.synelix.dorrabex.core.objects.orm
 				{
 					SQLiteDatabase readableDatabase = base.ReadableDatabase;
 					SettingsMapper settingsMapper = new SettingsMapper();
-					ICursor val = readableDatabase.Query("SETTINGS", null, "ID = " + 101L.ToString(), null, null, null, null);
-					if (val != null)
+					ICursor cursor = readableDatabase.Query("SETTINGS", null, "ID = " + SettingsMapper.SETTINGS_ID.ToString(), null, null, null, null);
+					if (cursor != null)
 					{
-						val.MoveToFirst();
-						_settings = settingsMapper.MapToObject(val, false);
-						val.Close();
+						cursor.MoveToFirst();
+						_settings = settingsMapper.MapToObject(cursor, false);
+						cursor.Close();
 					}
 					readableDatabase.Close();
 				}
@@ -548,8 +545,8 @@ namespace com.synelix.dorrabex.core.objects.orm
 			{
 				SQLiteDatabase writableDatabase = base.WritableDatabase;
 				SettingsMapper settingsMapper = new SettingsMapper();
-				ContentValues contentValue = settingsMapper.MapToSQL(settings, 101L);
-				if (writableDatabase.Update("SETTINGS", contentValue, "ID = " + 101L.ToString(), null) == 0)
+				ContentValues contentValue = settingsMapper.MapToSQL(settings, SettingsMapper.SETTINGS_ID);
+				if (writableDatabase.Update("SETTINGS", contentValue, "ID = " + SettingsMapper.SETTINGS_ID.ToString(), null) == 0)
 				{
 					writableDatabase.Insert("SETTINGS", null, contentValue);
 				}
@@ -558,7 +555,7 @@ namespace com.synelix.dorrabex.core.objects.orm
 			}
 			catch (Exception ex)
 			{
-				((SynelixLoggerBase)LOGGER).Log(ex, "UpdateSettings", 759);
+				LOGGER.Log(ex);
 				throw ServtoothException.Create(ServtoothFailure.PERSISTENCE_W_SETTINGS_FAILED, null);
 			}
 		}
@@ -574,12 +571,12 @@ namespace com.synelix.dorrabex.core.objects.orm
 		private long GetNextId(SQLiteDatabase db, string table)
 		{
 			long result = 1L;
-			ICursor val = db.RawQuery("SELECT MAX(ID) FROM " + table, null);
-			if (val != null)
+			ICursor cursor = db.RawQuery("SELECT MAX(ID) FROM " + table, null);
+			if (cursor != null)
 			{
-				val.MoveToFirst();
-				result = val.GetLong(0) + 1;
-				val.Close();
+				cursor.MoveToFirst();
+				result = cursor.GetLong(0) + 1;
+				cursor.Close();
 			}
 			return result;
 		}
@@ -588,11 +585,11 @@ namespace com.synelix.dorrabex.core.objects.orm
 		{
 			if (item is DataSet)
 			{
-				RemoveDataSet((DataSet)(object)item);
+				RemoveDataSet((DataSet)item);
 			}
 			else if (item is HistoricData)
 			{
-				RemoveHistoricData((HistoricData)(object)item);
+				RemoveHistoricData((HistoricData)item);
 			}
 		}
 	}

@@ -165,10 +165,10 @@ namespace com.synelix.dorrabex.core.objects.orm {
 
         internal override void UpgradeTable(SQLiteDatabase db, int oldVersion, int newVersion) {
             if (oldVersion == newVersion) { return; }
-            if (oldVersion <= 10) {
+            if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_TEN) {
                 AddColumnToTable(db, DATA_SET_TABLE, "DATA_SET_VERSION", "INTEGER", null);
             }
-            if (oldVersion <= 11) {
+            if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_ELEVEN) {
                 AddColumnToTable(db, DATA_SET_TABLE, "EXTERNAL_ENGINE_PROTECTION", "INTEGER", null);
                 AddColumnToTable(db, DATA_SET_TABLE, "DRY_RUNNING_PROTECTION", "INTEGER", null);
                 AddColumnToTable(db, DATA_SET_TABLE, "LEAKAGE_MONITORING", "INTEGER", null);

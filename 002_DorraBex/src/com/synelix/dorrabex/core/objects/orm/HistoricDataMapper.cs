@@ -282,13 +282,13 @@ namespace com.synelix.dorrabex.core.objects.orm
                 return;
             }
 
-            if (oldVersion <= 2)
+            if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_TWO)
             {
                 AddColumnToTable(db, HISTORIC_DATA_TABLE, "VERSION_PCM_HARDWARE", "INTEGER", null);
                 AddColumnToTable(db, HISTORIC_DATA_TABLE, "VERSION_PCM_SOFTWARE", "INTEGER", null);
             }
 
-            if (oldVersion <= 11)
+            if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_ELEVEN)
             {
                 AddColumnToTable(db, HISTORIC_DATA_TABLE, "LED_DRY_RUNNING_PROTECTION", "INTEGER", null);
                 AddColumnToTable(db, HISTORIC_DATA_TABLE, "LED_REMOTE_LOCK", "INTEGER", null);

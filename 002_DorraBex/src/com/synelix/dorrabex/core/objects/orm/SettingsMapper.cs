@@ -102,38 +102,38 @@ namespace com.synelix.dorrabex.core.objects.orm
 				return;
 			}
 
-			if (oldVersion <= 3)
+			if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_THREE)
 			{
 				AddColumnToTable(db, SETTINGS_TABLE, "ONLINE_DATA_SET_VERSION", "TEXT", null);
 				AddColumnToTable(db, SETTINGS_TABLE, "LAST_DATA_SET_SYNC", "INTEGER", null);
 			}
 
-			if(oldVersion <= 4)
+			if(oldVersion <= DataHandler.OLD_DATABASE_VERSION_FOUR)
 			{
 				AddColumnToTable(db, SETTINGS_TABLE, "PRIVACY_USAGE_DATA", "INTEGER", null);
 			}
 
-			if(oldVersion <= 5)
+			if(oldVersion <= DataHandler.OLD_DATABASE_VERSION_FIVE)
 			{
 				AddColumnToTable(db, SETTINGS_TABLE, "ACCEPTED_PRIVACY_VERSION", "TEXT", null);
 			}
 
-			if(oldVersion <= 6)
+			if(oldVersion <= DataHandler.OLD_DATABASE_VERSION_SIX)
 			{
 				AddColumnToTable(db, SETTINGS_TABLE, "ACTIVE_APP_VERSION", "TEXT", null);
 			}
 
-			if (oldVersion <= 7)
+			if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_SEVEN)
 			{
 				AddColumnToTable(db, SETTINGS_TABLE, "ADVANCED_ERROR_REPORTING", "INTEGER", null);
 			}
 
-			if (oldVersion <= 8)
+			if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_EIGHT)
 			{
 				AddColumnToTable(db, SETTINGS_TABLE, "SHOW_INTERNAL_TEST_SITE", "INTEGER", null);
 			}
 
-			if (oldVersion <= 9)
+			if (oldVersion <= DataHandler.OLD_DATABASE_VERSION_NINE)
 			{
 				AddColumnToTable(db, SETTINGS_TABLE, "USE_RUNTIME_LOGGER", "INTEGER", null);
 			}
