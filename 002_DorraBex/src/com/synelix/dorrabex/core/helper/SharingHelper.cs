@@ -77,8 +77,8 @@ namespace com.synelix.dorrabex.core.helper
 				result.Append(newline);
 			}
 
-			_stringifyHelper.StringifyField(result, R.String.ble_site_name, -1, siteData.BluetoothName, c, baseIndent, newline);
-			_stringifyHelper.StringifyField(result, R.String.conf_hardware_version, -1, versions, c, baseIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.ble_site_name, StringifyHelper.NO_UNIT, siteData.BluetoothName, c, baseIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.conf_hardware_version, StringifyHelper.NO_UNIT, versions, c, baseIndent, newline);
 
 			result.Append(newline);
 
@@ -112,15 +112,15 @@ namespace com.synelix.dorrabex.core.helper
 			result.Append(c.GetString(R.String.product_data));
 			result.Append(newline);
 			
-			_stringifyHelper.StringifyField(result, R.String.conf_name, -1, _stringifyHelper.GetDatasetNameUI(c, dataSet), c	, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.conf_name, StringifyHelper.NO_UNIT, _stringifyHelper.GetDatasetNameUI(c, dataSet), c	, doubleIndent, newline);
 
 			if (visibilityHelper.DataSetDescriptionVisible)
 			{
-				_stringifyHelper.StringifyField(result, R.String.conf_description, -1, dataSet.DataSetDescription, c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.conf_description, StringifyHelper.NO_UNIT, dataSet.DataSetDescription, c, doubleIndent, newline);
 			}
 
-			_stringifyHelper.StringifyField(result, R.String.ble_product_type, 	-1, _stringifyHelper.GetSiteTypeUI(c, dataSet)				, c	, doubleIndent, newline);
-			_stringifyHelper.StringifyField(result, R.String.conf_measure_unit, -1, _stringifyHelper.GetMeasuringSystemUI(c, dataSet)		, c	, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.ble_product_type, 	StringifyHelper.NO_UNIT, _stringifyHelper.GetSiteTypeUI(c, dataSet)				, c	, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.conf_measure_unit, StringifyHelper.NO_UNIT, _stringifyHelper.GetMeasuringSystemUI(c, dataSet)		, c	, doubleIndent, newline);
 
 			if (visibilityHelper.EngineProtectionVisible)
 			{
@@ -139,7 +139,7 @@ namespace com.synelix.dorrabex.core.helper
 			
 			if (visibilityHelper.Outlet230VoltVisible)
 			{
-				_stringifyHelper.StringifyField(result, R.String.conf_230V_relay, -1, _stringifyHelper.GetOutlet230VoltUI(c, dataSet.Outlet230Volt), c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.conf_230V_relay, StringifyHelper.NO_UNIT, _stringifyHelper.GetOutlet230VoltUI(c, dataSet.Outlet230Volt), c, doubleIndent, newline);
 			}
 
 			result.Append(indent);
@@ -177,7 +177,7 @@ namespace com.synelix.dorrabex.core.helper
 			}
 			if (visibilityHelper.SwitchOverVisible)
 			{
-				_stringifyHelper.StringifyField(result, R.String.conf_selected_switch_over, -1, _stringifyHelper.GetSwitchOverUI(c, dataSet), c	, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.conf_selected_switch_over, StringifyHelper.NO_UNIT, _stringifyHelper.GetSwitchOverUI(c, dataSet), c	, doubleIndent, newline);
 			}
 
 			if (visibilityHelper.MeasuringRangeVisible)
@@ -193,7 +193,7 @@ namespace com.synelix.dorrabex.core.helper
 				result.Append(indent);
 				result.Append(c.GetString(R.String.level_measurement));
 				result.Append(newline);
-				_stringifyHelper.StringifyField(result, R.String.ble_float, -1, _stringifyHelper.GetFloatTypeUI(dataSet), c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.ble_float, StringifyHelper.NO_UNIT, _stringifyHelper.GetFloatTypeUI(dataSet), c, doubleIndent, newline);
 			}
 
 			if (visibilityHelper.VisibilityPressure || visibilityHelper.VisibilityFourTwenty)
@@ -223,7 +223,7 @@ namespace com.synelix.dorrabex.core.helper
 					_stringifyHelper.StringifyField(result, R.String.ble_high_a, R.String.abbr_bar, dataSet.OnLevelPeak, c, " ", newline);
 				}
 
-				_stringifyHelper.StringifyField(result, R.String.ble_error_level, -1, dataSet.AlarmLevel, c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.ble_error_level, StringifyHelper.NO_UNIT, dataSet.AlarmLevel, c, doubleIndent, newline);
 			}
 
 			result.Append(indent);
@@ -250,12 +250,12 @@ namespace com.synelix.dorrabex.core.helper
 			result.Append(c.GetString(R.String.relay_structure));
 			result.Append(newline);
 
-			_stringifyHelper.StringifyField(result, R.String.ble_a1, -1, _stringifyHelper.GetRelayTypeUI(c, dataSet.RelayPumpOne), c, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.ble_a1, StringifyHelper.NO_UNIT, _stringifyHelper.GetRelayTypeUI(c, dataSet.RelayPumpOne), c, doubleIndent, newline);
 			if (visibilityHelper.RelayPumpTwoVisible)
 			{
-				_stringifyHelper.StringifyField(result, R.String.ble_a2, -1, _stringifyHelper.GetRelayTypeUI(c, dataSet.RelayPumpTwo), c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.ble_a2, StringifyHelper.NO_UNIT, _stringifyHelper.GetRelayTypeUI(c, dataSet.RelayPumpTwo), c, doubleIndent, newline);
 			}
-			_stringifyHelper.StringifyField(result, R.String.ble_alarm_behavior, -1, _stringifyHelper.GetAlarmHandlingUI(c, dataSet), c, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.ble_alarm_behavior, StringifyHelper.NO_UNIT, _stringifyHelper.GetAlarmHandlingUI(c, dataSet), c, doubleIndent, newline);
 
 			return result.ToString();
 		}
@@ -283,14 +283,14 @@ namespace com.synelix.dorrabex.core.helper
 
 			if(visibilityHelper.FloatLevelVisible)
 			{
-				_stringifyHelper.StringifyField(result, R.String.description_float_led			, -1, StringifyFloatStatus(realTimeData, visibilityHelper), c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.description_float_led			, StringifyHelper.NO_UNIT, StringifyFloatStatus(realTimeData, visibilityHelper), c, doubleIndent, newline);
 			}
 			if (visibilityHelper.LevelVisible)
 			{
 				_stringifyHelper.StringifyField(result, R.String.description_level_led			, R.String.abbr_bar, realTimeData.Level, c, doubleIndent, newline);
 			}
 
-			_stringifyHelper.StringifyField(result, R.String.description_float_alarm			, -1, StringifyFloatStatus(realTimeData.FloatAlarmActive), c, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.description_float_alarm			, StringifyHelper.NO_UNIT, StringifyFloatStatus(realTimeData.FloatAlarmActive), c, doubleIndent, newline);
 			_stringifyHelper.StringifyField(result, R.String.description_sensor_led_alarm		, realTimeData.LedAlarm, c, doubleIndent, newline);
 
 			if (visibilityHelper.LedDryRunningProtection)
@@ -302,7 +302,7 @@ namespace com.synelix.dorrabex.core.helper
 				_stringifyHelper.StringifyField(result, R.String.description_remote_lock		, realTimeData.LedRemoteLock, c, doubleIndent, newline);
 			}
 
-			_stringifyHelper.StringifyField(result, R.String.service					, -1, realTimeData.Maintenance, c, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.service					, StringifyHelper.NO_UNIT, realTimeData.Maintenance, c, doubleIndent, newline);
 			_stringifyHelper.StringifyField(result, R.String.description_voltage		, R.String.abbr_volt, StringifyBatteryVoltage(c, realTimeData), c, doubleIndent, newline);
 
 			result.Append(indent);
@@ -321,7 +321,7 @@ namespace com.synelix.dorrabex.core.helper
 			{
 				if (realTimeData.TemperatureOne == 255)
 				{
-					_stringifyHelper.StringifyField(result, R.String.description_temperature	, -1, NO_TEMP_SENSOR, c, doubleIndent, newline);
+					_stringifyHelper.StringifyField(result, R.String.description_temperature	, StringifyHelper.NO_UNIT, NO_TEMP_SENSOR, c, doubleIndent, newline);
 				}
 				else
 				{
@@ -329,8 +329,8 @@ namespace com.synelix.dorrabex.core.helper
 				}
 			}
 
-			_stringifyHelper.StringifyField(result, R.String.button_hand_off_auto				, -1, _stringifyHelper.GetHandOffAutoOneUI(c, realTimeData), c, doubleIndent, newline);
-			_stringifyHelper.StringifyField(result, R.String.description_start_count			, -1, realTimeData.StartCountOne, c, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.button_hand_off_auto				, StringifyHelper.NO_UNIT, _stringifyHelper.GetHandOffAutoOneUI(c, realTimeData), c, doubleIndent, newline);
+			_stringifyHelper.StringifyField(result, R.String.description_start_count			, StringifyHelper.NO_UNIT, realTimeData.StartCountOne, c, doubleIndent, newline);
 			_stringifyHelper.StringifyField(result, R.String.description_ontime				, R.String.abbr_hours, realTimeData.OnTimeOne, c, doubleIndent, newline);
 
 			if (visibilityHelper.VisibilityDouble)
@@ -351,7 +351,7 @@ namespace com.synelix.dorrabex.core.helper
 				{
 					if (realTimeData.TemperatureTwo == 255)
 					{
-						_stringifyHelper.StringifyField(result, R.String.description_temperature	, -1, NO_TEMP_SENSOR, c, doubleIndent, newline);
+						_stringifyHelper.StringifyField(result, R.String.description_temperature	, StringifyHelper.NO_UNIT, NO_TEMP_SENSOR, c, doubleIndent, newline);
 					}
 					else
 					{
@@ -360,8 +360,8 @@ namespace com.synelix.dorrabex.core.helper
 					
 				}
 
-				_stringifyHelper.StringifyField(result, R.String.button_hand_off_auto				, -1, _stringifyHelper.GetHandOffAutoTwoUI(c, realTimeData), c, doubleIndent, newline);
-				_stringifyHelper.StringifyField(result, R.String.description_start_count		, -1, realTimeData.StartCountTwo, c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.button_hand_off_auto				, StringifyHelper.NO_UNIT, _stringifyHelper.GetHandOffAutoTwoUI(c, realTimeData), c, doubleIndent, newline);
+				_stringifyHelper.StringifyField(result, R.String.description_start_count		, StringifyHelper.NO_UNIT, realTimeData.StartCountTwo, c, doubleIndent, newline);
 				_stringifyHelper.StringifyField(result, R.String.description_ontime				, R.String.abbr_hours, realTimeData.OnTimeTwo, c, doubleIndent, newline);
 			}
 
@@ -403,10 +403,10 @@ namespace com.synelix.dorrabex.core.helper
 			}
 			else
 			{
-				foreach(Incivent incident in eventList)
+				foreach(Incivent eventItem in eventList)
 				{
 					result.Append(indent);
-					result.Append(_stringifyHelper.StringifyIncivent(c, incident));
+					result.Append(_stringifyHelper.StringifyIncivent(c, eventItem));
 					result.Append(newline);
 				}
 			}
@@ -441,27 +441,27 @@ namespace com.synelix.dorrabex.core.helper
 
 		internal string StringifyFloatStatus(RealTimeData realTimeData, VisibilityHelper visibilityHelper)
 		{
-			StringBuilder float3		= new StringBuilder();
+			StringBuilder floatStatus		= new StringBuilder();
 
 			string sep					= "";
 			if(visibilityHelper.FloatOneVisible)
 			{
-				float3.Append(StringifyFloatStatus(realTimeData.FloatOneActive));
+				floatStatus.Append(StringifyFloatStatus(realTimeData.FloatOneActive));
 				sep						= "/";
 			}
 			if (visibilityHelper.FloatTwoVisible)
 			{
-				float3.Append(sep);
-				float3.Append(StringifyFloatStatus(realTimeData.FloatTwoActive));
+				floatStatus.Append(sep);
+				floatStatus.Append(StringifyFloatStatus(realTimeData.FloatTwoActive));
 				sep						= "/";
 			}
 			if (visibilityHelper.FloatThreeVisible)
 			{
-				float3.Append(sep);
-				float3.Append(StringifyFloatStatus(realTimeData.FloatThreeActive));
+				floatStatus.Append(sep);
+				floatStatus.Append(StringifyFloatStatus(realTimeData.FloatThreeActive));
 			}
 
-			return float3.ToString();
+			return floatStatus.ToString();
 		}
 
 		internal string StringifyFloatStatus(bool active)
