@@ -114,9 +114,9 @@ namespace com.synelix.dorrabex.helper
 
                 if (ConfigurationMainFragment.InfoTBUHolder.GetInstance().HasInfo())
                 {
-                    var InfoHolder = ConfigurationMainFragment.InfoTBUHolder.GetInstance().ReadAndResetInfo();
-                    dataSet = InfoHolder.Value.Item1;
-                    bluetoothName = InfoHolder.Value.Item2;
+                    var info = ConfigurationMainFragment.InfoTBUHolder.GetInstance().ReadAndResetInfo();
+                    dataSet = info.Value.Item1;
+                    bluetoothName = info.Value.Item2;
 
                     if (string.IsNullOrWhiteSpace(bluetoothName))
                     {

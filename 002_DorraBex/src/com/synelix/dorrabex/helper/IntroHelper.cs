@@ -18,11 +18,11 @@ namespace com.synelix.dorrabex.helper
         /// <returns>The next step of the intro</returns>
         internal static IntroStep GetNextIntroPage(IntroStep currentStep, ServtoothCore core, Android.Content.Context c)
         {
-            var privacyApproved = core.CheckPrivacyApproved();
+            var privacyState = core.CheckPrivacyApproved();
 
-            if (currentStep < IntroStep.START && privacyApproved == PrivacyState.NotApproved)
+            if (currentStep < IntroStep.START && privacyState == PrivacyState.NotApproved)
 				return IntroStep.START;
-			if (currentStep < IntroStep.PRIVACY && privacyApproved != PrivacyState.Approved)
+			if (currentStep < IntroStep.PRIVACY && privacyState != PrivacyState.Approved)
 				return IntroStep.PRIVACY;
 			if (currentStep < IntroStep.DOWNLOAD)
 			{

@@ -40,7 +40,7 @@ namespace com.synelix.dorrabex.helper
         private float _bmWidth;
         private float _bmHeight;
 
-        private float[] _m;
+        private float[] _matrixValues;
         
         private ScaleGestureDetector _mScaleDetector;
 		private readonly Context _context;
@@ -57,16 +57,16 @@ namespace com.synelix.dorrabex.helper
             _context = context;
             _mScaleDetector = new ScaleGestureDetector(context, new ScaleListener(this));
             _matrix.SetTranslate(1f, 1f);
-            _m = new float[9];
+            _matrixValues = new float[9];
             ImageMatrix = _matrix;
             SetScaleType(ImageView.ScaleType.Matrix);
 
             Touch += (object sender, TouchEventArgs args) =>
             {
                 _mScaleDetector.OnTouchEvent(args.Event);
-                _matrix.GetValues(_m);
-                var x = _m[Matrix.MtransX];
-                var y = _m[Matrix.MtransY];
+                _matrix.GetValues(_matrixValues);
+                var x = _matrixValues[Matrix.MtransX];
+                var y = _matrixValues[Matrix.MtransY];
                 var curr = new PointF(args.Event.GetX(), args.Event.GetY());
 
                 switch (args.Event.Action)
@@ -185,9 +185,9 @@ namespace com.synelix.dorrabex.helper
             _callback = callback;
         }
 
-        public void SetMaxZoom(float x)
+        public void SetMaxZoom(float maxZoom)
         {
-            _maxScale = x;
+            _maxScale = maxZoom;
         }
 
 
@@ -275,9 +275,9 @@ namespace com.synelix.dorrabex.helper
 
                     if (mScaleFactor < 1)
                     {
-                        _imageView._matrix.GetValues(_imageView._m);
-                        var x = _imageView._m[Matrix.MtransX];
-                        var y = _imageView._m[Matrix.MtransY];
+                        _imageView._matrix.GetValues(_imageView._matrixValues);
+                        var x = _imageView._matrixValues[Matrix.MtransX];
+                        var y = _imageView._matrixValues[Matrix.MtransY];
                         if (mScaleFactor < 1)
                         {
                             if (Math.Round(_imageView._origWidth * _imageView._saveScale) < _imageView._width)
@@ -308,9 +308,9 @@ namespace com.synelix.dorrabex.helper
                 else
                 {
                     _imageView._matrix.PostScale(mScaleFactor, mScaleFactor, detector.FocusX, detector.FocusY);
-                    _imageView._matrix.GetValues(_imageView._m);
-                    var x = _imageView._m[Matrix.MtransX];
-                    var y = _imageView._m[Matrix.MtransY];
+                    _imageView._matrix.GetValues(_imageView._matrixValues);
+                    var x = _imageView._matrixValues[Matrix.MtransX];
+                    var y = _imageView._matrixValues[Matrix.MtransY];
                     if (mScaleFactor < 1)
                     {
                         if (x < -_imageView._right)

@@ -37,9 +37,9 @@ namespace com.synelix.dorrabex.helper.AsyncTask
             _overrideWifiSetting = overrideWifiSetting;
         }
 
-        protected bool DownloadFileFromServer(string _urlString, File targetFile, bool throwOnError = true)
+        protected bool DownloadFileFromServer(string urlString, File targetFile, bool throwOnError = true)
         {
-            using (HttpURLConnection connection = (HttpURLConnection)new URL(_urlString).OpenConnection())
+            using (HttpURLConnection connection = (HttpURLConnection)new URL(urlString).OpenConnection())
             {
                 connection.Connect();
 

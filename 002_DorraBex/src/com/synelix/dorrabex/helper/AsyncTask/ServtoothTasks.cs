@@ -30,11 +30,11 @@ namespace com.synelix.dorrabex.helper.AsyncTask
         private readonly AbstractDownloadTask.IDownloadTaskCallback _callback;
         private PowerManager.WakeLock _mWakeLock;
 
-        public UpdateManualsTask(Android.Content.Context context) : this(-1, context, (AbstractDownloadTask.IDownloadTaskCallback)null, false)
+        public UpdateManualsTask(Android.Content.Context context) : this(-1, context, null, false)
         {
         }
 
-        public UpdateManualsTask(int downloadTaskId, Android.Content.Context context, AbstractDownloadTask.IDownloadTaskCallback callback, bool overrideWlanSetting) : this(downloadTaskId, context, (ServtoothProgressDialog)null, callback, overrideWlanSetting)
+        public UpdateManualsTask(int downloadTaskId, Android.Content.Context context, AbstractDownloadTask.IDownloadTaskCallback callback, bool overrideWlanSetting) : this(downloadTaskId, context, null, callback, overrideWlanSetting)
         {
         }
 
@@ -216,14 +216,14 @@ namespace com.synelix.dorrabex.helper.AsyncTask
             }
 
             filename = filename.TrimStart(_trimCharArray);
-            string filenameWithAlteredExtension = Path.GetFileNameWithoutExtension(filename);
-            int lastIndexOfUnderscore = filenameWithAlteredExtension.LastIndexOf("_") + 1;
-            if (lastIndexOfUnderscore <= 0 || lastIndexOfUnderscore >= filenameWithAlteredExtension.Length)
+            string filenameWithoutExtension = Path.GetFileNameWithoutExtension(filename);
+            int lastIndexOfUnderscore = filenameWithoutExtension.LastIndexOf("_") + 1;
+            if (lastIndexOfUnderscore <= 0 || lastIndexOfUnderscore >= filenameWithoutExtension.Length)
             {
                 throw ServtoothException.CreateAndLogR(ServtoothFailure.DOWNLOAD_INFO_FILE_INVALID, "file name not valid");
             }
 
-            return (filenameWithAlteredExtension.Substring(0, lastIndexOfUnderscore), filenameWithAlteredExtension.Substring(lastIndexOfUnderscore), filename);
+            return (filenameWithoutExtension.Substring(0, lastIndexOfUnderscore), filenameWithoutExtension.Substring(lastIndexOfUnderscore), filename);
         }
 
         private void DownladManuals(List<(string NewName, string OldName)> toBeDownloaded)
