@@ -292,7 +292,7 @@ namespace com.synelix.dorrabex.fragments.configuration
 
         internal override int GetNavRuleOfPage()
         {
-            return 4;
+            return ServtoothCore.NAV_PCM_CONFIGURATION;
         }
 
         public void DataSetDescriptionHasChanged (string newValue)

@@ -98,7 +98,7 @@ namespace com.synelix.dorrabex.fragments.configuration
         internal override int OnBackPressed()
         {
             if (com.synelix.dorrabex.helper.ConfigurationHelper.GetInstance()?.ConfigureConnectedDevice ?? true) return -1;
-            return 101;
+            return ServtoothCore.NAV_DATA_SET_DETAIL;
         }
 
         public override bool OnOptionsItemSelected(int itemId)
@@ -196,8 +196,8 @@ namespace com.synelix.dorrabex.fragments.configuration
                 {
                     var tbu = InfoTBUHolder.GetInstance();
                     tbu.Info = (toUpload, configuration.ActiveBluetoothName);
-                    core.ConnectToSendDataFlag = 1;
-                    core.NavigateTo(1);
+                    core.ConnectToSendDataFlag = ServtoothCore.NAV_CONNECT;
+                    core.NavigateTo(ServtoothCore.NAV_CONNECT);
                 }
                 else
                     core.ConnectToSendDataFlag = null;
@@ -211,7 +211,7 @@ namespace com.synelix.dorrabex.fragments.configuration
             {
                 var core = Core;
                 core.DataSetViewActiveId = newDataSet.Id;
-                core.NavigateTo(101);
+                core.NavigateTo(ServtoothCore.NAV_DATA_SET_DETAIL);
             }
         }
 #nullable disable

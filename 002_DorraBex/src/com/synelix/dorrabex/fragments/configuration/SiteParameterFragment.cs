@@ -315,7 +315,7 @@ public class SiteParameterFragment : ServtoothFragment,
 
 	internal override int GetNavRuleOfPage()
 	{
-		return 106;
+		return ServtoothCore.NAV_PCM_SITE_PARAMETER;
 	}
 
 	// ##################################################

@@ -4,6 +4,7 @@ using System.Text;
 using Android.Content;
 using Android.Webkit;
 
+using com.synelix.dorrabex.core;
 using com.synelix.dorrabex.fragments.help;
 using com.synelix.dorrabex.helper;
 
@@ -13,7 +14,7 @@ namespace com.synelix.dorrabex.fragments.introduction {
         }
 
         protected override void NavigateOnAccept() {
-            Core.NavigateTo (300);
+            Core.NavigateTo (ServtoothCore.NAV_INTRO_START);
         }
 
         public override Boolean IsPartOfTabGroup() {
@@ -27,7 +28,7 @@ namespace com.synelix.dorrabex.fragments.introduction {
         }
 
         internal override int GetNavRuleOfPage() {
-            return 301;
+            return ServtoothCore.NAV_INTRO_PRIVACY;
         }
 
         #endregion

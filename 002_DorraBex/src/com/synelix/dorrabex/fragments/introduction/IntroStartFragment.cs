@@ -71,9 +71,9 @@ namespace com.synelix.dorrabex.fragments.introduction {
 
         internal void ActionButtonClicked (Object sender, EventArgs e) {
             if (_currentStep == IntroStep.PRIVACY) {
-                Core.NavigateTo (301);
+                Core.NavigateTo (ServtoothCore.NAV_INTRO_PRIVACY);
             } else if (_currentStep == IntroStep.DONE) {
-                Core.NavigateTo (0);
+                Core.NavigateTo (ServtoothCore.NAV_START);
             } else if (_currentStep == IntroStep.DOWNLOAD) {
                 DoDownloadStep(true, true);
             } else {
@@ -156,7 +156,7 @@ namespace com.synelix.dorrabex.fragments.introduction {
         #region Overriding methods from ancestors
 
         internal override int GetNavRuleOfPage () {
-            return 300;
+            return ServtoothCore.NAV_INTRO_START;
         }
 
         internal override string GetTitleForPage (Context c) {

@@ -1,3 +1,4 @@
+using com.synelix.dorrabex.core;
 using com.synelix.dorrabex.fragments.dataset;
 using DorraBex.enums;
 using DorraBex.objects;
@@ -13,7 +14,7 @@ public class ServiceDataSetFragment : DataSetDetailFragment
 
     internal override int GetNavRuleOfPage()
     {
-        return 102;
+        return ServtoothCore.NAV_SERVICE_DATA_SET_DETAIL;
     }
 
     

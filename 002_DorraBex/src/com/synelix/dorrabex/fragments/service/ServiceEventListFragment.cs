@@ -23,7 +23,7 @@ public class ServiceEventListFragment : ServiceListsFragment
 
     internal override int GetNavRuleOfPage()
     {
-        return 104;
+        return ServtoothCore.NAV_SERVICE_EVENT_DETAIL;
     }
 
     internal override string GetTitleForPage(Context c) => c.GetString(Resource.String.TabTitle_Events)!;

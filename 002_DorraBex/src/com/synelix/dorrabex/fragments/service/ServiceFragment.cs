@@ -73,17 +73,17 @@ namespace com.synelix.dorrabex.fragments.service {
 
             history.Click += (sender, e) => {
                 ResetFocus();
-                Core.NavigateTo (104);
+                Core.NavigateTo (ServtoothCore.NAV_SERVICE_EVENT_DETAIL);
             };
 
             incidents.Click += (sender, e) => {
                 ResetFocus();
-                Core.NavigateTo (103);
+                Core.NavigateTo (ServtoothCore.NAV_SERVICE_INCIDENT_DETAIL);
             };
 
             events.Click += (sender, e) => {
                 ResetFocus();
-                Core.NavigateTo (102);
+                Core.NavigateTo (ServtoothCore.NAV_SERVICE_DATA_SET_DETAIL);
             };
 
             maintenance.Click += (sender, e) => {
@@ -191,7 +191,7 @@ namespace com.synelix.dorrabex.fragments.service {
 
         internal override int GetNavRuleOfPage ()
         {
-            return 6;
+            return ServtoothCore.NAV_SERVICE;
         }
 
         internal override CommandBarAction[] RequiredActions ()

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using com.synelix.dorrabex.core;
 using Activity = Android.App.Activity;
 
 namespace com.synelix.dorrabex.fragments.service
@@ -19,7 +20,7 @@ namespace com.synelix.dorrabex.fragments.service
 
         internal override int GetNavRuleOfPage ()
         {
-            return 103;
+            return ServtoothCore.NAV_SERVICE_INCIDENT_DETAIL;
         }
 
         internal override string GetTitleForPage (Android.Content.Context c)

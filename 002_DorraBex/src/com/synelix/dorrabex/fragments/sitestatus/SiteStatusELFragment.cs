@@ -108,9 +108,9 @@ namespace com.synelix.dorrabex.fragments.sitestatus
         internal override int GetNavRuleOfPage ()
         {
             if (AsSiteStatus) {
-                return 2;
+                return ServtoothCore.NAV_SITE_STATUS;
             } else {
-                return 100;
+                return ServtoothCore.NAV_HISTORY_DETAIL;
             }
         }
 

@@ -175,7 +175,7 @@ public class SiteStatusFragment : ServtoothBtEnabledFragment
 
     internal override int GetNavRuleOfPage()
     {
-        return 2;
+        return ServtoothCore.NAV_SITE_STATUS;
     }
 
     internal override CommandBarAction[] RequiredActions()

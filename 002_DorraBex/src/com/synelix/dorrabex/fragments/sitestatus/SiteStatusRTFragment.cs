@@ -346,10 +346,10 @@ public class SiteStatusRTFragment : ServtoothFragment, ViewPagerAdapter.IViewPag
     {
         if (AsSiteStatus)
         {
-            return 2;
+            return ServtoothCore.NAV_SITE_STATUS;
         }
 
-        return 100;
+        return ServtoothCore.NAV_HISTORY_DETAIL;
     }
 
     #endregion
