@@ -258,7 +258,7 @@ namespace com.synelix.dorrabex.fragments.service {
         {
             if (command == BluetoothCommand.READ_ALL_COMMAND) {
                 //We are in the reading step
-                ((Activity)Activity).RunOnUiThread (() => {
+                Activity.RunOnUiThread (() => {
                     InitView (View);
                 });
             } else if(command == BluetoothCommand.WRITE_FROM_SERVICE_COMMAND || command == BluetoothCommand.EXECUTE_RESET_MAINTENANCE_DAYS) {

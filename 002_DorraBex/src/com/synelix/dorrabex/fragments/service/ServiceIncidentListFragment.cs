@@ -12,7 +12,7 @@ namespace com.synelix.dorrabex.fragments.service
 
         internal override void RefreshView()
         {
-            ((Activity)Activity).RunOnUiThread(() => {
+            Activity.RunOnUiThread(() => {
                 InciventList = Core.CurrentSiteData.RealTimeData.IncidentList;
                 base.RefreshView();
             });

@@ -92,8 +92,8 @@ namespace com.synelix.dorrabex.fragments.service {
 
         private void AcknowledgeIncivents()
         {
-            ListView incidentList = View.FindViewById<ListView>(Resource.Id.operation_overview_itemlist);
-            SparseBooleanArray checkedItems = incidentList.CheckedItemPositions;
+            ListView listView = View.FindViewById<ListView>(Resource.Id.operation_overview_itemlist);
+            SparseBooleanArray checkedItems = listView.CheckedItemPositions;
             for (int i = 0; i < checkedItems.Size(); i++)
             {
                 _inciventList[checkedItems.KeyAt(i)].Acknowledged = checkedItems.ValueAt(i);
@@ -196,7 +196,7 @@ namespace com.synelix.dorrabex.fragments.service {
                 if (!_autoRefreshActive || _failureCount >= 4)
                 {
                     _autoRefreshActive = false;
-                    ((Activity)Activity).RunOnUiThread(() => {
+                    Activity.RunOnUiThread(() => {
                         InitSiteStatusToolbar(View);
                     });
                     string message = GetString(Resource.String.site_status_communication_problem);
