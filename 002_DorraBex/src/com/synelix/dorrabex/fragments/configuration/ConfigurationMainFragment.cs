@@ -91,8 +91,7 @@ namespace com.synelix.dorrabex.fragments.configuration
 
         internal override CommandBarAction[] RequiredActions()
         {
-            var result = new CommandBarAction[1];
-            return result;
+            return new CommandBarAction[] { CommandBarAction.Save };
         }
 
         internal override int OnBackPressed()

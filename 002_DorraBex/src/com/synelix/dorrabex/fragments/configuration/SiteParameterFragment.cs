@@ -65,11 +65,11 @@ public class SiteParameterFragment : ServtoothFragment,
 
 	public void UpdateView()
 	{
-		View returnView = View;
-		InitPage(returnView, true);
-		ToggleVisibilityOfFields(returnView);
-		InitRowBackgrounds(returnView, Resource.Id.scrollview_SPF);
-		UpdateErrorMarkings(returnView);
+		View view = View;
+		InitPage(view, true);
+		ToggleVisibilityOfFields(view);
+		InitRowBackgrounds(view, Resource.Id.scrollview_SPF);
+		UpdateErrorMarkings(view);
 	}
 
 	// ##################################################
