@@ -203,10 +203,10 @@ namespace com.synelix.dorrabex.fragments.dataset
 
 		private List<DataSet> GetSelectedEntries()
 		{
-			var dataSets = View.FindViewById(Resource.Id.dataset_overview_listview) as ListView;
+			var listView = View.FindViewById(Resource.Id.dataset_overview_listview) as ListView;
 			var selected = new List<DataSet>();
 
-			SparseBooleanArray checkedItemPositions = dataSets.CheckedItemPositions;
+			SparseBooleanArray checkedItemPositions = listView.CheckedItemPositions;
 			for (int k = 0; k < checkedItemPositions.Size(); k++)
 			{
 				if (checkedItemPositions.ValueAt(k))

@@ -127,11 +127,11 @@ namespace com.synelix.dorrabex.fragments.history
                 {
                     DataSet dataSet = Core.CurrentHistoricData.DataSet;
 
-                    Java.IO.File siteDataFile = await Core.GetAsXMLFile(dataSet, Context);
+                    Java.IO.File dataSetFile = await Core.GetAsXMLFile(dataSet, Context);
 
-                    if(siteDataFile != null)
+                    if(dataSetFile != null)
                     {
-                        global::Android.Net.Uri uri = FileProvider.GetUriForFile(Context, "com.synelix.dorrabex.fileprovider", siteDataFile);
+                        global::Android.Net.Uri uri = FileProvider.GetUriForFile(Context, "com.synelix.dorrabex.fileprovider", dataSetFile);
 
                         Intent shareIntent = new Intent();
                         shareIntent.SetAction(Intent.ActionSend);

@@ -68,9 +68,9 @@ namespace com.synelix.dorrabex.fragments.sitestatus
 
             if (initialData != null) {
 
-                var incidentList = initialData.RealTimeData.EventList;
+                var eventList = initialData.RealTimeData.EventList;
 
-                if ((incidentList == null) || (incidentList.Count == 0)) {
+                if ((eventList == null) || (eventList.Count == 0)) {
                     HideElement (view, Resource.Id.fab_siteStatus_el_eventList);
                     ShowElement (view, Resource.Id.fab_siteStatus_el_eventListEmpty);
                     return;
@@ -79,13 +79,13 @@ namespace com.synelix.dorrabex.fragments.sitestatus
                 ShowElement (view, Resource.Id.fab_siteStatus_el_eventList);
                 HideElement (view, Resource.Id.fab_siteStatus_el_eventListEmpty);
 
-                ListView eventList = (ListView)view.FindViewById (Resource.Id.fab_siteStatus_el_eventList);
+                ListView listView = (ListView)view.FindViewById (Resource.Id.fab_siteStatus_el_eventList);
                 if (_inciventListAdapter == null) {
-                    _inciventListAdapter = new InciventListAdapter (view.Context, Resource.Layout.Fab_Site_Status_EL_Row, incidentList);
-                    eventList.Adapter = _inciventListAdapter;
+                    _inciventListAdapter = new InciventListAdapter (view.Context, Resource.Layout.Fab_Site_Status_EL_Row, eventList);
+                    listView.Adapter = _inciventListAdapter;
                 } else {
                     _inciventListAdapter.Clear ();
-                    _inciventListAdapter.AddAll (incidentList);
+                    _inciventListAdapter.AddAll (eventList);
                     _inciventListAdapter.NotifyDataSetChanged ();
                 }
 

@@ -105,8 +105,8 @@ public class SiteStatusRTFragment : ServtoothFragment, ViewPagerAdapter.IViewPag
         if (DorraBexCore.DEBUG_OVERRIDE || settings.ShowInternalTestSite)
         {
             var helper = new StringifyHelper();
-            var ctlModeStr = helper.GetDateForUI(GetString(Resource.String.status_clt_time), siteData.CurrentTimeOfPumpControl, Context!);
-            SetValueForField(view, Resource.Id.status_clt_time, ctlModeStr);
+            var controlTimeText = helper.GetDateForUI(GetString(Resource.String.status_clt_time), siteData.CurrentTimeOfPumpControl, Context!);
+            SetValueForField(view, Resource.Id.status_clt_time, controlTimeText);
             ShowElement(view, Resource.Id.divider_top);
             ShowElement(view, Resource.Id.status_clt_time);
 
@@ -146,7 +146,7 @@ public class SiteStatusRTFragment : ServtoothFragment, ViewPagerAdapter.IViewPag
 
             DisplayMetrics displayMetrics;
 
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 displayMetrics = Context!.Resources!.DisplayMetrics!;
             }
