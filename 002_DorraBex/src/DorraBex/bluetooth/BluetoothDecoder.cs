@@ -59,7 +59,7 @@ namespace DorraBex.bluetooth
                 versionsoft = DecodeUnsignedTwoByteInt(bytes[position], bytes[position + 1]);
                 versionhard = DecodeUnsignedTwoByteInt(bytes[position + 2], bytes[position + 3]);
 
-                isProt2Capable = versionsoft >= 512;
+                isProt2Capable = versionsoft >= SiteData.MIN_PROT_2_CAPABLE_VERSION;
             }
             else if (currentSiteData != null)
             {
@@ -613,7 +613,7 @@ namespace DorraBex.bluetooth
                 case 0x1F: return HandOffAuto.AUTO;
                 case 0x01: return HandOffAuto.OFF;
                 default:
-                    LOGGER.Log(ServtoothFailure.UNKNOWN_BYTE_VALUE_FOR_FIELD.ToString(), "DecodeHandOffAuto");
+                    LOGGER.Log(ServtoothFailure.UNKNOWN_BYTE_VALUE_FOR_FIELD.ToString());
                     return HandOffAuto.UNKNOWN;
             }
         }
@@ -678,7 +678,7 @@ namespace DorraBex.bluetooth
                 // for some reason they could also be not inside the valid time frame on new year:
                 // Could not create DateTime with :31.12.20 11:3:18
                 // Could not create DateTime with :0.12.20 0:0:0
-                LOGGER.Log("Could not create DateTime with :" + days + "." + months + "." + years + " " + hours + ":" + minutes + ":" + seconds, "DecodeDateTime");
+                LOGGER.Log("Could not create DateTime with :" + days + "." + months + "." + years + " " + hours + ":" + minutes + ":" + seconds);
                 if (decodeForIncivent)
                 {
                     result = new DateTime();
