@@ -90,7 +90,7 @@ namespace DorraBex.xml
             }
             catch (Exception e)
             {
-                LOGGER.Log(e, "CreateXMLFile");
+                LOGGER.Log(e);
                 throw;
             }
             finally
