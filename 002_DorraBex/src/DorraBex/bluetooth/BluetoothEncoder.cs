@@ -46,7 +46,7 @@ namespace DorraBex.bluetooth
 
             // encode as per specification
             // always encode bluetooth name first (even not all commands include the blue tooth name)
-            BluetoothCommandHelper CommandHelper = new();
+            BluetoothCommandHelper commandHelper = new();
 
 
             if (IncludesBluetoothName(bluetoothCommand))
@@ -74,9 +74,6 @@ namespace DorraBex.bluetooth
             {
                 listByteBuffer = EncodeExecuteCommand(listByteBuffer, bluetoothCommand);
             }
-
-            IncludesEvents(bluetoothCommand);
-            IncludesIncidents(bluetoothCommand);
 
             if (IncludesTimeOfPumpControl(bluetoothCommand))
             {
@@ -129,7 +126,7 @@ namespace DorraBex.bluetooth
                 }
 
             }
-            else if(CommandHelper.IsExecuteCommand(bluetoothCommand))
+            else if(commandHelper.IsExecuteCommand(bluetoothCommand))
             {
                 var expectedLength = LengthOf(PartIdent.EXECUTE_COMMAND, isProt2Capable)
                         + LengthOf(PartIdent.TRACEABILITY, isProt2Capable);
