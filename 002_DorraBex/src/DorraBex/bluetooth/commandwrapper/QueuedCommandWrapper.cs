@@ -11,11 +11,11 @@ namespace DorraBex.bluetooth.commandwrapper
 
         internal QueuedCommandWrapper(bool repeatLast, bool stopOnFailure, params BluetoothCommand[] commands) : base(stopOnFailure)
         {
-            InitStack(commands);
+            InitQueue(commands);
             _repeatLast = repeatLast;
         }
 
-        private void InitStack(BluetoothCommand[] commands)
+        private void InitQueue(BluetoothCommand[] commands)
         {
             if (commands == null || commands.Length <= 0)
             {
@@ -41,7 +41,7 @@ namespace DorraBex.bluetooth.commandwrapper
 
             if (_commandQueue.Count > 0)
             {
-                return (BluetoothCommand)_commandQueue.Dequeue();
+                return _commandQueue.Dequeue();
             }
 
             throw ServtoothException.CreateAndLogR(ServtoothFailure.NO_COMMAND_PRESENT);
