@@ -6,9 +6,9 @@ namespace DorraBex.helper
 {
     internal class NumberHelper {
         public int? CastStringToInt(string str) {
-            Regex imageNumber = new Regex("[0-9]*");
+            Regex digits = new Regex("[0-9]*");
             if (!string.IsNullOrWhiteSpace(str)) {
-                if (imageNumber.IsMatch(str)) {
+                if (digits.IsMatch(str)) {
                     try {
                         int number = int.Parse(str);
                         return number;

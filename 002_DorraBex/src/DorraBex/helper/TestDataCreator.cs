@@ -69,7 +69,7 @@ namespace DorraBex.helper
         internal static TestDataDevice CreateTestDataObjectOne()
         {
             string name = "TSingle";
-            DataSet dataSet_one = CreateTestDataSetOne();
+            DataSet dataSetOne = CreateTestDataSetOne();
             RealTimeData realTimeData = new RealTimeData
             {
                 CurrentValueOne = 22,
@@ -102,11 +102,11 @@ namespace DorraBex.helper
                 Password = "4662",
                 VersionPCMHardware = 30,
                 VersionPCMSoftware = 47,
-                DataSet = dataSet_one,
+                DataSet = dataSetOne,
                 RealTimeData = realTimeData
             };
             TestDataDevice device = new TestDataDevice(siteData);
-            device.Uuid = "TEST_DEVICE_0001_" + dataSet_one.DataSetName;
+            device.Uuid = "TEST_DEVICE_0001_" + dataSetOne.DataSetName;
             device.Name = name;
             return device;
         }

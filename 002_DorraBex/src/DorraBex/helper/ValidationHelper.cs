@@ -70,10 +70,10 @@ namespace DorraBex.helper
         }
 
         internal ServtoothFailure? ValidateBluetoothName(string bluetoothName) {
-            bool test = _stringHelper.CheckString(bluetoothName, BLUETOOTH_NAME_REG_EX_MATCH);
+            bool isValid = _stringHelper.CheckString(bluetoothName, BLUETOOTH_NAME_REG_EX_MATCH);
 
             ServtoothFailure? retVal = null;
-            if (!test) {
+            if (!isValid) {
                 retVal = ServtoothFailure.INVALID_VALUE_BLUETOOTH_NAME;
             }
 
