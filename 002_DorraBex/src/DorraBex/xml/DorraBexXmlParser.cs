@@ -28,7 +28,7 @@ namespace DorraBex.xml
         internal const string TAG_MEASURING_SYSTEM = "measuringSystem";
 
         internal const string TAG_ENGINE_PROTECTION = "engineProtection";
-        internal const string TAG_COMPRESSOR_ = "compressor";
+        internal const string TAG_COMPRESSOR = "compressor";
 
         internal const string TAG_NOMINAL_CURRENT_ONE = "nominalCurrentOne";
         internal const string TAG_NOMINAL_CURRENT_TWO = "nominalCurrentTwo";
@@ -43,7 +43,7 @@ namespace DorraBex.xml
 
         internal const string TAG_FLOAT_TYPE = "floatType";
 
-        internal const string TAG_OFF_BASE_PUMP_ = "offBasePump";
+        internal const string TAG_OFF_BASE_PUMP = "offBasePump";
 
         internal const string TAG_OFF_PEAK_PUMP = "offPeakPump";
 
@@ -189,7 +189,7 @@ namespace DorraBex.xml
                         case TAG_ENGINE_PROTECTION:
                             dataSet.EngineProtection = ParseBoolean(reader);
                             break;
-                        case TAG_COMPRESSOR_:
+                        case TAG_COMPRESSOR:
                             dataSet.HasCompressor = ParseBoolean(reader);
                             break;
                         case TAG_NOMINAL_CURRENT_ONE:
@@ -213,7 +213,7 @@ namespace DorraBex.xml
                         case TAG_FLOAT_TYPE:
                             dataSet.FloatType = ParseFloatType(reader);
                             break;
-                        case TAG_OFF_BASE_PUMP_:
+                        case TAG_OFF_BASE_PUMP:
                             dataSet.OffLevelBase = ParseInteger(reader);
                             break;
                         case TAG_OFF_PEAK_PUMP:

@@ -141,7 +141,7 @@ namespace DorraBex.xml
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_SWITCH_OVER, dataSet.SwitchOver, subIndend);
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_MEASURING_RANGE, dataSet.MeasuringRange, subIndend);
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_FLOAT_TYPE, (long)dataSet.FloatType, subIndend);
-            CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_OFF_BASE_PUMP_, dataSet.OffLevelBase, subIndend);
+            CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_OFF_BASE_PUMP, dataSet.OffLevelBase, subIndend);
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_OFF_PEAK_PUMP, dataSet.OffLevelPeak, subIndend);
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_ON_BASE_PUMP, dataSet.OnLevelBase, subIndend);
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_ON_PEAK_PUMP, dataSet.OnLevelPeak, subIndend);
@@ -159,7 +159,7 @@ namespace DorraBex.xml
             if (dataSetVersion == 1)
             {
                 CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_ENGINE_PROTECTION, dataSet.EngineProtection, subIndend);
-                CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_COMPRESSOR_, dataSet.HasCompressor, subIndend);
+                CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_COMPRESSOR, dataSet.HasCompressor, subIndend);
             }
 
             if (dataSetVersion >= 2)
