@@ -284,11 +284,11 @@ namespace DorraBex.bluetooth
 
             if (isProt2Capable)
             {
-                ds.DataSetVersion = 2;
+                ds.DataSetVersion = DataSet.V2;
             }
             else
             {
-                ds.DataSetVersion = 1;
+                ds.DataSetVersion = DataSet.V1;
             }
             ds.DataSetName = DecodeString(bytes.GetRange(pos.Next(), 10), 10);
             pos.Skip(9);

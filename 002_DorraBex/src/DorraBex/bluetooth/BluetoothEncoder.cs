@@ -309,7 +309,7 @@ namespace DorraBex.bluetooth
             }
             bytes.Add(EncodeMeasuringSystem(ds.MeasuringSystem));
 
-            if (ds.DataSetVersion == 1)
+            if (ds.DataSetVersion == DataSet.V1)
             {
                 bytes.Add(EncodeYesNoBoolean(ds.EngineProtection));
             }
@@ -337,7 +337,7 @@ namespace DorraBex.bluetooth
             bytes.Add((byte)ds.ForcedStartInterval);
             bytes.Add((byte)ds.ForcedStartDuration);
 
-            if (ds.DataSetVersion == 1)
+            if (ds.DataSetVersion == DataSet.V1)
             {
                 bytes.Add(EncodeYesNoBoolean(ds.HasCompressor));
             }
@@ -350,7 +350,7 @@ namespace DorraBex.bluetooth
             bytes.Add(EncodeRelayType(ds.RelayPumpTwo));
             bytes.Add(EncodeAlarmHandling(ds.AlarmHandling));
 
-            if (ds.DataSetVersion >= 2)
+            if (ds.DataSetVersion >= DataSet.V2)
             {
                 bytes.Add(EncodeYesNoBoolean(ds.DryRunningProtection));
                 bytes.Add(EncodeLeakageMonitoring(ds));

@@ -55,7 +55,7 @@ namespace DorraBex.helper
                 dataSet.StopOnLeakage = false;
             }
 
-            if (dataSet.DataSetVersion < 2)
+            if (dataSet.DataSetVersion < DataSet.V2)
             {
                 dataSet.ExternalEngineProtection = false;
                 dataSet.DryRunningProtection = false;
@@ -65,7 +65,7 @@ namespace DorraBex.helper
                 dataSet.DataSetDescription = "";
             }
 
-            if (dataSet.DataSetVersion >= 2) {
+            if (dataSet.DataSetVersion >= DataSet.V2) {
                 dataSet.HasCompressor = false;
                 dataSet.EngineProtection = false;
             }
@@ -76,7 +76,7 @@ namespace DorraBex.helper
                 return;
             }
 
-            if (toBeDowngraded.DataSetVersion == 2 && targetVersion == 1) {
+            if (toBeDowngraded.DataSetVersion == DataSet.V2 && targetVersion == DataSet.V1) {
                 toBeDowngraded.DryRunningProtection = false;
                 toBeDowngraded.LeakageMonitoring = false;
                 toBeDowngraded.StopOnLeakage = false;
@@ -86,7 +86,7 @@ namespace DorraBex.helper
                 toBeDowngraded.Outlet230Volt = Outlet230Volt.UNUSED;
                 toBeDowngraded.DataSetDescription = "";
                 toBeDowngraded.ExternalEngineProtection = false;
-                toBeDowngraded.DataSetVersion = 1;
+                toBeDowngraded.DataSetVersion = DataSet.V1;
             }
         }
     }

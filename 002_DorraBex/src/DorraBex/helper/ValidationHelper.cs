@@ -354,11 +354,11 @@ namespace DorraBex.helper
         }
 
         private void ValidateConfigVersion(DataSet dataSet, HashSet<ServtoothFailure> foundFailures) {
-            if (dataSet.DataSetVersion < 1 || dataSet.DataSetVersion > 2) {
+            if (dataSet.DataSetVersion < DataSet.V1 || dataSet.DataSetVersion > DataSet.V2) {
                 foundFailures.Add(ServtoothFailure.DS_VERSION_UNKNOWN);
             }
 
-            if (dataSet.DataSetVersion < 2) {
+            if (dataSet.DataSetVersion < DataSet.V2) {
                  if (dataSet.ExternalEngineProtection) {
                     foundFailures.Add(ServtoothFailure.DS_VERSION_FIELD_NOT_AVAILABLE);
                  }
@@ -380,7 +380,7 @@ namespace DorraBex.helper
                 }
             }
 
-            if (dataSet.DataSetVersion >= 2) {
+            if (dataSet.DataSetVersion >= DataSet.V2) {
                 if (dataSet.HasCompressor) {
                     foundFailures.Add(ServtoothFailure.DS_VERSION_FIELD_OBSOLETE);
                 }

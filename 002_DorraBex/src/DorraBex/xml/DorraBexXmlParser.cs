@@ -175,7 +175,7 @@ namespace DorraBex.xml
                         case TAG_DATA_SET:
                             dataSet = new DataSet();
                             //Assumes V1 if no version given
-                            dataSet.DataSetVersion = 1;
+                            dataSet.DataSetVersion = DataSet.V1;
                             break;
                         case TAG_NAME:
                             dataSet.DataSetName = ParseNameOrDescription(reader);

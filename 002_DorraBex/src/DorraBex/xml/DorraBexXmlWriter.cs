@@ -156,13 +156,13 @@ namespace DorraBex.xml
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_RELAY_TYPE_TWO, dataSet.RelayPumpTwo, subIndend);
             CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_ALARM_RELAY, dataSet.AlarmHandling, subIndend);
 
-            if (dataSetVersion == 1)
+            if (dataSetVersion == DataSet.V1)
             {
                 CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_ENGINE_PROTECTION, dataSet.EngineProtection, subIndend);
                 CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_COMPRESSOR, dataSet.HasCompressor, subIndend);
             }
 
-            if (dataSetVersion >= 2)
+            if (dataSetVersion >= DataSet.V2)
             {
                 CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_DRY_RUNNING_PROTECTION, dataSet.DryRunningProtection, subIndend);
                 CreateTag(xmlStringBuilder, DorraBexXmlParser.TAG_LEAKAGE_MONITORING, dataSet.LeakageMonitoring, subIndend);
