@@ -362,9 +362,9 @@ namespace DorraBex.bluetooth
             if (MeasuringSystem.FLOAT == measuringSystem)
             {
                 byte floatsbyte = bytes[pos.Next()];
-                rt.FloatOneActive = ((floatsbyte & 0x01) == 0x01);
-                rt.FloatTwoActive = ((floatsbyte & 0x02) == 0x02);
-                rt.FloatThreeActive = ((floatsbyte & 0x04) == 0x04);
+                rt.FloatOneActive = ((floatsbyte & MASK_FLOAT_ONE_ACTIVE) == MASK_FLOAT_ONE_ACTIVE);
+                rt.FloatTwoActive = ((floatsbyte & MASK_FLOAT_TWO_ACTIVE) == MASK_FLOAT_TWO_ACTIVE);
+                rt.FloatThreeActive = ((floatsbyte & MASK_FLOAT_THREE_ACTIVE) == MASK_FLOAT_THREE_ACTIVE);
                 pos.Skip(1);
             }
             else
@@ -402,24 +402,24 @@ namespace DorraBex.bluetooth
         private RealTimeData DecodeCommonLEDs(RealTimeData rt, byte ledbyteOne, byte ledbyteTwo)
         {
             rt.LedBluetooth = true; // because otherwise communication would have failed.
-            rt.LedOperational = ((ledbyteOne & 0x01) == 0x01);
-            rt.LedAlarm = ((ledbyteOne & 0x04) == 0x04);
-            rt.LedMalfunctioningOne = ((ledbyteOne & 0x10) == 0x10);
-            rt.LedHandOffOne = ((ledbyteOne & 0x40) == 0x40);
-            rt.LedRunningOne = ((ledbyteTwo & 0x01) == 0x01);
-            rt.LedMalfunctioningTwo = ((ledbyteTwo & 0x04) == 0x04);
-            rt.LedHandOffTwo = ((ledbyteTwo & 0x10) == 0x10);
-            rt.LedRunningTwo = ((ledbyteTwo & 0x40) == 0x40);
+            rt.LedOperational = ((ledbyteOne & MASK_OPERATIONAL_LED) == MASK_OPERATIONAL_LED);
+            rt.LedAlarm = ((ledbyteOne & MASK_ALARM_LED) == MASK_ALARM_LED);
+            rt.LedMalfunctioningOne = ((ledbyteOne & MASK_MALFUNCTIONING_ONE_LED) == MASK_MALFUNCTIONING_ONE_LED);
+            rt.LedHandOffOne = ((ledbyteOne & MASK_HAND_OFF_AUTO_ONE_LED) == MASK_HAND_OFF_AUTO_ONE_LED);
+            rt.LedRunningOne = ((ledbyteTwo & MASK_RUNNING_ONE_LED) == MASK_RUNNING_ONE_LED);
+            rt.LedMalfunctioningTwo = ((ledbyteTwo & MASK_MALFUNCTIONING_TWO_LED) == MASK_MALFUNCTIONING_TWO_LED);
+            rt.LedHandOffTwo = ((ledbyteTwo & MASK_HAND_OFF_AUTO_TWO_LED) == MASK_HAND_OFF_AUTO_TWO_LED);
+            rt.LedRunningTwo = ((ledbyteTwo & MASK_RUNNING_TWO_LED) == MASK_RUNNING_TWO_LED);
 
             return rt;
         }
 
         private RealTimeData DecodeProt2LEDs(RealTimeData rt, byte ledbyte)
         {
-            rt.LedDryRunningProtection = ((ledbyte & 0x01) == 0x01);
-            rt.LedRemoteLock = ((ledbyte & 0x04) == 0x04);
-            rt.LedLeackageMonitoringOne = ((ledbyte & 0x10) == 0x10);
-            rt.LedLeackageMonitoringTwo = ((ledbyte & 0x40) == 0x40);
+            rt.LedDryRunningProtection = ((ledbyte & MASK_DRY_RUNNING_PROTECTION_LED) == MASK_DRY_RUNNING_PROTECTION_LED);
+            rt.LedRemoteLock = ((ledbyte & MASK_REMOTE_LOCK_LED) == MASK_REMOTE_LOCK_LED);
+            rt.LedLeackageMonitoringOne = ((ledbyte & MASK_LEAKAGE_MONITORING_LED_ONE) == MASK_LEAKAGE_MONITORING_LED_ONE);
+            rt.LedLeackageMonitoringTwo = ((ledbyte & MASK_LEAKAGE_MONITORING_LED_TWO) == MASK_LEAKAGE_MONITORING_LED_TWO);
 
             return rt;
         }
@@ -440,7 +440,7 @@ namespace DorraBex.bluetooth
                 Incivent inc = new Incivent(asIncidents);
                 inc.Code = bytes[position + 6] & 0x7F;
                 inc.Date = date;
-                inc.Acknowledged = ((bytes[position + 6] & 0x80) == 0x80);
+                inc.Acknowledged = ((bytes[position + 6] & MASK_INCIVENT_SIGNED) == MASK_INCIVENT_SIGNED);
                 if (inc.Code != 0 && (!asIncidents || inc.Code != 1)) // code 1 for incidents is always invalid/filler.
                     list.Add(inc);
             }
