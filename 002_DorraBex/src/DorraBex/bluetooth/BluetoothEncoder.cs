@@ -46,7 +46,7 @@ namespace DorraBex.bluetooth
 
             // encode as per specification
             // always encode bluetooth name first (even not all commands include the blue tooth name)
-            BluetoothCommandHelper CommandHelper = new();
+            BluetoothCommandHelper commandHelper = new();
 
 
             if (IncludesBluetoothName(bluetoothCommand))
@@ -74,9 +74,6 @@ namespace DorraBex.bluetooth
             {
                 listByteBuffer = EncodeExecuteCommand(listByteBuffer, bluetoothCommand);
             }
-
-            IncludesEvents(bluetoothCommand);
-            IncludesIncidents(bluetoothCommand);
 
             if (IncludesTimeOfPumpControl(bluetoothCommand))
             {
@@ -129,7 +126,7 @@ namespace DorraBex.bluetooth
                 }
 
             }
-            else if(CommandHelper.IsExecuteCommand(bluetoothCommand))
+            else if(commandHelper.IsExecuteCommand(bluetoothCommand))
             {
                 var expectedLength = LengthOf(PartIdent.EXECUTE_COMMAND, isProt2Capable)
                         + LengthOf(PartIdent.TRACEABILITY, isProt2Capable);
@@ -312,7 +309,7 @@ namespace DorraBex.bluetooth
             }
             bytes.Add(EncodeMeasuringSystem(ds.MeasuringSystem));
 
-            if (ds.DataSetVersion == 1)
+            if (ds.DataSetVersion == DataSet.V1)
             {
                 bytes.Add(EncodeYesNoBoolean(ds.EngineProtection));
             }
@@ -340,7 +337,7 @@ namespace DorraBex.bluetooth
             bytes.Add((byte)ds.ForcedStartInterval);
             bytes.Add((byte)ds.ForcedStartDuration);
 
-            if (ds.DataSetVersion == 1)
+            if (ds.DataSetVersion == DataSet.V1)
             {
                 bytes.Add(EncodeYesNoBoolean(ds.HasCompressor));
             }
@@ -353,7 +350,7 @@ namespace DorraBex.bluetooth
             bytes.Add(EncodeRelayType(ds.RelayPumpTwo));
             bytes.Add(EncodeAlarmHandling(ds.AlarmHandling));
 
-            if (ds.DataSetVersion >= 2)
+            if (ds.DataSetVersion >= DataSet.V2)
             {
                 bytes.Add(EncodeYesNoBoolean(ds.DryRunningProtection));
                 bytes.Add(EncodeLeakageMonitoring(ds));
