@@ -37,9 +37,14 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        JellyBeanMr1 = 17,
         Lollipop = 21,
         M = 23,
+        N = 24,
+        O = 26,
+        P = 28,
         R = 30,
+        S = 31,
     }
 
     public sealed partial class LocaleList : Java.Lang.Object

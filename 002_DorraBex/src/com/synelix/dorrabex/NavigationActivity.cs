@@ -246,7 +246,7 @@ namespace com.synelix.dorrabex
 
             if (toolbar != null)
             {
-                if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Lollipop)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     toolbar.OverflowIcon = GetDrawable(R.Drawable.ic_settings);
                 }
@@ -641,7 +641,7 @@ namespace com.synelix.dorrabex
                     ComponentName resolvedActivitySource = _shareIntent.ResolveActivity(PackageManager);
                     ComponentName resolvedChooser = intentChooser.ResolveActivity(PackageManager);
 
-                    bool mayShareToOtherApps = (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.R ||
+                    bool mayShareToOtherApps = Build.VERSION.SdkInt >= BuildVersionCodes.R ||
                         resolvedActivitySource?.FlattenToString().Contains("com.synelix.dorrabex") == false;
                     bool preventsSharingToSelf = resolvedChooser?.FlattenToString().Contains("com.synelix.dorrabex") == false;
 

@@ -13,18 +13,18 @@ namespace com.synelix.dorrabex
             Java.Util.Locale.Default = newLocale;
             Resources res = context.Resources;
             Configuration config = res.Configuration;
-            if ((int)Build.VERSION.SdkInt >= 26) {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O) {
                 LocaleList localeList = new LocaleList(newLocale);
                 LocaleList.Default = localeList;
                 config.Locales = localeList;
                 context = context.CreateConfigurationContext(config);
-            } else if ((int)Build.VERSION.SdkInt >= 24) {
+            } else if (Build.VERSION.SdkInt >= BuildVersionCodes.N) {
                 config.Locale = newLocale;
                 LocaleList localeList = new LocaleList(newLocale);
                 LocaleList.Default = localeList;
                 config.Locales = localeList;
                 context = context.CreateConfigurationContext(config);
-            } else if ((int)Build.VERSION.SdkInt >= 17) {
+            } else if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1) {
                 config.Locale = newLocale;
                 context = context.CreateConfigurationContext(config);
             } else {

@@ -41,7 +41,7 @@ namespace com.synelix.dorrabex.fragments
                 Manifest.Permission.AccessCoarseLocation
             };
 
-            if ((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 necessaryPermissions.Add(Manifest.Permission.BluetoothScan);
                 necessaryPermissions.Add(Manifest.Permission.BluetoothConnect);
@@ -91,7 +91,7 @@ namespace com.synelix.dorrabex.fragments
 
         private bool CheckPermissions()
         {
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return true;
             }
@@ -452,7 +452,7 @@ namespace com.synelix.dorrabex.fragments
             LocationManager manager = (LocationManager)Context.GetSystemService(Context.LocationService);
             bool gpsActivated = false;
 
-            if ((int)Build.VERSION.SdkInt >= 28)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.P)
             {
                 try
                 {

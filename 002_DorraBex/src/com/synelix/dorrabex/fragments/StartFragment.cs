@@ -52,7 +52,7 @@ namespace com.synelix.dorrabex.fragments
             int screenWidth, screenHeight;
 
             //get the width based on the platform version
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.R)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 metrics = Context.Resources.DisplayMetrics;
                 Android.Views.WindowMetrics windowMetrics = ((AndroidX.AppCompat.App.AppCompatActivity)Context).WindowManager.CurrentWindowMetrics;
