@@ -462,9 +462,9 @@ namespace com.synelix.dorrabex.helper.AsyncTask
         }
     }
 
-    public abstract class ServtoothTask<X, Y, Z> : Android.OS.AsyncTask<X, Y, Z>
+    public abstract class ServtoothTask<TParams, TProgress, TResult> : Android.OS.AsyncTask<TParams, TProgress, TResult>
     {
-        private static readonly SynelixLogger LOGGER = new SynelixLogger(typeof(ServtoothTask<X, Y, Z>));
+        private static readonly SynelixLogger LOGGER = new SynelixLogger(typeof(ServtoothTask<TParams, TProgress, TResult>));
 
         private ServtoothProgressDialog _progressDialog;
         private readonly bool _hideProgressOnSuccess;
@@ -500,7 +500,7 @@ namespace com.synelix.dorrabex.helper.AsyncTask
             }
         }
 
-        protected sealed override Z RunInBackground(params X[] @params)
+        protected sealed override TResult RunInBackground(params TParams[] @params)
         {
             try
             {
@@ -517,13 +517,13 @@ namespace com.synelix.dorrabex.helper.AsyncTask
                 _failure = ServtoothFailure.INTERNAL;
                 LOGGER.Log(e);
             }
-            return default(Z);
+            return default(TResult);
         }
 
-        protected abstract Z DoAsync(params X[] @params);
+        protected abstract TResult DoAsync(params TParams[] @params);
 
 
-        protected override void OnPostExecute(Z empty)
+        protected override void OnPostExecute(TResult empty)
         {
             if (_progressDialog != null)
             {
