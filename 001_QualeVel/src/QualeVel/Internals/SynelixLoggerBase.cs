@@ -68,11 +68,7 @@ namespace QualeVel.Internals
 
         public static void ActivateLogR(int logSize)
         {
-            if (LOG_R == null)
-            {
-                Interlocked.CompareExchange(ref LOG_R, new SynelixLoggerR(), null);
-            }
-            LOG_R.ActivateLogR(logSize);
+            R.ActivateLogR(logSize);
         }
     }
 
